@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace Mirovex.Core.Interface.Data
+{
+    /// <summary>
+    /// Ordered from least to most serious, so comparing values orders severity.
+    /// </summary>
+    [DataContract]
+    // Severity of each Drive Process (DVA) error.
+    // used to help end-user understand severity of error
+    public enum ErrorSeverity
+    {
+        [EnumMember]Low,    // Error can typically be fixed by a customer.
+        [EnumMember]Medium, // Error can typically be fixed by a Field Service Engineer.
+        [EnumMember]High    // Error will most likely not be possible to fix by a customer.
+    };
+}
