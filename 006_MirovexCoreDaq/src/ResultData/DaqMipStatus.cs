@@ -3,8 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using CoreInterfaces.Daq;
-using DaqData;
 using Mirovex.Core.Daq.Attributes;
 
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
-using DaqData;
 
 
 namespace Mirovex.Core.Daq.ResultData

@@ -216,7 +216,7 @@ namespace Mirovex.Core.Daq.ResultData
 								f.AdjustedPeaksMicroSeconds = new double[f.AdjustedPeaks.Length];
 								for (int i = 0; i < f.AdjustedPeaks.Length; i++)
 								{
-									f.AdjustedPeaksMicroSeconds[i] = DaqData.DaqBase.ConvertDecaPeakToMicroseconds(f.AdjustedPeaks[i]);
+									f.AdjustedPeaksMicroSeconds[i] = DaqBase.ConvertDecaPeakToMicroseconds(f.AdjustedPeaks[i]);
 								}
 							}
 						}

@@ -1,5 +1,4 @@
 using Mirovex.Core.Daq.Feature;
-using Mirovex.Core.Daq.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

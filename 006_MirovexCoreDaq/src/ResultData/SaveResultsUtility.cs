@@ -151,7 +151,7 @@ namespace Mirovex.Core.Daq.ResultData
         /// <summary>
         /// Save data to CSV File
         /// </summary>
-        public static void SaveWaveData(String path, ResultData resultData, ResultData.Waveforms NOTUSED, DaqMipStatus mipStatus, bool saveHilberEnvelope, bool saveSmoothHilbertEnvelope, bool showMIP)
+        public static void SaveWaveData(String path, ResultData resultData, Waveforms NOTUSED, DaqMipStatus mipStatus, bool saveHilberEnvelope, bool saveSmoothHilbertEnvelope, bool showMIP)
         {
             SaveWaveData(path, resultData, mipStatus, saveHilberEnvelope, saveSmoothHilbertEnvelope, showMIP);
         }
@@ -343,7 +343,7 @@ namespace Mirovex.Core.Daq.ResultData
             }
         }
 
-        public static void SaveMultipleWaveData(StreamWriter file, List<ResultData> resultDataList, Double[] segmentXAxis, ResultData.Waveforms NOTUSED, List<DaqMipStatus> mipStatusList, bool saveHilberEnvelope, bool saveSmoothHilbertEnvelope, bool showMIP)
+        public static void SaveMultipleWaveData(StreamWriter file, List<ResultData> resultDataList, Double[] segmentXAxis, Waveforms NOTUSED, List<DaqMipStatus> mipStatusList, bool saveHilberEnvelope, bool saveSmoothHilbertEnvelope, bool showMIP)
         {
             SaveMultipleWaveData(file, resultDataList, segmentXAxis, mipStatusList, saveHilberEnvelope, saveSmoothHilbertEnvelope, showMIP);
         }
@@ -570,7 +570,7 @@ namespace Mirovex.Core.Daq.ResultData
             }
         }
 
-        public static void SaveMultipleWaveData(String path, List<ResultData> resultDataList, Double[] segmentXAxis, ResultData.Waveforms currentWaveform, List<DaqMipStatus> mipStatusList, bool saveHilberEnvelope, bool saveSmoothHilbertEnvelope, bool showMIP)
+        public static void SaveMultipleWaveData(String path, List<ResultData> resultDataList, Double[] segmentXAxis, Waveforms currentWaveform, List<DaqMipStatus> mipStatusList, bool saveHilberEnvelope, bool saveSmoothHilbertEnvelope, bool showMIP)
         {
             if (resultDataList == null || resultDataList.Count < 1)
             {
