@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using Mirovex.Core.NLog;
+using Xunit;
+
+namespace Mirovex.Tests
+{
+    public class LoggingTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "mvxlog" + Guid.NewGuid().ToString("N"));
+
+        public LoggingTests() { Directory.CreateDirectory(dir); CoreLogger.WriteToConsole = false; }
+        public void Dispose() { Directory.Delete(dir, true); }
+
+        CoreLogger Start(int id, LoggerPrefs p)
+        {
+            p.LogDirectory = dir;
+            var log = CoreLogger.CreateLogger(p, true, false, id);
+            log.Start();
+            return log;
+        }
+
+        [Fact]
+        public void CoreLogger_WritesAtOrAboveLevel_NotBelow()
+        {
+            var log = Start(9101, new LoggerPrefs { LoggerName = "main", LoggingLevel = LogLevel.Info });
+            log.WriteMessage("ev", "info-msg");
+            log.WriteError(EventIDs.RunLogger, "error-msg");
+            log.WriteDebug("ev", "debug-msg");
+            var text = File.ReadAllText(Path.Combine(dir, "main.csv"));
+            log.Stop(9101);
+            Assert.StartsWith(LogItem.Titles(), text);
+            Assert.Contains("main,Info,ev,,,,,,\"info-msg\"", text);
+            Assert.Contains(",Error,RunLogger,", text);
+            Assert.DoesNotContain("debug-msg", text);
+        }
+
+        [Fact]
+        public void CoreLogger_AvailableLevels_WritesOnlyListedLevels()
+        {
+            var p = new LoggerPrefs { LoggerName = "lvls", LogLevelType = LogLevelTypeEnum.AvailableLevels };
+            p.AddLoggingLevel(LogLevel.Debug);
+            var log = Start(9102, p);
+            log.WriteDebug("ev", "debug-msg");
+            log.WriteWarning("ev", "warn-msg");
+            var text = File.ReadAllText(Path.Combine(dir, "lvls.csv"));
+            log.Stop(9102);
+            Assert.Contains("debug-msg", text);
+            Assert.DoesNotContain("warn-msg", text);
+        }
+
+        [Fact]
+        public void StaticWriteToLog_ReachesDefaultLogger()
+        {
+            CoreLogger.CreateAndStartDefaultLogger(new LoggerPrefs { LogDirectory = dir, LoggerName = "def", LoggingLevel = LogLevel.Trace });
+            CoreLogger.WriteToLog(LogLevel.Warn, EventIDs.SystemControl, "default-msg");
+            var text = File.ReadAllText(Path.Combine(dir, "def.csv"));
+            new CoreLogger().Stop(CoreLogger.DefaultLogger);
+            Assert.Contains(",Warn,SystemControl,", text);
+            Assert.Contains("\"default-msg\"", text);
+        }
+
+        [Fact]
+        public void CoreLogger_OverMaxSize_ArchivesAndRestartsFile()
+        {
+            var log = Start(9103, new LoggerPrefs { LoggerName = "arch", LoggingLevel = LogLevel.Trace, MaxLogSize = 120 });
+            log.WriteMessage("ev", "first");
+            var live = File.ReadAllLines(Path.Combine(dir, "arch.csv"));
+            var archived = Directory.GetFiles(Path.Combine(dir, "Archive"));
+            log.Stop(9103);
+            Assert.Equal(new[] { LogItem.Titles() }, live);
+            var old = File.ReadAllText(Assert.Single(archived));
+            Assert.StartsWith(LogItem.Titles(), old);
+            Assert.Contains("\"first\"", old);
+        }
+
+        [Fact]
+        public void CoreLogger_Stop_DeletesFileHoldingOnlyHeader()
+        {
+            var log = Start(9104, new LoggerPrefs { LoggerName = "empty", LoggingLevel = LogLevel.Error });
+            string deleted = null;
+            log.OnDeletedFile += (s, e) => deleted = e.FileName;
+            log.WriteMessage("ev", "below level");
+            log.Stop(9104);
+            Assert.False(File.Exists(Path.Combine(dir, "empty.csv")));
+            Assert.Equal(Path.Combine(dir, "empty.csv"), deleted);
+        }
+
+        [Fact]
+        public void ConsoleLogger_CopiesConsoleToFile_AndRestoresConsole()
+        {
+            var before = Console.Out;
+            var cl = new ConsoleLogger(Path.Combine(dir, "con"), 100000, 3);
+            try { Console.WriteLine("console-line"); cl.Flush(); }
+            finally { cl.Dispose(); }
+            Assert.Same(before, Console.Out);
+            Assert.Contains("console-line", File.ReadAllText(Path.Combine(dir, "con0.txt")));
+        }
+
+        [Fact]
+        public void ConsoleLogger_RollsFiles_KeepingMaxFiles()
+        {
+            var cl = new ConsoleLogger(Path.Combine(dir, "roll"), 10, 2);
+            try
+            {
+                cl.Write(new string('x', 40));   // 11 chars per file: roll0..roll3
+                var names = cl.GetLogFileNames();
+                Assert.False(File.Exists(Path.Combine(dir, "roll0.txt")));
+                Assert.False(File.Exists(Path.Combine(dir, "roll1.txt")));
+                Assert.Equal(new[] { "roll2.txt", "roll3.txt" }, names);
+                var lines = cl.GetLogContents(new System.Collections.Generic.List<string> { "roll2.txt" });
+                Assert.Matches("^x+$", Assert.Single(lines));
+            }
+            finally { cl.Dispose(); }
+        }
+    }
+}
