@@ -209,7 +209,7 @@ namespace Mirovex.Tests
             rd.DmaResult = new DaqDmaResult(3);
             var a = Enumerable.Range(0, 64).Select(i => (ushort)i).ToArray();
             rd.DmaResult.AddFrequency(0, a);
-            rd.DmaResult.AddFrequency(0, a.Reverse().ToArray());
+            rd.DmaResult.AddFrequency(0, Enumerable.Reverse(a).ToArray());
             rd.DmaResult.AddFrequency(2, a);   // after an empty ping 1: not written
             using (var w = new StreamWriter(path))
                 SaveResultsUtility.SaveDMAData(w, rd);
@@ -218,7 +218,7 @@ namespace Mirovex.Tests
             Assert.Equal("DMA Results Ping Index 0", lines[1]);
             Assert.Equal("PowerIndex," + string.Join(",", a.Select(i => "FreqIndex " + i)), lines[2]);
             Assert.Equal("0," + string.Join(",", a), lines[3]);
-            Assert.Equal("1," + string.Join(",", a.Reverse()), lines[4]);
+            Assert.Equal("1," + string.Join(",", Enumerable.Reverse(a)), lines[4]);
         }
 
         [Fact]

@@ -14,11 +14,9 @@ using System.Threading;
 using Mirovex.Core.Hardware;
 using Mirovex.Core.Interface;
 using Mirovex.Core.Interface.Data;
-using Mirovex.Core.Interface.Device;
 using Mirovex.Core.Interface.HardwareData;
 using Mirovex.Core.NLog;
 
-using MicrosoftResources = Mirovex.Core.Resources.Local;
 
 namespace Mirovex.Core.Instrument
 {
@@ -256,7 +254,7 @@ namespace Mirovex.Core.Instrument
 			bool success = true;
 			SpiMessageQueue q = null;
 
-			if (ConfigController.Simulation || IsTahoeIOStubbed(out TahoeIO tahoeIo))
+			if (IsTahoeIOStubbed(out TahoeIO tahoeIo) || ConfigController.Simulation)
 			{
 				Thread.Sleep(DEFAULT_IO_POLL_INTERVAL_MS);
 				return true;

@@ -16,14 +16,9 @@ using Mirovex.Core.Interface.HardwareData;
 using Mirovex.Core.Script;
 using Mirovex.Core.Interface;
 using Mirovex.Core.NLog;
-using Mirovex.Core.Interface.Experiment;
 using System.Xml.Serialization;
-using Mirovex.Core.Interface.ObjectMapping;
 using System.IO;
-using Mirovex.Core.Interface.Util;
 using System.Data;
-using Mirovex.Core.Interface.KeyValue;
-using Mirovex.Core.Hardware.VRM;
 
 namespace Mirovex.Core.Instrument
 {
@@ -269,7 +264,7 @@ namespace Mirovex.Core.Instrument
                     }
                     else
                     {
-                        throw new CoreException(ErrorCode.Generic.InvalidParameter, SubsystemCode.FluidicsController, "Invalid NodeType in fluidics event simulator.");
+                        throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.FluidicsController, "Invalid NodeType in fluidics event simulator.");
                     }
                 }
                 else
@@ -388,7 +383,7 @@ namespace Mirovex.Core.Instrument
                         Console.WriteLine("Enabling power on Fluidics board...");
                         status = this.EnablePowerSwitch(fluidicsController.PowerSwitchId);
                         if (status == false)
-                            throw new CoreException(ErrorCode.FluidicsController.CannotPower, SubsystemCode.FluidicsController, "Cannot turn on Fluidics Board", EventIDs.FluidicsController);
+                            throw new CoreException(ErrorCode.POWER_NODE_ON, SubsystemCode.FluidicsController, "Cannot turn on Fluidics Board", EventIDs.FluidicsController);
                         // Gives the board half a second after power-on before the commands below
                         // are sent.
                         Thread.Sleep(500);
@@ -546,7 +541,7 @@ namespace Mirovex.Core.Instrument
                 // throws, with the raw response included in the message.
                 if (parseDoubleCommandResponse(response, out temperature, 2) != CommandResponse.AsyncSend)
                 {
-                    throw new CoreException(ErrorCode.FluidicsController.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
+                    throw new CoreException(ErrorCode.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
                     "GetCouplingFluidTemperature command failed [" + response + "]", EventIDs.FluidicsController);
                 }
             }
@@ -575,7 +570,7 @@ namespace Mirovex.Core.Instrument
                 // fluid query.
                 if (parseDoubleCommandResponse(response, out temperature, 2) != CommandResponse.AsyncSend)
                 {
-                    throw new CoreException(ErrorCode.FluidicsController.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
+                    throw new CoreException(ErrorCode.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
                     "GetFluidicsBoardTemperature command failed [" + response + "]", EventIDs.FluidicsController);
                 }
             }
@@ -605,7 +600,7 @@ namespace Mirovex.Core.Instrument
                 // code.
                 if (parseDoubleCommandResponse(response, out pressure, 1) != CommandResponse.AsyncSend)
                 {
-                    throw new CoreException(ErrorCode.FluidicsController.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
+                    throw new CoreException(ErrorCode.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
                     "GetVaccumPressure command failed [" + response + "]", EventIDs.FluidicsController);
                 }
             }
@@ -625,7 +620,7 @@ namespace Mirovex.Core.Instrument
             PressureSensor sensor = fluidicsController.GetPressureSensor(sensorName);
             if (sensor == null)
             {
-                throw new CoreException(ErrorCode.FluidicsController.InvalidSensorID, SubsystemCode.FluidicsController,
+                throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.FluidicsController,
                     string.Format("Cannot find pressure sensor {0}", sensorName),
                     EventIDs.FluidicsController);
             }
@@ -654,7 +649,7 @@ namespace Mirovex.Core.Instrument
                 String response = QueryFluidicsCommandWaitForResponse(fluidicsController.Address, "fc {0} {1} ?C{2}", sensor.ID);
                 if (parseDoubleCommandResponse(response, out pressure, 1) != CommandResponse.AsyncSend)
                 {
-                    throw new CoreException(ErrorCode.FluidicsController.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
+                    throw new CoreException(ErrorCode.GetCouplingFluidTemperatureError, SubsystemCode.FluidicsController,
                     "GetCompressedAirPressure command failed [" + response + "]", EventIDs.FluidicsController);
                 }
             }

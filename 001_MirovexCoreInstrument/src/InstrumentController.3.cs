@@ -555,7 +555,7 @@ namespace Mirovex.Core.Instrument
           // The status event is raised only when the all-homed state changes. A failed query
           // counts as not homed, and the event fires before the exception leaves.
           if (yes != lastAllAxesAreHomed)
-            OnIOStatusEvent(this, new IOStatusEventArgs("", (yes ? NodeEventType.Idle : NodeEventType.Demand)));
+            OnIOStatusEvent(this, new IOStatusEventArgs("", (yes ? NodeEventType.Idle : NodeEventType.Demand), "", 0));
           lastAllAxesAreHomed = yes;
         }
       }
@@ -662,7 +662,7 @@ namespace Mirovex.Core.Instrument
               // when using actual home sensor determine homing offset from encoder
               int steps = (int)readEncoderPosition(axis, false, true);
               _AxisEncoderHomeOffset[axisName] = steps;
-              double dist = axis.Encoder.ToAxisUnits(steps);
+              double dist = EncoderUtil.ToAxisUnits(axis.Encoder, steps);
               Logger.WriteTraceNonBlocking(EventIDs.Motion_Event, string.Format("Axis {0} encoder offset set to {1:0.000}", axisName, dist));
             }
 

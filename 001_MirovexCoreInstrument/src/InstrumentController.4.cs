@@ -1,6 +1,5 @@
 namespace Mirovex.Core.Instrument
 {
-	using Mirovex.Core.Configuration;
 	using Mirovex.Core.Daq;
 	using Mirovex.Core.Hardware;
 	using Mirovex.Core.IScript;
@@ -907,7 +906,7 @@ namespace Mirovex.Core.Instrument
 						}
 						else
 						{
-							CoreLogger.WriteToLog(LogLevel.Warning, EventIDs.InstrumentController, exMsg + " Operation will be retried.");
+							CoreLogger.WriteToLog(LogLevel.Warn, EventIDs.InstrumentController, exMsg + " Operation will be retried.");
 						}
 					}
 				}
@@ -921,7 +920,7 @@ namespace Mirovex.Core.Instrument
 				}
 				else if (sendAttempts > 1)
                 {
-					CoreLogger.WriteToLog(LogLevel.Warning, EventIDs.InstrumentController, $"Retrieving motion complete mask recovered after {sendAttempts} tries.");
+					CoreLogger.WriteToLog(LogLevel.Warn, EventIDs.InstrumentController, $"Retrieving motion complete mask recovered after {sendAttempts} tries.");
 				}
 
 				int[] outstandingAxes = new int[2];

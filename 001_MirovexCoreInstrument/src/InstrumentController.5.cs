@@ -12,10 +12,7 @@ using Mirovex.Core.Interface;
 using Mirovex.Core.Interface.Data;
 using Mirovex.Core.Interface.HardwareData;
 using Mirovex.Core.NLog;
-using static Mirovex.Core.Instrument.ConfigurationController;
-using static Mirovex.Core.Interface.CoreServer;
-using static Mirovex.Core.Interface.Data.EjectData;
-using Device = Mirovex.Core.Interface.HardwareData.Device;
+using static Mirovex.Core.Instrument.ConfigController;
 
 namespace Mirovex.Core.Instrument
 {
@@ -84,7 +81,7 @@ namespace Mirovex.Core.Instrument
                             // Give up; the time limit set for reporting this motion completion wait error has expired.
                             // Any existing MotionGoneWild implementation will find the error and trigger an EMO sequence.
                             CoreLogger.WriteToLog(
-                                LogLevel.ERROR,
+                                LogLevel.Error,
                                 EventIDs.MOTION_EVENT_LOG,
                                 $"Error retrieving motion complete mask: {ex.Message}" +
                                 $", attempt # {remainingTries}. Max retry time has expired.");
@@ -93,7 +90,7 @@ namespace Mirovex.Core.Instrument
                         else
                         {
                             CoreLogger.WriteToLog(
-                                LogLevel.WARNING,
+                                LogLevel.Warn,
                                 EventIDs.MOTION_EVENT_LOG,
                                 $"Error retrieving motion complete mask: {ex.Message}" +
                                 $", attempt # {remainingTries}. Operation will be retried.");
@@ -112,7 +109,7 @@ namespace Mirovex.Core.Instrument
                 if (remainingTries > 1)
                 {
                     CoreLogger.WriteToLog(
-                        LogLevel.WARNING,
+                        LogLevel.Warn,
                         EventIDs.MOTION_EVENT_LOG,
                         $"Retrieving motion complete mask recovered after {remainingTries} tries.");
                 }
@@ -286,7 +283,7 @@ namespace Mirovex.Core.Instrument
         /// </summary>
         public void MotionCompletionFailure(string message)
         {
-            ResetNode(new NodeAddress(CanBusID.Bus1, NodeType.TrinamicBoard, 0));
+            ResetNode(new NodeAddress(CanBusID.Bus1, NodeType.TrinamicBoard, 0), false);
             if (EmoIsActive)
             {
                 throw new CoreException(ErrorCode.EMERGENCY_OFF_ERROR, SubsystemCode.CDC, $"Emergency off error: {message}", ErrorSeverity.Error);
@@ -524,7 +521,7 @@ namespace Mirovex.Core.Instrument
                     double dCommandPos = 0;
                     // The backlash value is configured in micrometres and converted to mm here.
                     // For example, 50 µm at 160 microsteps per mm gives 8 steps.
-                    int intSteps = ConvertPositionToSteps(axis, axis.BacklashCompensationUM / 1000.0, "", out dCommandPos);
+                    int intSteps = ConvertPositionToSteps(axis, axis.BacklashCompensationUM / 1000.0, "", ref dCommandPos);
                     parameter = string.Format("can {0} {1} Pbc{2}", axis.CanBusIndex, axis.ID, intSteps);
                     SendMotionCommandWaitForResponse(axis, parameter);
 
@@ -543,7 +540,7 @@ namespace Mirovex.Core.Instrument
                     parameter = string.Format("can {0} {1} Po{2}", axis.CanBusIndex, axis.ID, intLimitOver_steps);
                     SendMotionCommandWaitForResponse(axis, parameter);
                     double tempPosition = 0.0;
-                    int intBacktravelDistance = ConvertPositionToSteps(axis, axis.MaxHomeBacktravelMM, "", out tempPosition);
+                    int intBacktravelDistance = ConvertPositionToSteps(axis, axis.MaxHomeBacktravelMM, "", ref tempPosition);
                     parameter = string.Format("can {0} {1} Pk{2}", axis.CanBusIndex, axis.ID, intBacktravelDistance);
                     SendMotionCommandWaitForResponse(axis, parameter);
 
@@ -777,7 +774,7 @@ namespace Mirovex.Core.Instrument
             Axis axis,
             double positionMM,
             string relativeNamedPos,
-            out double commandPositionMM,
+            ref double commandPositionMM,
             bool suppressNoAxLocException = false)
         {
             int intSteps = 0;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.ServiceModel;
 
-using Mirovex.Core.Interface.Hardware;
 using Mirovex.Core.Interface.HardwareData;
 using Mirovex.Core.Interface.Data;
 using Mirovex.Core.Interface;
@@ -558,7 +557,7 @@ namespace Mirovex.Core.Instrument
                     currentAxes.Add(yLocation);
                     SetAxisMotion(yAxis, Speed.Y, Acceleration.Y);
                 }
-                MoveAxisGroup(currentAxes, "");
+                MoveAxisGroup(currentAxes, "", true);
                 priorVector = destinationVector;
             }
             MotionWaitForGivenAxes(new List<string>() { xAxis.Name, yAxis.Name });

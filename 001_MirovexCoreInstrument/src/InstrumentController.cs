@@ -1,13 +1,10 @@
 using Mirovex.Core.Daq.Spi;
 using Mirovex.Core.Daq.Spi.Device;
-using Mirovex.Core.Hardware.Configuration;
-using Mirovex.Core.Hardware.LeakSensors;
 using Mirovex.Core.Interface;
 using Mirovex.Core.Interface.Data;
 using Mirovex.Core.Interface.HardwareData;
 using Mirovex.Core.NLog;
 using Mirovex.Core.Script;
-using Mirovex.Licensing.Interface;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;

@@ -954,7 +954,7 @@ namespace Mirovex.Core.NLog
       WriteToLog(String.Empty, CoreLogger.DefaultLogger, level, eventID.ToString(), String.Empty, String.Empty, String.Empty, message, false);
     }
 
-    public static void WriteToLog(string name, LogLevel lvl, string eventID, string category, string subCategory, string deviceName, string message, bool notify)
+    public static void WriteToLog(string name, LogLevel lvl, string eventID, string category, string subCategory, string deviceName, string message, bool notify = false)
     {
 
       WriteToLog(name, CoreLogger.DefaultLogger, lvl, eventID, category, subCategory, deviceName, message, notify);

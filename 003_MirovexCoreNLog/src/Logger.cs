@@ -76,6 +76,54 @@ public enum EventIDs
   [EnumMember]
   SystemBoard,
   [EnumMember]
+  BINARY_FILE_READ,
+  [EnumMember]
+  CONSOLE_NOTICE,
+  [EnumMember]
+  Critical,
+  [EnumMember]
+  DEVICE_MSG,
+  [EnumMember]
+  Data_Storage,
+  [EnumMember]
+  Default,
+  [EnumMember]
+  Error,
+  [EnumMember]
+  InstrumentCommand,
+  [EnumMember]
+  MICROMETRIC,
+  [EnumMember]
+  PrimaryHardware,
+  [EnumMember]
+  _4_medium,
+  [EnumMember]
+  uiEvent,
+  [EnumMember]
+  PULSER,
+  [EnumMember]
+  ELS_ANALOG_FRONT_END_ERROR,
+  [EnumMember]
+  MOTION_EVENT_LOG,
+  [EnumMember]
+  MOTION_TRACE,
+  [EnumMember]
+  Motion_Event,
+  [EnumMember]
+  motorCommand,
+  [EnumMember]
+  Naming_MotionErrors,
+  [EnumMember]
+  pathCommand,
+  [EnumMember]
+  IOPeripheral,
+  [EnumMember]
+  IO_Event,
+  [EnumMember]
+  FluidicsError,
+  [EnumMember]
+  FluidicsException,
+  [EnumMember]
   LastEventID = 1000,
 }
 }

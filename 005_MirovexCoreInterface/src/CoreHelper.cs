@@ -47,7 +47,7 @@ namespace Mirovex.Core.Interface
 			return xmlString;
 		}
 
-		public static T FromXMLString<T>(string xmlString) {
+		public static T FromXMLString<T>(this string xmlString) {
 			return (T)FromXMLString( xmlString, typeof(T));
 		}
 

@@ -263,7 +263,7 @@ namespace Mirovex.Core.Interface
                             SystemEventData eventToProcess = new SystemEventData(eventTrigger.Name, source, eventMessage);
 
                             // trigger logging for event
-                            if (eventTrigger.LogLevel != LogLevel.Silence)
+                            if (eventTrigger.LogLevel != LogLevel.Off)
                             {
                                 string logMessage;
                                 if (String.IsNullOrEmpty(eventTrigger.LogFormatString))

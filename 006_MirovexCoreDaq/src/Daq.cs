@@ -104,6 +104,8 @@ namespace Mirovex.Core.Daq
 		[EnumMember]DaqSts_OutputVoltageTooHigh		= 78,						// 0x0000004E
 		[EnumMember]DaqSts_CaptureBufferOutOfRange	= 79,			    		// 0x0000004F
 		[EnumMember]DaqSts_DisableWfgLegacyModeFailed	= 80,						// 0x00000050
+		[EnumMember]SUCCESS = DaqSts_Good,
+		[EnumMember]TIMEOUT = DaqSts_MsgTimeout,
 	};
 
 	/// <summary>
@@ -150,6 +152,9 @@ namespace Mirovex.Core.Daq
 		/// <summary>
 		/// Lowercase name is serialized as written; changing its case changes the contract.
 		/// </summary>
-		[EnumMember]immediate
+		[EnumMember]immediate,
+		[EnumMember]None,
+		[EnumMember]GenericCan1,
+		[EnumMember]GenericCan2
 	};
 }

@@ -691,6 +691,8 @@ namespace Mirovex.Core.Daq
 			ExeptionStkUndrflow = 5,
 			ExceptionStkOflo = 6,
 			ExceptInstr = 7,
+			NotStarted = Idle,
+			Completed = Done,
 		}
 
         [DataContract]

@@ -17,7 +17,7 @@ namespace Mirovex.Core.Interface.Data
     [Serializable]
     [DataContract]
     [TypeConverter(typeof(ExpandableObjectConverter))]
-    public class AllHardwareData : Mirovex.Core.Interface.Data.DataBase
+    public class AllHardwareData : DataBase
     {
         private HardwareDataCache _dataCache;
         [DataMember]
@@ -106,6 +106,7 @@ namespace Mirovex.Core.Interface.Data
             TeachpointParameters = new TeachpointParameters();
             PathParameters = new PathParameters();
             FdmlParameters = new FdmlParameters();
+            DataTriggers = new DataTriggers();
             IOPeripheralParameters = new IOPeripheralParameters();
             DataCache = new HardwareDataCache();
             EnableChargingConeVoltageDelaySec = 1.0;
@@ -270,7 +271,7 @@ namespace Mirovex.Core.Interface.Data
         public List<string> GetListOfConfigurationDataObjectNames()
         {
             List<string> LIS = new List<string>();
-            var zippedObjects = GetObjectsWithZipAttribute(this);
+            var zippedObjects = GetObjectsWithZipAttributeNonStatic(this);
             foreach ( var obj in zippedObjects)
             {
                 LIS.Add( obj.ToString());

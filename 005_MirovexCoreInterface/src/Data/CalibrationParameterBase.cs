@@ -10,7 +10,7 @@ namespace Mirovex.Core.Interface.Data
 {
     [Serializable]
     [DataContract]
-    public class CalibrationParameterBase : Mirovex.Core.Interface.Data.DataBase
+    public class CalibrationParameterBase : DataBase
     {
         public virtual object DeepClone()
         {

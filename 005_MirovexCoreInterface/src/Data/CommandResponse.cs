@@ -16,6 +16,15 @@ namespace Mirovex.Core.Interface.Data
         [EnumMember]Ok,     ///! Command successfully invoked.
         [EnumMember]Busy,   ///! Command requested was busy and did not invoke command.
         [EnumMember]Error,  ///! There was an error with the engine taking the command to invoke.
-        [EnumMember]Null    ///! No command was given to the engine.
+        [EnumMember]Null,   ///! No command was given to the engine.
+        [EnumMember]Timeout,
+        [EnumMember]Invalid,
+        [EnumMember]OK = Ok,
+        [EnumMember]Success = Ok,
+        [EnumMember]Ack = Ok,
+        [EnumMember]ackData = Ok,
+        [EnumMember]Data = Ok,
+        [EnumMember]AsyncSend = Ok,
+        [EnumMember]Failed = False
     };
 }

@@ -12,6 +12,13 @@ namespace Mirovex.Core.Interface.Data
     {
         [EnumMember]Low,    // Error can typically be fixed by a customer.
         [EnumMember]Medium, // Error can typically be fixed by a Field Service Engineer.
-        [EnumMember]High    // Error will most likely not be possible to fix by a customer.
+        [EnumMember]High,   // Error will most likely not be possible to fix by a customer.
+        [EnumMember]Critical,
+        [EnumMember]None = -1,
+        [EnumMember]recoverable = Low,
+        [EnumMember]Moderate = Medium,
+        [EnumMember]Error = Medium,
+        [EnumMember]ERROR = Medium,
+        [EnumMember]Serious = High
     };
 }

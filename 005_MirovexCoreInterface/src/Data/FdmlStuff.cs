@@ -422,7 +422,7 @@ namespace Mirovex.Core.Interface.Data
         [DataMember]
         public string DeviceName { get; set; }
         [DataMember]
-        public Mirovex.Core.Interface.NodeEventType EventType { get; set; }
+        public Mirovex.Core.Interface.Data.NodeEventType EventType { get; set; }
         [DataMember]
         public string Message { get; set; }
         [DataMember]
@@ -431,10 +431,10 @@ namespace Mirovex.Core.Interface.Data
         public IOStatusEventArgs()
             : base()
         {
-            this.EventType = Mirovex.Core.Interface.NodeEventType.None;
+            this.EventType = Mirovex.Core.Interface.Data.NodeEventType.None;
         }
 
-        public IOStatusEventArgs(string name, Mirovex.Core.Interface.NodeEventType eventType, string message, int eventId)
+        public IOStatusEventArgs(string name, Mirovex.Core.Interface.Data.NodeEventType eventType, string message, int eventId)
             : base()
         {
             this.DeviceName = name;

@@ -13,6 +13,7 @@ namespace Mirovex.Core.Interface.Data
         [EnumMember]ClipInterpolate,
         [EnumMember]Discrete,
         [EnumMember]Model,
-        [EnumMember]Index
+        [EnumMember]Index,
+        [EnumMember]Unknown
     }
 }

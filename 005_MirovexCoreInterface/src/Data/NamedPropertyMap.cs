@@ -133,7 +133,7 @@ namespace Mirovex.Core.Interface.Data
             PropertyInfo info = propertyInfos.FirstOrDefault(p => p.Name == memberName);
             if (info == null)
             {
-                throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Member '{0}' not found", memberName), Mirovex.Core.Interface.ErrorSeverity.Low);
+                throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Member '{0}' not found", memberName), Mirovex.Core.Interface.Data.ErrorSeverity.Low);
             }
             return info;
         }
@@ -184,7 +184,7 @@ namespace Mirovex.Core.Interface.Data
                 NamedPropertyMapEntry entry = GetByPropertyName(name);
                 if (entry == null || !privledges.Contains(entry.PrivilegeId))
                 {
-                    throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, "Invalid property name " + name, Mirovex.Core.Interface.ErrorSeverity.Low);
+                    throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, "Invalid property name " + name, Mirovex.Core.Interface.Data.ErrorSeverity.Low);
                 }
             }
         }
@@ -284,7 +284,7 @@ namespace Mirovex.Core.Interface.Data
                     // through to SetValue.
                     if (value != null && value.GetType() != info.PropertyType)
                     {
-                        throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Type mismatch.  Member '{0}' is of type '{1}' but value is of type '{2}'", property.Name, info.PropertyType, value.GetType()), Mirovex.Core.Interface.ErrorSeverity.Low);
+                        throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Type mismatch.  Member '{0}' is of type '{1}' but value is of type '{2}'", property.Name, info.PropertyType, value.GetType()), Mirovex.Core.Interface.Data.ErrorSeverity.Low);
                     }
                     info.SetValue(obj, value);
                 }
@@ -310,7 +310,7 @@ namespace Mirovex.Core.Interface.Data
                     if (tag == null)
                     {
                         // A missing tag throws rather than leaving the cell empty.
-                        throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, "Tag name '" + col.Key + " not found", Mirovex.Core.Interface.ErrorSeverity.Low);
+                        throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, "Tag name '" + col.Key + " not found", Mirovex.Core.Interface.Data.ErrorSeverity.Low);
                     }
                     row.Set<string>(col.Value, tag.Value);
                 }
@@ -373,7 +373,7 @@ namespace Mirovex.Core.Interface.Data
                         // Same exact-type rule as in CreateObject, so a derived type is rejected.
                         if (value != null && value.GetType() != info.PropertyType)
                         {
-                            throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Type mismatch.  Member '{0}' is of type '{1}' but value is of type '{2}'", col.Key, info.PropertyType, value.GetType()), Mirovex.Core.Interface.ErrorSeverity.Low);
+                            throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Type mismatch.  Member '{0}' is of type '{1}' but value is of type '{2}'", col.Key, info.PropertyType, value.GetType()), Mirovex.Core.Interface.Data.ErrorSeverity.Low);
                         }
                         info.SetValue(target, value);
                     }

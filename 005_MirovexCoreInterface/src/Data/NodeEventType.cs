@@ -151,6 +151,68 @@ namespace Mirovex.Core.Interface.Data
         AnalogSensorOk = 139,
         [EnumMember]
         AnalogSensorError = 140,
+        [EnumMember]
+        FluidicsControllerPumpStarting,
+        [EnumMember]
+        PumpDecontam,
+        [EnumMember]
+        NONE = None,
+        [EnumMember]
+        NoEvent = None,
+        [EnumMember]
+        Idle = AllAxesAreHomed,
+        [EnumMember]
+        Demand = SystemNeedsHoming,
+        [EnumMember]
+        EmergencyStop = EStopActuated,
+        [EnumMember]
+        EmergencyStopDeasserted = EstopReset,
+        [EnumMember]
+        FluidicsControllerTemperatureNormal = FluidTempNormal,
+        [EnumMember]
+        FluidicsControllerTemperatureWarning = FluidTempWarning,
+        [EnumMember]
+        FluidicsControllerTemperatureError = FluidTempError,
+        [EnumMember]
+        FluidicsControllerVacuumOk = VacuumPressureNormal,
+        [EnumMember]
+        FluidicsControllerVacuumProblem = VacuumPressureHigh,
+        [EnumMember]
+        FluidicsControllerPumpStopped = PumpStopped,
+        [EnumMember]
+        FluidicsControllerPumpRunning = PumpRunning,
+        [EnumMember]
+        FluidicsControllerPumpRunningDry = PumpDry,
+        [EnumMember]
+        FluidicsControllerPumpFlushing = PumpFlushing,
+        [EnumMember]
+        FluidicsControllerPumpPoweredOff = PumpPoweredOff,
+        [EnumMember]
+        FluidicsControllerLeakDetectorProblem = LeakDetected,
+        [EnumMember]
+        FluidicsControllerLeakDetectorOK = NoLeakDetected,
+        [EnumMember]
+        FluidicsControllerFluidLevelProblem = FloatDisconnected,
+        [EnumMember]
+        FluidicsControllerFluidLevelEmpty = ReservoirEmpty,
+        [EnumMember]
+        FluidicsControllerFluidLevelLow = ReservoirLow,
+        [EnumMember]
+        FluidicsControllerFluidLevelNormal = ReservoirNormal,
+        [EnumMember]
+        FluidicsControllerFluidLevelHigh = ReservoirHigh,
+        [EnumMember]
+        FluidicsControllerFluidLevelFull = ReservoirFull,
+        [EnumMember]
+        FluidicsControllerCompressedAirProblem = CompressedAirPessureLow,
+        [EnumMember]
+        FluidicsControllerCompressedAirOk = CompressedAirPessureNormal,
+        [EnumMember]
+        PumpNormal = PumpRunning,
+        [EnumMember]
+        PumpFlush = PumpFlushing,
+        [EnumMember]
+        PumpOff = PumpStopped,
 
     }
 }

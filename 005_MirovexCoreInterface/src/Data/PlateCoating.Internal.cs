@@ -58,7 +58,11 @@ namespace Mirovex.Core.Interface.Data
             Blink = 2,
             [EnumMember]
             [Browsable(true)]
-            Ramp = 3
+            Ramp = 3,
+            [EnumMember]
+            Fade = Blink,
+            [EnumMember]
+            Hue = Ramp
         }        
 
         

@@ -55,6 +55,58 @@ namespace Mirovex.Core.Interface.Data
         /// don't overlap.
         /// </summary>
         [EnumMember]
-        CONFIG_SYSTEM = 27000
+        CONFIG_SYSTEM = 27000,
+        [EnumMember]
+        InstrumentController = 28000,
+        [EnumMember]
+        CDC = 29000,
+        [EnumMember]
+        Nested_Exception = 30000,
+        [EnumMember]
+        Device = 31000,
+        [EnumMember]
+        Emo_SubsystemCodes = 32000,
+        [EnumMember]
+        User_SiteDefinition_UserDefined = 33000,
+        [EnumMember]
+        AFE = DAQ_SYSTEM,
+        [EnumMember]
+        CORE_PULSER = DAQ_SYSTEM,
+        [EnumMember]
+        Axis_SubsystemCodes = MOTION_SYSTEM,
+        [EnumMember]
+        Motion = MOTION_SYSTEM,
+        [EnumMember]
+        Motion_SubsystemCodes = MOTION_SYSTEM,
+        [EnumMember]
+        motion = MOTION_SYSTEM,
+        [EnumMember]
+        INSTRUMENT_CONTROLLER_MOTION = MOTION_SYSTEM,
+        [EnumMember]
+        CONFIGFILE = CONFIG_SYSTEM,
+        [EnumMember]
+        INSTRUMENT_CONTROLLER_CONFIGURATION = CONFIG_SYSTEM,
+        [EnumMember]
+        Fluidics = FLUIDICS_SYSTEM,
+        [EnumMember]
+        FluidicsController = FLUIDICS_SYSTEM,
+        [EnumMember]
+        IO_SubsystemCodes = IO_SYSTEM,
+        [EnumMember]
+        IOPeripheral = IO_SYSTEM,
+        [EnumMember]
+        Pathing = PATH_SYSTEM,
+        [EnumMember]
+        pathing = PATH_SYSTEM,
+        [EnumMember]
+        RF_SubsystemCodes = RF_SYSTEM,
+        [EnumMember]
+        Core = GENERAL,
+        [EnumMember]
+        TOP = GENERAL,
+        [EnumMember]
+        Instrument = InstrumentController,
+        [EnumMember]
+        INSTRUMENT_CONTROLLER = InstrumentController,
     }
 }

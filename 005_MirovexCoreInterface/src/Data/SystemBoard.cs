@@ -1,5 +1,4 @@
 using Mirovex.Core.Interface.Attributes;
-using Mirovex.Core.Interface.Events;
 using Mirovex.Core.Interface.HardwareData;
 using System;
 using System.Collections.Generic;

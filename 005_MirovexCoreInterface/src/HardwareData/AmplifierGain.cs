@@ -23,5 +23,7 @@ namespace Mirovex.Core.Interface.HardwareData
         /// </summary>
         [EnumMember]
         Unknown,
+        [EnumMember]
+        NA = Unknown,
     }
 }

@@ -14,5 +14,13 @@ namespace Mirovex.Core.Interface.HardwareData
         Can2,
         [EnumMember]
         Can3,
+        [EnumMember]
+        Bus1 = Can1,
+        [EnumMember]
+        Main = Can1,
+        [EnumMember]
+        Primary = Can1,
+        [EnumMember]
+        Secondary = Can3,
     }
 }

@@ -24,6 +24,8 @@ namespace Mirovex.Core.Interface.HardwareData
         /// <summary>
         /// COMM has no summary, and its meaning is not described here.
         /// </summary>
-        COMM = 4
+        COMM = 4,
+        Normal = NONE,
+        SystemErrorMessage = STATUS
     }
 }

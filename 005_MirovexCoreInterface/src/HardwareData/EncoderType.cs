@@ -27,6 +27,10 @@ namespace Mirovex.Core.Interface.HardwareData
         /// Encoder made by Avago Technologies.
         /// </summary>
         [EnumMember]
-        AMT212A
+        AMT212A,
+        [EnumMember]
+        BISSEncoder,
+        [EnumMember]
+        KU256
     }
 }

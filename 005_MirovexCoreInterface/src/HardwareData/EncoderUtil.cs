@@ -1,4 +1,3 @@
-using Mirovex.Core.Interface.Logging.Portable;
 using System;
 using System.Collections.Generic;
 using System.Text;

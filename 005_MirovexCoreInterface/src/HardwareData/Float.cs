@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 using Mirovex.Core.Interface.Attributes;
-using Mirovex.Core.Interface.Logging.Portable;
 
 namespace Mirovex.Core.Interface.HardwareData
 {
@@ -32,6 +31,10 @@ namespace Mirovex.Core.Interface.HardwareData
 			Full = 5,
 			[EnumMember]
 			Disconnected = 6,
+			[EnumMember]
+			Invalid = 7,
+			[EnumMember]
+			Unknown = 0,
 		}
 
 		[DataMember]

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalOutputs;
-using Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalOutputs.Fluidics;
-using Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalSensors;
 using NLog;
-using ProLINX = Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalOutputs.ProLinx;
-using Stage = Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalOutputs.Stage;
 
 namespace Mirovex.Core.Interface.HardwareData
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalSensors;
 
 namespace Mirovex.Core.Interface.HardwareData
 {
@@ -22,7 +21,9 @@ namespace Mirovex.Core.Interface.HardwareData
         public enum DigitalInputNames
         {
             [EnumMember]
-            EMO
+            EMO,
+            [EnumMember]
+            ESTOP
         }
 
         [DataMember(Order = 3)]

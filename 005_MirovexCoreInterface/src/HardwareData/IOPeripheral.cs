@@ -13,7 +13,7 @@ namespace Mirovex.Core.Interface.HardwareData
     /// </summary>
     [Serializable]
     [DataContract]
-    [ParentNode(NodeType.IOPeripheral)]
+    [ParentNode((int)Data.CoreImageIndexEnum.IO)]
     public class IOPeripheral : IOPeripheralBase
     {
         #region Data Contract
@@ -28,7 +28,9 @@ namespace Mirovex.Core.Interface.HardwareData
             [EnumMember]
             CANBusNode,
             [EnumMember]
-            SerialPort
+            SerialPort,
+            [EnumMember]
+            SPI = CANBusNode
         }
     
         /// <summary>
@@ -103,7 +105,7 @@ namespace Mirovex.Core.Interface.HardwareData
         /// <summary>
         /// List of LEDs pattern for each LED pattern type (idle, running, error, warning...
         /// </summary>
-        [ParentNode ("StatusPatterns", NodeType.LEDPattern)]
+        [ParentNode ("StatusPatterns", (int)Data.CoreImageIndexEnum.StatusPatternParameters)]
         [DataMember]
         [XmlArray("Patterns")]
         [Description("List of LEDs pattern for each LED pattern type (idle, running, error, warning...")]

@@ -40,6 +40,8 @@ namespace Mirovex.Core.Interface.HardwareData
         [EnumMember]
         //_apSchedulerTristateDevice
         TRISTATE,
+        [EnumMember]
+        IO_LCD = LCD,
     }
 
     /// <summary>
@@ -63,6 +65,8 @@ namespace Mirovex.Core.Interface.HardwareData
         [EnumMember]
         THERMISTOR_IN,      // - (RTD??)
         [EnumMember]
-        TRISTATE            // _apSchedulerTristateDevice
+        TRISTATE,           // _apSchedulerTristateDevice
+        [EnumMember]
+        AdcIn = ANALOG_IN
     }
 }

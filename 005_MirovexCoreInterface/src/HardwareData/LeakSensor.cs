@@ -64,7 +64,16 @@ namespace Mirovex.Core.Interface.HardwareData
 
 			/// <summary>Leak sensor is wet</summary>
 			[EnumMember]
-			Wet = 1	
+			Wet = 1,
+
+			[EnumMember]
+			LeakDetected = Wet,
+
+			[EnumMember]
+			Detected = Wet,
+
+			[EnumMember]
+			NotDetected = Dry
 		}
 		#endregion 
 

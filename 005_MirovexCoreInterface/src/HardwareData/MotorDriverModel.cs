@@ -17,6 +17,8 @@ namespace Mirovex.Core.Interface.HardwareData
         /// STEP_PULSE Motor driver family
         /// </summary>
         [EnumMember]
-        STEP_PULSE
+        STEP_PULSE,
+        [EnumMember]
+        TMC2209
     }
 }

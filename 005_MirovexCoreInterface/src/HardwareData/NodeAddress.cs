@@ -172,7 +172,7 @@ namespace Mirovex.Core.Interface.HardwareData
 		/// <param name="canBus">The CAN bus the node is on</param>
 		/// <param name="nodeType">The type of node</param>
 		/// <param name="nodeId">The ID used by the node</param>
-		public NodeAddress(CanBusID canBus, NodeType nodeType, int nodeId)
+		public NodeAddress(CanBusID canBus, NodeType nodeType = NodeType.Master, int nodeId = 0)
 		{
 			CanBus = canBus;
 			NodeType = nodeType;

@@ -32,6 +32,40 @@ namespace Mirovex.Core.Interface.HardwareData
         TahoeIO = 'T',
 
         [EnumMember]
-        Unknown = ' '
+        Unknown = ' ',
+        [EnumMember]
+        Front = 'N',
+        [EnumMember]
+        Chiller = 'H',
+        [EnumMember]
+        Relay = 'R',
+        [EnumMember]
+        System = Master,
+        [EnumMember]
+        COMMON = Master,
+        [EnumMember]
+        Axis = Motor,
+        [EnumMember]
+        Motion = Motor,
+        [EnumMember]
+        TrinamicBoard = Motor,
+        [EnumMember]
+        IOController = IO,
+        [EnumMember]
+        PeripheralController = IO,
+        [EnumMember]
+        PERIPHERAL = IO,
+        [EnumMember]
+        SystemController = SystemCtrl,
+        [EnumMember]
+        SystemBoard = SystemCtrl,
+        [EnumMember]
+        Sensor = SystemCtrl,
+        [EnumMember]
+        FluidicsController = FluidicsCtrl,
+        [EnumMember]
+        Bootload = Bootloader,
+        [EnumMember]
+        UNDEFINED = Unknown,
     }
 }

@@ -36,6 +36,8 @@ namespace Mirovex.Core.Interface.HardwareData
         /// An overcurrent was detected on the motor connector
         /// </summary>
         [EnumMember]
-        Error
+        Error,
+        [EnumMember]
+        PartiallyOn
     }
 }

@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Mirovex.Core.Daq.CAN.MsgPackClasses.DataObject.Peripheral.DigitalOutputs;
 using Mirovex.Core.Interface.Attributes;
 
 namespace Mirovex.Core.Interface.HardwareData

@@ -14,7 +14,7 @@ namespace Mirovex.Core.Interface.HardwareData
     [Serializable]
     [DataContract]
     [TypeConverter(typeof(ExpandableObjectConverter))]
-    [ParentNode(NodeType.Pump)]
+    [ParentNode((int)Data.CoreImageIndexEnum.Pump)]
     public class Pump
     {           
 
@@ -35,7 +35,17 @@ namespace Mirovex.Core.Interface.HardwareData
             [EnumMember]
             Disconnected,
             [EnumMember]
-            RunningDry
+            RunningDry,
+            [EnumMember]
+            Starting,
+            [EnumMember]
+            Decontaminating,
+            [EnumMember]
+            Disabled,
+            [EnumMember]
+            On = Running,
+            [EnumMember]
+            Off = Stopped
         }
 
 
@@ -54,7 +64,17 @@ namespace Mirovex.Core.Interface.HardwareData
             [EnumMember]
             Flush,
             [EnumMember]
-            PowerOff
+            PowerOff,
+            [EnumMember]
+            decontam,
+            [EnumMember]
+            idle = RunIdle,
+            [EnumMember]
+            normal = RunNormal,
+            [EnumMember]
+            flush = Flush,
+            [EnumMember]
+            off = Stop
         }
 
         /// <summary>
@@ -74,7 +94,9 @@ namespace Mirovex.Core.Interface.HardwareData
             [EnumMember]
             Reverse,
             [EnumMember]
-            Forward
+            Forward,
+            [EnumMember]
+            Backward = Reverse
         }
 
         /// <summary>

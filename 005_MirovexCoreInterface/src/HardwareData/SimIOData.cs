@@ -97,7 +97,19 @@ namespace Mirovex.Core.Interface.HardwareData
             [EnumMember]
             FluidicsCtrl,
             [EnumMember]
-            RF
+            RF,
+            [EnumMember]
+            IO,
+            [EnumMember]
+            IONode,
+            [EnumMember]
+            SystemBoard = SystemCtrl,
+            [EnumMember]
+            Fluidics = FluidicsCtrl,
+            [EnumMember]
+            CoolingFluid = FluidicsCtrl,
+            [EnumMember]
+            RFGenerator = RF
 		};
 
 		/// <summary>

@@ -22,7 +22,17 @@ namespace Mirovex.Core.Interface.HardwareData
         /// End of SPI device list.
         /// </summary>
         [EnumMember]
-        MaxSpiDevices = 2
+        MaxSpiDevices = 2,
+        [EnumMember]
+        Left = ISO,
+        [EnumMember]
+        IOIsolation = ISO,
+        [EnumMember]
+        IO = ISO,
+        [EnumMember]
+        CDC = ISO,
+        [EnumMember]
+        Unknown = MaxSpiDevices
     }
 
     /// <summary>

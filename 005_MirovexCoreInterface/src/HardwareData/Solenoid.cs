@@ -12,7 +12,7 @@ namespace Mirovex.Core.Interface.HardwareData
     [Serializable]
     [DataContract]
     [TypeConverter(typeof(ExpandableObjectConverter))]
-    [ParentNode(NodeType.Solenoid)]
+    [ParentNode((int)Data.CoreImageIndexEnum.Solenoid)]
     public class Solenoid
     {               
         [DataContract]

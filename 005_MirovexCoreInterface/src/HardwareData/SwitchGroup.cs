@@ -14,7 +14,7 @@ namespace Mirovex.Core.Interface.HardwareData
     [Serializable]
     [DataContract]
     [TypeConverter(typeof(ExpandableObjectConverter))]
-    [ParentNode("DIO Groups", NodeType.SwitchGroup)]
+    [ParentNode("DIO Groups", (int)Data.CoreImageIndexEnum.SwitchGroup)]
     public class SwitchGroup : Sensor
     {
         [DataContract]
@@ -27,14 +27,16 @@ namespace Mirovex.Core.Interface.HardwareData
             [EnumMember]
             Closed,
             [EnumMember]
-            Fault
+            Fault,
+            [EnumMember]
+            Min = Unknown
         }
 
 
         /// <summary>
         ///     List of switches in this switch group
         /// </summary>
-        [ParentNode("Digital Inputs", NodeType.IOPeripheral)]
+        [ParentNode("Digital Inputs", (int)Data.CoreImageIndexEnum.IO)]
         [DataMember]
         [XmlElement("DigitalSensors")]
         [Description("")]

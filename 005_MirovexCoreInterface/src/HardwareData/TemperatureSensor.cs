@@ -1,5 +1,4 @@
 using Mirovex.Core.Interface.Attributes;
-using Mirovex.Core.Interface.Logging.Portable;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -31,6 +31,8 @@ namespace Mirovex.Core.Daq.Feature
 		[EnumMember]
 		SR2,
 		[EnumMember]
-		SR3
+		SR3,
+		[EnumMember]
+		Raw
 	};
 }

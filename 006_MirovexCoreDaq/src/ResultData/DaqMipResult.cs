@@ -101,7 +101,8 @@ namespace Mirovex.Core.Daq.ResultData
 			[EnumMember] WidthReport = 0x04,
 			[EnumMember] Frequency = 0x05,
 			[EnumMember] MoundHeightBaseline = 0x06,
-			[EnumMember] MoundHeightMeasurment = 0x07
+			[EnumMember] MoundHeightMeasurment = 0x07,
+			[EnumMember] EjectionCountAdvance = ThresholdMeasurement
 		}
 
 		[DataContract]
@@ -118,7 +119,8 @@ namespace Mirovex.Core.Daq.ResultData
 			[EnumMember] FindingThreshold = 0x08,
 			[EnumMember] FoundThreshold = 0x09,
 			[EnumMember] FindThresholdFailed = 0x0A,
-			[EnumMember] Measure = 0x0B
+			[EnumMember] Measure = 0x0B,
+			[EnumMember] Completed = EjectingComplete
 
 		}
 

@@ -30,6 +30,8 @@ namespace Mirovex.Core.Daq.ResultData
 		ANALYZER_MASK_SMOOTH_ENVELOPE = 0x20,
 		[EnumMember]
 		ANALYZER_MASK_FREQUENCY = 0x40,
+		[EnumMember]
+		Power = ANALYZER_MASK_POWER,
 	};
 
 	/// <summary>
@@ -57,6 +59,24 @@ namespace Mirovex.Core.Daq.ResultData
 		/// Count sentinel, not a result kind; it must stay one past the last real type.
 		/// </summary>
 		[EnumMember]
-		MaxCaptureTypes = 7
+		MaxCaptureTypes = 7,
+		[EnumMember]
+		RawData = CaptureResultTypeRaw,
+		[EnumMember]
+		Envelope = CaptureResultTypeEnvelope,
+		[EnumMember]
+		CAP_ENVELOPE_RESULT = CaptureResultTypeEnvelope,
+		[EnumMember]
+		MinMaxData = CaptureResultTypePeaks,
+		[EnumMember]
+		MipResults = CaptureResultTypeMIP,
+		[EnumMember]
+		PowerMeasurement = CaptureResultTypePower,
+		[EnumMember]
+		SmoothEnvelope = CaptureResultTypeSmoothEnvelope,
+		[EnumMember]
+		FrequencyMeasurement = CaptureResultTypeFrequency,
+		[EnumMember]
+		CAP_DMA_RESULT = CaptureResultTypeFrequency
 	};
 }

@@ -1,3 +1,4 @@
+using Mirovex.Core.Daq.Spi;
 using Mirovex.Core.Interface;
 using Mirovex.Core.Interface.Data;
 using Mirovex.Core.Interface.HardwareData;

@@ -434,6 +434,45 @@ namespace Mirovex.Core.Hardware
       return err.ToString();
     }
 
+    /// <summary>
+    /// Downloads the commands in the order DaqProgram.CountCommands counts them, nCmds being the
+    /// next index: each command, then a Loop's body and a DaqEndLoop closing it. A Loop that never
+    /// runs (count 0, not forever) goes without body or end. Stops at the first failure.
+    /// </summary>
+    DaqSts DownloadCommandNodes(List<DaqBase> commands, ref uint nCmds)
+    {
+      DaqSts sts = DaqSts.SUCCESS;
+
+      foreach (DaqBase command in commands)
+      {
+        if (command == null)
+          continue;
+
+        if (command is Ping)
+          sts = AddDaqPingCommand((Ping.sDaqPing)command.ToStructure(), nCmds++);
+        else if (command is Eject)
+          sts = AddDaqEjectCommand((Eject.sDaqEject)command.ToStructure(), nCmds++);
+        else if (command is Loop)
+          sts = AddDaqLoopCommand((Loop.sDaqBeginLoop)command.ToStructure(), nCmds++);
+        else if (command is DaqEndLoop)
+          sts = AddDaqEndLoopCommand((DaqEndLoop.sDaqEndLoop)command.ToStructure(), nCmds++);
+        else if (command is NOP)
+          sts = AddDaqNOPCommand((NOP.sDaqNOP)command.ToStructure(), nCmds++);
+
+        if (sts == DaqSts.SUCCESS && command.Commands != null && !(command is Loop loop && loop.count == 0 && !loop.forever))
+        {
+          sts = DownloadCommandNodes(command.Commands, ref nCmds);
+          if (sts == DaqSts.SUCCESS && command is Loop)
+            sts = AddDaqEndLoopCommand((DaqEndLoop.sDaqEndLoop)new DaqEndLoop().ToStructure(), nCmds++);
+        }
+
+        if (sts != DaqSts.SUCCESS)
+          break;
+      }
+
+      return sts;
+    }
+
     public void DownloadAndCompileDaqProgram(DaqProgram daqProgram, bool releaseDaqPrograms = true)
     {
       DaqSts sts = DaqSts.SUCCESS;
