@@ -43,6 +43,7 @@ namespace Mirovex.Core.Server
             logger.Start();
             InstrumentController.ConsoleLog = new ConsoleLogger(Path.Combine(logFolder, "console"), 1000000, 10);
             Config = new ConfigController(logger, configFolder, simulation);
+            Config.InitializeConfigurations(false);
             Instrument = new InstrumentController(logger, Config, new SPI(logger, new SpiTransport()));
             System = new SystemController(Instrument, Stop);
             Instrument.InitializeInstrumentController(false);
