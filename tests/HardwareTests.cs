@@ -180,6 +180,14 @@ namespace Mirovex.Tests
             Assert.Equal(new[] { 0, 1 }, dva.Select(r => r.dropIndex));
             Assert.Equal(new[] { new[] { 1f, 5f }, new[] { 11f, 5f } }, dva[0].envelopes);
             Assert.Equal(new[] { new[] { 21f, 5f }, new[] { 31f, 5f } }, dva[1].envelopes);
+
+            // one ping a drop: that ping is also the drop's last
+            var single = Compile(d => { d.Capture.DVA.enabled = true; d.Capture.DVA.dropSampleRate = 1; d.Capture.DVA.compressedEnvolopeLength = 2; d.Capture.DVA.compressionFactor = 2; }, 2,
+                new Ping { waveform = W, dva = true });
+            afe = new AFE(false);
+            afe.SetSimulatedCaptureData(true, false, results.Take(4).ToList());
+            afe.StartDaqProgramWaitForCompletion(single);
+            Assert.Equal(new[] { 0, 1 }, afe.GetResultBuffer(0).DvaResults.Select(r => r.dropIndex));
         }
     }
 }

@@ -190,9 +190,9 @@ namespace Mirovex.Core.Hardware
                 if (DvaResult == null)
                 {
                     DvaResult = new DaqDvaResult();
-                    // The cycle index is read before the last ping increments it, so it names the
-                    // drop that the envelopes belong to.
-                    DvaResult.dropIndex = this.CycleIndex;
+                    // IncludePing has already counted the cycle when this is its last ping (a cycle
+                    // of one ping), so the drop the envelopes belong to is the one before.
+                    DvaResult.dropIndex = isLastPing ? this.CycleIndex - 1 : this.CycleIndex;
                 }
                 ResultDataFrame frame = new ResultDataFrame();
                 frame.AddData(null, CaptureResultType.CAP_ENVELOPE_RESULT, daqRTOSResultData.DataLength, daqRTOSResultData.Data, daqRTOSResultData.Header);
