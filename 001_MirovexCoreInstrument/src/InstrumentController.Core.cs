@@ -70,8 +70,9 @@ namespace Mirovex.Core.Instrument
         public event EventHandler<IOStatusEventArgs> OnIOStatusEvent = delegate { };
 
         /// <summary>
-        /// The configuration must be loaded before: the AFE and pulser are made for its Simulation
-        /// setting. spi is the link to the boards, used from here on.
+        /// The configuration must be loaded before. The AFE and pulser always go through the DAQ
+        /// driver, whose simulated capture path (SetSimulatedCaptureData) stands for the board in
+        /// simulation. spi is the link to the boards, used from here on.
         /// </summary>
         public InstrumentController(ILogger logger, ConfigController configController, SPI spi)
         {
@@ -79,8 +80,8 @@ namespace Mirovex.Core.Instrument
             ConfigController = configController;
             EventSystem = new InstrumentEventSystem();
             _spi = spi;
-            _afe = new AFE(configController.Simulation);
-            _pulser = new Pulser(configController.Simulation, logger);
+            _afe = new AFE(false);
+            _pulser = new Pulser(false, logger);
         }
 
         /// <summary>
