@@ -23,8 +23,8 @@ namespace Mirovex.Core.Instrument
         private const int TRANSDUCER_EEPROM_ID = 0;
         private const int PULSER_EEPROM_ID = 1;
 
-        private readonly AFE _afe = new AFE();
-        private readonly Pulser _pulser = new Pulser();
+        private readonly AFE _afe;
+        private readonly Pulser _pulser;
 
         /// <summary>
         /// Compiled DAQ programs by name; releasing the programs on the board drops them all.
@@ -346,9 +346,7 @@ namespace Mirovex.Core.Instrument
         /// </summary>
         private Fdml GetFdml(string fdmlNameOrXml)
         {
-            if (string.IsNullOrWhiteSpace(fdmlNameOrXml))
-                return null;
-            Fdml fdml = fdmlNameOrXml.TrimStart().StartsWith("<")
+            Fdml fdml = string.IsNullOrWhiteSpace(fdmlNameOrXml) ? null : fdmlNameOrXml.TrimStart().StartsWith("<")
                 ? CoreHelper.FromXMLString<Fdml>(fdmlNameOrXml)
                 : ConfigController.GetFdmlParameters().GetFdml(fdmlNameOrXml);
             if (fdml == null)
@@ -395,9 +393,8 @@ namespace Mirovex.Core.Instrument
         /// <summary>
         /// Defined features are looked for in order, each among the peaks after the previous one
         /// found. A peak qualifies on MinimumVPP, MaximumAmplitude (below 0: any), MinimumTimeNanoSeconds
-        /// and, except for BB, its spacing from the previous feature. TB with UsePlateThicknessForTBTiming
-        /// and calibration set takes the peak nearest the round trip through the plate. The first
-        /// qualifying peak is taken, or the highest with UseMaxAmplitude.
+        /// and its spacing from the previous feature, which BB and a TB timed by the plate skip.
+        /// The first qualifying peak is taken, or the highest with UseMaxAmplitude.
         /// </summary>
         private List<Feature> DetectFeatures(Fdml fdml, int[] peaks, short[] values, bool[] saturated)
         {
@@ -405,35 +402,22 @@ namespace Mirovex.Core.Instrument
             int lastIndex = -1;
             foreach (FdmlFeature fdmlFeature in fdml.DefinedFeatures)
             {
-                int reference = lastIndex >= 0 ? peaks[lastIndex] : 0;
-                bool byPlate = fdmlFeature.Feature == FeatureEnum.TB && fdmlFeature.UsePlateThicknessForTBTiming && _speedOfSoundThroughPlate > 0;
-                // Peaks are in tenths of a 5 ns sample, 2 per ns; the round trip is 2 * d / v.
-                double plateSpacing = 2.0 * 2.0 * _plateThicknessInMillimeters * 1e6 / Math.Max(_speedOfSoundThroughPlate, 1);
+                bool spaced = lastIndex >= 0 && fdmlFeature.Feature != FeatureEnum.BB
+                    && !(fdmlFeature.Feature == FeatureEnum.TB && fdmlFeature.UsePlateThicknessForTBTiming);
                 int best = -1;
                 for (int i = lastIndex + 1; i < peaks.Length && i < values.Length; i++)
                 {
                     if (values[i] < fdmlFeature.MinimumVPP
                         || (fdmlFeature.MaximumAmplitude >= 0 && values[i] > fdmlFeature.MaximumAmplitude)
-                        || DaqBase.ConvertDecaPeakToNanoseconds(peaks[i]) < fdmlFeature.MinimumTimeNanoSeconds)
+                        || DaqBase.ConvertDecaPeakToNanoseconds(peaks[i]) < fdmlFeature.MinimumTimeNanoSeconds
+                        || (spaced && peaks[i] - peaks[lastIndex] < fdmlFeature.GetMinSpacingSamplesFromLastFeature()))
                         continue;
-                    if (lastIndex >= 0 && fdmlFeature.Feature != FeatureEnum.BB && !byPlate)
-                    {
-                        int spacing = peaks[i] - reference;
-                        if (spacing < fdmlFeature.GetMinSpacingSamplesFromLastFeature())
-                            continue;
-                        if (spacing > fdmlFeature.GetMaxSpacingSamplesFromLastFeature())
-                            break;
-                    }
-                    if (best < 0)
-                    {
+                    if (spaced && peaks[i] - peaks[lastIndex] > fdmlFeature.GetMaxSpacingSamplesFromLastFeature())
+                        break;
+                    if (best < 0 || values[i] > values[best])
                         best = i;
-                        if (!fdmlFeature.UseMaxAmplitude && !byPlate)
-                            break;
-                    }
-                    else if (byPlate ? Math.Abs(peaks[i] - reference - plateSpacing) < Math.Abs(peaks[best] - reference - plateSpacing) : values[i] > values[best])
-                    {
-                        best = i;
-                    }
+                    if (!fdmlFeature.UseMaxAmplitude)
+                        break;
                 }
                 if (best >= 0)
                 {
