@@ -16,6 +16,8 @@
 #define GOOD 0
 #define NULL_POINTER 1
 #define INVALID_SEGMENT_TYPE 2
+#define LOOPS_TOO_DEEPLY_NESTED 35
+#define UNMATCHED_LOOPS 36
 #define NUM_RESULT_TYPES 7
 #define LUT_ENTRIES 512
 #define MAX_ERRORS 64
@@ -134,7 +136,7 @@ int AddDaqEjectCommand(CommandHeader cmd, uint32_t index) { stagedCommands++; re
 int AddDaqNOPCommand(CommandHeader cmd, uint32_t index) { stagedCommands++; return GOOD; }
 int AddDaqLoopCommand(BeginLoop cmd, uint32_t index)
 {
-    if (loopDepth == 32) return fail(5, "loop limit exceeded");
+    if (loopDepth == 32) return fail(LOOPS_TOO_DEEPLY_NESTED, "loops too deeply nested");
     loopCounts[loopDepth] = cmd.forever ? 1 : cmd.count;
     loopPings[loopDepth++] = stagedPings;
     stagedCommands++;
@@ -142,7 +144,7 @@ int AddDaqLoopCommand(BeginLoop cmd, uint32_t index)
 }
 int AddDaqEndLoopCommand(CommandHeader cmd, uint32_t index)
 {
-    if (loopDepth == 0) return fail(5, "end loop without loop");
+    if (loopDepth == 0) return fail(UNMATCHED_LOOPS, "end loop without loop");
     loopDepth--;
     /* pings of the loop body run count times */
     stagedPings = loopPings[loopDepth] + (stagedPings - loopPings[loopDepth]) * loopCounts[loopDepth];
@@ -152,7 +154,7 @@ int AddDaqEndLoopCommand(CommandHeader cmd, uint32_t index)
 void DebugTraceStagedDaqProgram(void) { printf("libMirovexDAQ: %u commands staged, %u frames\n", stagedCommands, stagedPings); }
 int DoToneBinary(uint32_t *programHandle, uint32_t *numberOfFrames)
 {
-    if (loopDepth != 0) return fail(5, "loop not closed");
+    if (loopDepth != 0) return fail(UNMATCHED_LOOPS, "loop not closed");
     *programHandle = ++lastHandle;
     *numberOfFrames = programFrames[lastHandle % 256] = stagedPings;
     return GOOD;
