@@ -279,9 +279,8 @@ namespace Mirovex.Core.Instrument
                 // setup starts from zero.
                 this.numSimulatedMotionTriggersTriggered = 0;
             }
-            // The command is built even when the axis is stubbed, so the simulated counters and
-            // the send both apply; the position is sent in hexadecimal, e.g. 4000 steps goes out
-            // as "EAFA0".
+            // The command is built even when the axis is stubbed (the send then skips it); the
+            // position is sent in hexadecimal, e.g. 4000 steps goes out as "EAFA0".
             string formatString = $"can {axis.CanBusIndex} {axis.ID} EA{positionInSteps:X}";
             return SendMotionCommandWaitForResponse(axis, formatString);
         }

@@ -256,9 +256,15 @@ namespace Mirovex.Core.Instrument
             return GetCommandStatusResponse(response);
         }
 
+        /// <summary>
+        /// A stubbed axis (or simulation) has no board: nothing is sent and the command counts as done.
+        /// </summary>
         private bool SendMotionCommandWaitForResponse(Axis axis, string command)
         {
-            SendReceiveSPICommand(axis.Address.SpiDeviceId, command, _motorNodeErrorCodes);
+            if (!AxisIsStubbed(axis))
+            {
+                SendReceiveSPICommand(axis.Address.SpiDeviceId, command, _motorNodeErrorCodes);
+            }
             return true;
         }
 
@@ -268,7 +274,7 @@ namespace Mirovex.Core.Instrument
         private bool SendMotionCommandWaitForResponseVariableTimeout(Axis axis, string command, int timeoutSeconds)
         {
             string response;
-            return _spi.SendReceiveSPICommand(axis.Address.SpiDeviceId, command, out response, timeoutSeconds * 1000)
+            return AxisIsStubbed(axis) || _spi.SendReceiveSPICommand(axis.Address.SpiDeviceId, command, out response, timeoutSeconds * 1000)
                 && GetCommandStatusResponse(response) == CommandResponse.Ok;
         }
 
@@ -534,7 +540,7 @@ namespace Mirovex.Core.Instrument
 
         /// <summary>
         /// True when message has the shape of format ("M {0} {1} cc": same fields, the fixed ones
-        /// equal) and its field at index is an integer.
+        /// before index equal, so "M 0 1 pc" reads too) and its field at index is an integer.
         /// </summary>
         private static bool ParseIntegerEventMessage(string message, string format, int index, out int value)
         {
@@ -545,7 +551,7 @@ namespace Mirovex.Core.Instrument
             {
                 return false;
             }
-            for (int i = 0; i < formatFields.Length; i++)
+            for (int i = 0; i < index; i++)
             {
                 if (!formatFields[i].StartsWith("{") && formatFields[i] != fields[i])
                 {
