@@ -730,6 +730,10 @@ namespace Mirovex.Core.Instrument
 
                         // update profiles loaded for this axis
                         profilesLoaded[x.AxisName] = x;
+
+                        // A stubbed axis has no board to send its event, so it is delivered here.
+                        if (AxisIsStubbed(axis))
+                            _spi.DeliverEvent(axis.Address.SpiDeviceId, String.Format(x.Continuous ? "M {0} {1} pc" : "M {0} {1} cc", axis.CanBusIndex, axis.ID), null);
                     }
                     #endregion
 
