@@ -29,12 +29,12 @@ namespace Mirovex.Core.Interface.Data
         /// <summary>
         /// -1 until a non-continuous first segment sets the start position.
         /// </summary>
-        public double RelativeTo { get; private set; }
+        public double RelativeTo { get; set; }
 
         /// <summary>
         /// 0 when the first continuous segment lies below RelativeTo, otherwise 1.
         /// </summary>
-        public int Direction { get; private set; }
+        public int Direction { get; set; }
 
         public List<MotionProfileSegment> MotionSegments { get; private set; }
 
