@@ -134,6 +134,10 @@ namespace Mirovex.Core.Server
             {
                 return value;
             }
+            if (type == typeof(List<string>) && value is string)
+            {
+                return ((string)value).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            }
             if (type.IsEnum)
             {
                 return Enum.Parse(type, value.ToString(), true);
