@@ -70,8 +70,8 @@ namespace Mirovex.Core.Instrument
         public event EventHandler<IOStatusEventArgs> OnIOStatusEvent = delegate { };
 
         /// <summary>
-        /// The configuration must be loaded before: the AFE and pulser are made for its Simulation
-        /// setting. spi is the link to the boards, used from here on.
+        /// The configuration must be loaded before. The AFE and pulser always go through the DAQ
+        /// driver, which runs simulated captures itself. spi is the link to the boards, used from here on.
         /// </summary>
         public InstrumentController(ILogger logger, ConfigController configController, SPI spi)
         {
@@ -79,8 +79,8 @@ namespace Mirovex.Core.Instrument
             ConfigController = configController;
             EventSystem = new InstrumentEventSystem();
             _spi = spi;
-            _afe = new AFE(configController.Simulation);
-            _pulser = new Pulser(configController.Simulation, logger);
+            _afe = new AFE(false);
+            _pulser = new Pulser(false, logger);
         }
 
         /// <summary>
@@ -686,12 +686,11 @@ namespace Mirovex.Core.Instrument
         }
 
         /// <summary>
-        /// The RF generator (amplifier and pulser on the IO processor) has no Stubbed flag of its
-        /// own, so only global simulation stubs it.
+        /// Global simulation, else the RF module's RFControlIsStubbed flag.
         /// </summary>
         private bool RFControllStubbed()
         {
-            return ConfigController.Simulation;
+            return ConfigController.Simulation || (ConfigController.GetRFModuleParameters()?.RFModule?.RFControlIsStubbed ?? false);
         }
 
         /// <summary>

@@ -563,8 +563,7 @@ namespace Mirovex.Core.Instrument
             string response = string.Empty;
             try
             {
-                _spi.SendReceiveLogSPICommand(command, out response);
-                if (!AnalyzeResponse(response))
+                if (!_spi.SendReceiveLogSPICommand(command, out response) || !AnalyzeResponse(response))
                     throw new CoreException(ErrorCode.Board_CommandFailed, SubsystemCode.RF_SubsystemCodes, "RF command failed: " + command + ", " + response, ErrorSeverity.Serious);
             }
             catch (Exception e)
@@ -598,7 +597,12 @@ namespace Mirovex.Core.Instrument
         public bool ClearAmpFault()
         {
             if (RFControllStubbed())
-                GetSimRFProperty("AmplifierState", AmplifierState.SleepMode).Value = AmplifierState.SleepMode;
+            {
+                // A faulted amplifier is left asleep; an active or sleeping one stays as it is.
+                SimIOData amplifier = GetSimRFProperty("AmplifierState", AmplifierState.SleepMode);
+                if ((AmplifierState)amplifier.Value > AmplifierState.SleepMode)
+                    amplifier.Value = AmplifierState.SleepMode;
+            }
             else
                 SendReceiveRFCommand("ClearAmpFault", SpiCommand.ClearAmpFault);
             return true;
@@ -625,7 +629,7 @@ namespace Mirovex.Core.Instrument
 
         public double GetPulserTempC()
         {
-            return ReadRFTemperature("GetPulserTempC", SpiCommand.GetPulserTemp, "PulserTempC");
+            return ReadRFTemperature("GetPulserTempC", SpiCommand.GetPulserTemp, "PulserTemp");
         }
 
         public double GetMainTempC()
@@ -636,7 +640,7 @@ namespace Mirovex.Core.Instrument
         private double ReadRFTemperature(string methodName, string command, string simPropertyName)
         {
             if (RFControllStubbed())
-                return Convert.ToDouble(GetSimRFProperty(simPropertyName, 25.0).Value);
+                return Convert.ToDouble(GetSimRFProperty(simPropertyName, 40.0).Value);
 
             double tempC;
             string response = SendReceiveRFCommand(methodName, command);
@@ -683,7 +687,7 @@ namespace Mirovex.Core.Instrument
             int value = 0;
             try
             {
-                string result = SendReceiveSPICommand(address.SpiDeviceId, FormatIONodeSPICommand(address, commandFormat, args), _ioNodeErrors);
+                string result = SendReceiveSPICommand(address.SpiDeviceId, FormatCommand(address, commandFormat, args), _ioNodeErrors);
                 CommandResponse status = simValue == null ? parseIntegerCommandResponse(result, out value, 1) : parseCommandResponse(result, out string reply, 0);
                 if (status != CommandResponse.OK)
                     throw new Exception(string.Format("{0} failed: {1}", methodName, result));

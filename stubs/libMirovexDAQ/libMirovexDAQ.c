@@ -272,7 +272,8 @@ int StopDaqProgram(uint32_t programHandle, uint32_t *pProgramStatus)
 
 /* Board control, modes and triggers */
 int InitDaq(void) { return ReleaseDaqPrograms(); }
-int InitializeAFE(void) { return GOOD; }
+/* AFE.InitializeAnalogFrontEnd reads a nonzero return as initialized. */
+int InitializeAFE(void) { return 1; }
 int EnablePMOD_D6(int state) { pmodD6 = state; return GOOD; }
 int ResetPulser(int clearMemory) { programStatus = 0; if (clearMemory) ReleaseDaqPrograms(); return GOOD; }
 int ClearInstrument(void) { programStatus = 0; return ReleaseDaqPrograms(); }
