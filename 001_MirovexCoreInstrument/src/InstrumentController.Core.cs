@@ -693,12 +693,11 @@ namespace Mirovex.Core.Instrument
         }
 
         /// <summary>
-        /// The RF generator (amplifier and pulser on the IO processor) has no Stubbed flag of its
-        /// own, so only global simulation stubs it.
+        /// Global simulation, else the RF module's RFControlIsStubbed flag.
         /// </summary>
         private bool RFControllStubbed()
         {
-            return ConfigController.Simulation;
+            return ConfigController.Simulation || (ConfigController.GetRFModuleParameters()?.RFModule?.RFControlIsStubbed ?? false);
         }
 
         /// <summary>
