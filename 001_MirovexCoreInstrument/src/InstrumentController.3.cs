@@ -171,7 +171,7 @@ namespace Mirovex.Core.Instrument
       if (IsIoNodeStubbedThrow(iopName, "GetThermistorTemp", out iop))
       {
         Thread.Sleep(DEFAULT_IO_POLL_INTERVAL_MS); // add a little delay if simulating
-        temp = (double)GetIOSimIO(iop).Value;
+        temp = Convert.ToDouble(GetIOSimIO(iop).Value);
       }
       else
       {
@@ -210,7 +210,7 @@ namespace Mirovex.Core.Instrument
       if (IsIoNodeStubbedThrow(iopName, "GetRawAdcValue", out iop))
       {
         Thread.Sleep(DEFAULT_IO_POLL_INTERVAL_MS); // add a little delay if simulating
-        rawValue = (int)GetIOSimIO(iop).Value;
+        rawValue = Convert.ToInt32(GetIOSimIO(iop).Value);
       }
       else
       {

@@ -917,7 +917,7 @@ namespace Mirovex.Core.Instrument
             if (IsTahoeIOStubbed(out TahoeIO tahoeIo) && tahoeIo != null)
             {
                 tahoeIo.SwitchGroups?.ForEach(sw => lSimIOData.Add(GetSimulatedSwitchGroup(sw)));
-                tahoeIo.DigitalInputs?.ForEach(input => lSimIOData.Add(GetSimulatedDIOState(input)));
+                tahoeIo.GetAllDigitalSensors().ForEach(input => lSimIOData.Add(GetSimulatedDIOState(input)));
                 foreach (AnalogInput input in tahoeIo.GetAllAnalogSensors())
                 {
                     switch (input)

@@ -568,7 +568,7 @@ namespace Mirovex.Core.Instrument
                 }
                 else
                 {
-                    SendStatusLightCommand(statuslight, "PLC{0}", patternID);
+                    SendStatusLightCommand(statuslight, "PLC{2}", patternID);
                 }
             }
             catch (CoreException da) { throw da; }
