@@ -49,8 +49,11 @@ namespace Mirovex.Core.Instrument
 
         public bool SetWaveformXml(string programName, string daqXML, bool resetDAQPrograms = true)
         {
-            _pulser.DownloadAndCompileDaqProgramXml(daqXML, resetDAQPrograms);
-            return AddWaveform(programName, new Waveforms(daqXML, _pulser.CurrentDAQProgram), resetDAQPrograms);
+            return TimePerformance(PerformanceTimerType.SetWaveformXml, () =>
+            {
+                TimePerformance(PerformanceTimerType.DownloadAndCompileDAQ, () => _pulser.DownloadAndCompileDaqProgramXml(daqXML, resetDAQPrograms));
+                return AddWaveform(programName, new Waveforms(daqXML, _pulser.CurrentDAQProgram), resetDAQPrograms);
+            });
         }
 
         /// <summary>

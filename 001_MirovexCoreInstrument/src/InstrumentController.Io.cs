@@ -738,6 +738,26 @@ namespace Mirovex.Core.Instrument
         }
 
         /// <summary>
+        /// Times the operation under its PerformanceTimerType while the timers are on.
+        /// </summary>
+        private T TimePerformance<T>(PerformanceTimerType type, Func<T> operation)
+        {
+            if (!_performanceTimersEnabled)
+                return operation();
+            lock (_performanceTimers)
+                PerformanceTimer.Start(_performanceTimers, type.ToString());
+            try
+            {
+                return operation();
+            }
+            finally
+            {
+                lock (_performanceTimers)
+                    PerformanceTimer.Stop(_performanceTimers, type.ToString());
+            }
+        }
+
+        /// <summary>
         /// Managed heap in use, in MB.
         /// </summary>
         public double GetCoreServerMemUsage()
