@@ -14,8 +14,9 @@ namespace Mirovex.Core.Server
     /// <summary>
     /// Serves commands over TCP in the framing that EventClient reads: each frame (MessageHeader
     /// and its segments) is a CmdObject; the method of that name and parameter count is called on
-    /// the first target that has it, and the CmdResult goes back in the same framing. A thrown
-    /// exception comes back as an Alert response and in the result's error fields.
+    /// the first target that has it (left-out optional parameters take their defaults), and the
+    /// CmdResult goes back in the same framing. A thrown exception comes back as an Alert
+    /// response and in the result's error fields.
     /// </summary>
     public class CommandServer
     {
@@ -101,11 +102,11 @@ namespace Mirovex.Core.Server
             {
                 foreach (object target in _targets)
                 {
-                    var method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == cmd.Command && m.GetParameters().Length == args.Count);
+                    var method = target.GetType().GetMethods().OrderBy(m => m.GetParameters().Length).FirstOrDefault(m => m.Name == cmd.Command
+                        && m.GetParameters().Length >= args.Count && m.GetParameters().Skip(args.Count).All(p => p.IsOptional));
                     if (method != null)
                     {
-                        var parameters = method.GetParameters();
-                        object response = method.Invoke(target, args.Select((a, i) => ToType(a, parameters[i].ParameterType)).ToArray());
+                        object response = method.Invoke(target, method.GetParameters().Select((p, i) => i < args.Count ? ToType(args[i], p.ParameterType) : p.DefaultValue).ToArray());
                         if (response != null && !CoreHelper.IsMessageSupported(response))
                         {
                             response = response is Enum ? response.ToString() : response.ToXMLString();

@@ -20,6 +20,7 @@ namespace Mirovex.Core.Server
         public InstrumentController Instrument { get; private set; }
         public SystemController System { get; private set; }
         public CommandServer Commands { get; private set; }
+        public CoreLogger Logger { get; private set; }
         public ManualResetEvent Stopped { get; } = new ManualResetEvent(false);
 
         public static int Main(string[] args)
@@ -39,8 +40,8 @@ namespace Mirovex.Core.Server
         public int Start(string configFolder, string logFolder, bool simulation, string address, int port)
         {
             Directory.CreateDirectory(logFolder);
-            CoreLogger logger = CoreLogger.CreateLogger(new LoggerPrefs() { LogDirectory = logFolder, LoggingLevel = LogLevel.Info });
-            logger.Start();
+            CoreLogger logger = Logger = CoreLogger.CreateLogger(new LoggerPrefs() { LogDirectory = logFolder, LoggingLevel = LogLevel.Info }, false, true, CoreLogger.DefaultLogger);
+            logger.Start(CoreLogger.DefaultLogger);
             InstrumentController.ConsoleLog = new ConsoleLogger(Path.Combine(logFolder, "console"), 1000000, 10);
             Config = new ConfigController(logger, configFolder, simulation);
             Config.InitializeConfigurations(false);
@@ -54,6 +55,7 @@ namespace Mirovex.Core.Server
         public void Stop()
         {
             Commands.Stop();
+            Logger.Stop(CoreLogger.DefaultLogger);
             Stopped.Set();
         }
 

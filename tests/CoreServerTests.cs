@@ -89,7 +89,7 @@ namespace Mirovex.Tests
                 Assert.Equal(true, result.CommandResponse);
             }
 
-            Assert.Contains("Home", (string)_server.Call("WhereAreWe", "X,Y,Z", "NaN"));
+            Assert.Contains("Home", (string)_server.Call("WhereAreWe", "X,Y,Z"));
             CmdResult unknown = _server.Server.Commands.Execute(new CmdObject("NoSuchCommand"));
             Assert.True(unknown.IsError);
             Assert.IsType<Alert>(unknown.CommandResponse);
