@@ -358,17 +358,13 @@ namespace Mirovex.Core.Instrument
         }
 
         /// <summary>
-        /// Returns the Tahoe IO node's reply without its leading "ok"; an error reply throws.
+        /// Returns the Tahoe IO node's reply as it stands ("ok 25.5": the callers parse its fields
+        /// from index 1, as for the other nodes); an error reply throws.
         /// </summary>
         private string SendReceiveTahoeSPICommand(string command)
         {
             NodeAddress address = ConfigController.TahoeIOParameters.TahoeIOController.Address;
-            string response = SendReceiveSPICommand(address.SpiDeviceId, command, _ioNodeErrors).Trim();
-            if (response.StartsWith(SpiCommand.CommandOK, StringComparison.OrdinalIgnoreCase))
-            {
-                response = response.Substring(SpiCommand.CommandOK.Length).TrimStart();
-            }
-            return response;
+            return SendReceiveSPICommand(address.SpiDeviceId, command, _ioNodeErrors).Trim();
         }
 
         private void SendTahoeSPICommand(string command)

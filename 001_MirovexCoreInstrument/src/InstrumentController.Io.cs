@@ -491,7 +491,9 @@ namespace Mirovex.Core.Instrument
 
             try
             {
-                version = SendReceiveTahoeSPICommand(FormatTahoeSPICommand(tahoeIo, SpiCommand.GetTahoeIOFWVersion));
+                string result = SendReceiveTahoeSPICommand(FormatTahoeSPICommand(tahoeIo, SpiCommand.GetTahoeIOFWVersion));
+                if (parseCommandResponse(result, out version, 1) != CommandResponse.OK)
+                    throw new Exception("Invalid firmware version response: " + result);
             }
             catch (Exception ex)
             {
