@@ -102,6 +102,7 @@ namespace Mirovex.Tests
             Simulate(SimIOData.SimIOObjectType.IO, "IOController", "ESTOP", "Value", 1);
             Assert.True((bool)Call("GetIsEstopActuated"));
             Simulate(SimIOData.SimIOObjectType.IO, "IOController", "ESTOP", "Value", 0);
+            Assert.False((bool)Call("GetIsEstopActuated"));   // clears the process-wide EmoIsActive again
         }
 
         [Fact]
@@ -177,6 +178,8 @@ namespace Mirovex.Tests
             Assert.True(instrument.GetIsEstopActuated());
             transport.Replies["sys ?E"] = "err e1";
             Assert.Throws<CoreException>(() => instrument.GetIsEstopActuated());
+            transport.Replies["sys ?E"] = "ok 0";
+            Assert.False(instrument.GetIsEstopActuated());   // clears the process-wide EmoIsActive again
 
             foreach (string cmd in new[] { "sys LRb500", "sys MR80", "sys LGf", "sys LBo", "sys MB30" })
             {
