@@ -21,6 +21,7 @@ namespace Mirovex.Core.Server
         public SystemController System { get; private set; }
         public CommandServer Commands { get; private set; }
         public CoreLogger Logger { get; private set; }
+        public SpiTransport Transport { get; private set; }
         public ManualResetEvent Stopped { get; } = new ManualResetEvent(false);
 
         public static int Main(string[] args)
@@ -45,7 +46,7 @@ namespace Mirovex.Core.Server
             InstrumentController.ConsoleLog = new ConsoleLogger(Path.Combine(logFolder, "console"), 1000000, 10);
             Config = new ConfigController(logger, configFolder, simulation);
             Config.InitializeConfigurations(false);
-            Instrument = new InstrumentController(logger, Config, new SPI(logger, new SpiTransport()));
+            Instrument = new InstrumentController(logger, Config, new SPI(logger, Transport = new SpiTransport()));
             System = new SystemController(Instrument, Stop);
             Instrument.InitializeInstrumentController(false);
             Commands = new CommandServer(Instrument, Config, System);

@@ -186,6 +186,10 @@ namespace Mirovex.Tests
             IOPeripheral lcd = _server.Server.Config.GetIOPeripheralOfTypeByName(IOPeripheralType.IO_LCD, "FrontLCD");
             _server.Server.Config.Simulation = false;
             light.Stubbed = lcd.Stubbed = false;
+            foreach (string command in new[] { "nio 0 1 PLC2", "nio 0 1 LC205", "nio 0 1 LX" })
+            {
+                _server.Server.Transport.Replies[command] = null;
+            }
             try
             {
                 Assert.Contains("'nio 0 1 PLC2'", Assert.Throws<CoreException>(() => _server.Call("ClearCurrentlyRunningStatusLightPattern", "StatusLight", 2)).Message);

@@ -159,6 +159,7 @@ namespace Mirovex.Tests
 
             var error = Assert.Throws<CoreException>(() => instrument.GetActiveLoadPorts());
             Assert.Equal((int)ErrorCode.InstrumentPcPowerControl, error.Code);
+            transport.Replies["sys ?Bv"] = null;
             error = Assert.Throws<CoreException>(() => instrument.GetBatteryVoltage());   // no answer
             Assert.Equal((int)ErrorCode.InstrumentSpi, error.Code);
         }

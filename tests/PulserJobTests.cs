@@ -154,8 +154,9 @@ namespace Mirovex.Tests
                 Assert.True((bool)_server.Call("EnableAmplifier", true));
                 Assert.Equal("Active", _server.Call("GetAmplifierState"));
 
-                // Through the SPI stand-in, which has no reply to it.
+                // Through the SPI stand-in, which leaves it unanswered.
                 rf.RFControlIsStubbed = false;
+                _server.Server.Transport.Replies["AmpState?"] = null;
                 var error = Assert.Throws<CoreException>(() => _server.Call("GetAmplifierState"));
                 Assert.Equal((int)ErrorCode.Board_CommandFailed, error.Code);
                 error = Assert.Throws<CoreException>(() => _server.Call("EnableATFCounter", 9));

@@ -1,7 +1,9 @@
 // Stand-in for the SPI bus driver and the boards behind it (the DAQ board's SPI devices, their CAN
 // bus masters and the nodes on those buses). It is not hardware: it records every message sent,
 // answers the bootloader frames of NodeLoader from in-memory nodes (version, erase, program,
-// commit/CRC, jump, reset) and answers text commands from Replies; nothing else gets a reply.
+// commit/CRC, jump, reset) and answers a text command from Replies, or with the plain
+// acknowledgement "ok" when Replies has no entry for it; an entry whose reply is null leaves that
+// command unanswered.
 using Mirovex.Core.Interface;
 using Mirovex.Core.Interface.HardwareData;
 using System;
@@ -26,7 +28,7 @@ namespace Mirovex.Core.Daq.Spi.Device
         public readonly List<string> Sent = new List<string>();
         /// <summary>Nodes keyed by device number and routing header, e.g. "0" or "0 B M 0 1".</summary>
         public readonly Dictionary<string, Node> Nodes = new Dictionary<string, Node>();
-        /// <summary>Replies to text commands, keyed by the command.</summary>
+        /// <summary>Replies to text commands, keyed by the command; a null reply leaves it unanswered.</summary>
         public readonly Dictionary<string, string> Replies = new Dictionary<string, string>();
         public bool SupportsPicReset { get; set; }
 
@@ -64,7 +66,7 @@ namespace Mirovex.Core.Daq.Spi.Device
             int soh = message.IndexOf('\x01');
             if (soh < 0)
             {
-                return Replies.TryGetValue(message, out string text) ? text : null;
+                return Replies.TryGetValue(message, out string text) ? text : "ok";
             }
             string key = ((int)deviceId + " " + message.Substring(0, soh)).Trim();
             if (!Nodes.TryGetValue(key, out Node node))
