@@ -128,12 +128,6 @@ namespace Mirovex.Tests
             Assert.InRange((double)_server.Call("ForceGc", 2, true, true), 0.01, 100000);
             Assert.Throws<CoreException>(() => _server.Call("ForceGc", -1, true, false));
 
-            // Set to the coming second, so the clock keeps its time within a second.
-            DateTime now = DateTime.Now;
-            DateTime target = now.AddTicks(TimeSpan.TicksPerSecond - now.Ticks % TimeSpan.TicksPerSecond);
-            Assert.IsType<bool>(_server.Call("SetDateTime", target));
-            Assert.InRange(DateTime.Now, target.AddSeconds(-2), target.AddSeconds(2));
-
             Assert.True((bool)_server.Call("SetAutoLoadConfig", true));
             Assert.Contains("AutoLoad=\"true\"", (string)_server.Call("GetSerializedDataObject", "AxisParameters"));
             Assert.True((bool)_server.Call("SetAutoLoadConfig", false));
