@@ -59,13 +59,13 @@ namespace Mirovex.Tests
             Assert.True((bool)_server.Call("SetAllLogLevels", "trace"));
             Assert.False((bool)_server.Call("SetAllLogLevels", "Loud"));
             Assert.True((bool)_server.Call("SetSpiTracingOptions", 1));
+            // Commands the SPI stand-in leaves unanswered; the timeout is traced.
             foreach (string command in new[] { "Q", "L", "W", "C" })
             {
                 _server.Server.Transport.Replies[command + id] = null;
             }
             try
             {
-                // Commands the SPI stand-in leaves unanswered; the timeout is traced.
                 Assert.Null(_server.Call("SendReceiveSPI", "Q" + id));
                 Assert.Null(_server.Call("SendReceiveLogBoardSPI", "L" + id));
                 Assert.Contains("No response from IO to 'Q" + id, LogFiles());
