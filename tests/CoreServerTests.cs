@@ -66,6 +66,31 @@ namespace Mirovex.Tests
         }
 
         [Fact]
+        public void System_RestartKeepsEventsAndShutdownClosesThem()
+        {
+            using (ServerFixture server = new ServerFixture())
+            {
+                TcpListener events = new TcpListener(IPAddress.Loopback, 0);
+                events.Start();
+                Assert.True((bool)server.Call("SubscribeToEventServer", "127.0.0.1", ((IPEndPoint)events.LocalEndpoint).Port));
+                using (TcpClient client = events.AcceptTcpClient())
+                {
+                    Assert.True((bool)server.Call("Restart"));
+                    Assert.Throws<CoreException>(() => server.Call("ExecuteAxisMotionFromPath", "<x/>", "X", false, false));
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = 5000;
+                    byte[] buffer = new byte[4096];
+                    Assert.Contains("OnPathStatusXML", Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)).Replace("\0", ""));
+                    Assert.True((bool)server.Call("Shutdown"));
+                    Assert.True(server.Server.Stopped.WaitOne(0));
+                    // The server closes the connection: reading ends instead of timing out.
+                    while (stream.Read(buffer, 0, buffer.Length) > 0) { }
+                }
+                events.Stop();
+            }
+        }
+
+        [Fact]
         public void Dispatch_OverTcp_AndItsErrors()
         {
             using (TcpClient client = new TcpClient("127.0.0.1", _server.Port))

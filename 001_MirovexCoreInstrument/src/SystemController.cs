@@ -86,6 +86,14 @@ namespace Mirovex.Core.Instrument
 
         public bool Shutdown()
         {
+            lock (_eventClients)
+            {
+                foreach (EventClient client in _eventClients.Values)
+                {
+                    client.Disconnect();
+                }
+                _eventClients.Clear();
+            }
             _shutdown();
             return true;
         }
