@@ -86,6 +86,12 @@ namespace Mirovex.Tests
         }
 
         [Fact]
+        public void RefreshTransducerConfig_WithTheShippedConfiguration()
+        {
+            Assert.True((bool)_server.Call("RefreshTransducerConfig"));
+        }
+
+        [Fact]
         public void Amplifier_EnableStateAndClearFault()
         {
             Assert.True((bool)_server.Call("EnableAmplifier", true));
