@@ -97,6 +97,10 @@ namespace Mirovex.Core.Instrument
 				}
 			}
 
+			IPAddress fallback = ipaddress.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+			if (!IPAddress.TryParse(hostname, out _) && fallback != null)
+				hostname = fallback.ToString();
+
 			return hostname;
 		}
 
@@ -322,6 +326,13 @@ namespace Mirovex.Core.Instrument
 								{
 									eObject.StopStopwatch();
 								}
+							}
+							else
+							{
+								// Drop a frame that cannot be unpacked so the next header is read.
+								MessageBuffer newMessageBuffer = internalBuffer.ReadIntoMsgBuffer(minLength + mh.Length, lengthLeft);
+								internalBuffer.Dispose();
+								internalBuffer = newMessageBuffer;
 							}
 						}
 						else
