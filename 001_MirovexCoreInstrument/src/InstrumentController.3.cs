@@ -292,8 +292,8 @@ namespace Mirovex.Core.Instrument
         if ((axis != null) && (axis.PowerSwitchId != -1))
         {
           PowerStatus status = PowerStatus.Off;
-          // If the power status cannot be read, it is treated as Off, so the original exception is
-          // still reported.
+          // If the power status cannot be read, it is treated as Off, and the original exception is
+          // carried as the cause of the power error.
           try
           {
             status = GetPowerStatus(axis.PowerSwitchId);
@@ -302,9 +302,9 @@ namespace Mirovex.Core.Instrument
           {
             // ignore
           }
-          // Any state other than Off or PartiallyOn is raised in place of the original exception.
-          if ((status != PowerStatus.Off) && (status != PowerStatus.PartiallyOn))
-            throw new CoreException(ErrorCode.Motion_CommandFailed, SubsystemCode.Motion_SubsystemCodes, string.Format("Node {0} power status = {1} is invalid", axisName, status), ErrorSeverity.Serious);
+          // An Off or PartiallyOn state is raised, carrying the original exception as its cause.
+          if ((status == PowerStatus.Off) || (status == PowerStatus.PartiallyOn))
+            coreEx = new CoreException(ErrorCode.Motion_CommandFailed, SubsystemCode.Motion_SubsystemCodes, string.Format("Node {0} power status = {1} is invalid", axisName, status), ex, ErrorSeverity.Serious);
         }
       }
       if (coreEx == null)
