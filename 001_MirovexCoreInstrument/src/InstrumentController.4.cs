@@ -822,6 +822,15 @@ namespace Mirovex.Core.Instrument
 				{
 					actualPosition -= 360d;
 				}
+
+				if (actualPosition - expectPosition > 180d)
+				{
+					actualPosition -= 360d;
+				}
+				else if (actualPosition - expectPosition < -180d)
+				{
+					actualPosition += 360d;
+				}
 			}
 			return Math.Abs(actualPosition - expectPosition) > axis.MaxPositionError;
 		}
