@@ -240,18 +240,23 @@ namespace Mirovex.Core.Instrument
                 }
                 else // descending
                 {
-                    // The descending loop subtracts the interval once before the loop and again
-                    // before each write, so the first event written is two intervals below the
-                    // start.
-                    triggerPos = startPos - interval;
-                    while (triggerPos > stopPos)
+                    // The descending loop writes the start first and then each interval below it,
+                    // down to and including the stop; equal start and stop write a single event.
+                    if (interval <= 0 && startPos != stopPos)
                     {
-                        triggerPos -= interval;
+                        throw new CoreException(ErrorCode.motionTriggerError, SubsystemCode.motion, "Invalid motion event interval in steps: " + interval, EventIDs.uiEvent, ErrorSeverity.recoverable);
+                    }
+                    triggerPos = startPos;
+                    while (triggerPos >= stopPos)
+                    {
                         ret = WriteMotionEvent(axisName, triggerPos);
                         if (!ret)
                         {
                             throw new CoreException(ErrorCode.motionTriggerError, SubsystemCode.motion, "Failed to write motion event location in steps: " + triggerPos, EventIDs.uiEvent, ErrorSeverity.recoverable);
                         }
+                        if (interval <= 0)
+                            break;
+                        triggerPos -= interval;
                     }
                 }
             }
