@@ -165,6 +165,7 @@ namespace Mirovex.Core.Instrument
             }
             catch (Exception ex)
             {
+                success = false;
                 // The error from stopping is swallowed so that the original exception is the one
                 // logged and reported.
                 try
