@@ -125,11 +125,7 @@ namespace Mirovex.Core.Instrument
             public const string SetMaxHomeBacktravelInMicroSteps = "can {0} {1} Pk{2}";
             public const string SetMaximumTravelInFullSteps = "can {0} {1} Pl{2}";
             public const string SetAxisBacklashInMicroSteps = "can {0} {1} Pbc{2}";
-            /// <summary>
-            /// Formatting this template needs at least four arguments. string.Format throws
-            /// FormatException if {3} has no matching argument.
-            /// </summary>
-            public const string SetAxisBacklashDirection = "can {0} {1} Pbd{3}";
+            public const string SetAxisBacklashDirection = "can {0} {1} Pbd{2}";
             public const string SetHomeVelocity = "can {0} {1} Ps{2}";
             public const string SetHomeFineVelocity = "can {0} {1} Pf{2}";
             /// <summary>
