@@ -57,14 +57,14 @@ namespace Mirovex.Core.NLog
 
         public override Encoding Encoding
         {
-            get { return fileWriter.Encoding; }
+            get { return fileWriter != null ? fileWriter.Encoding : console.Encoding; }
         }
 
         public override void Flush()
         {
             lock (this)
             {
-                fileWriter.Flush();
+                if (fileWriter != null) fileWriter.Flush();
                 console.Flush();
             }
         }
@@ -78,7 +78,7 @@ namespace Mirovex.Core.NLog
                     OpenNextFile();
                 }
 
-                fileWriter.Write(value);
+                if (fileWriter != null) fileWriter.Write(value);
                 console.Write(value);
             }
         }
@@ -100,8 +100,8 @@ namespace Mirovex.Core.NLog
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Cannot open file for writing");
-                Console.WriteLine(ex.Message);
+                console.WriteLine("Cannot open file for writing");
+                console.WriteLine(ex.Message);
                 Console.SetOut(console);
                 fileStream = null;
                 fileWriter = null;
@@ -110,8 +110,11 @@ namespace Mirovex.Core.NLog
 
         private void OpenNextFile()
         {
-            fileWriter.Flush();
-            fileWriter.Close();
+            if (fileWriter != null)
+            {
+                fileWriter.Flush();
+                fileWriter.Close();
+            }
             OpenFile();
 
             File.Delete(GetFileName(index-1 - maxLogFiles));
