@@ -20,8 +20,8 @@ namespace Mirovex.Core.NLog
     private static ConcurrentQueue<LogItem> _logQueue;
     private static Thread _fireLogsThread;
     /// <summary>
-    /// Starts false, so the first queued event write does not start the thread, and _logQueue stays
-    /// null until a Stop call sets this flag.
+    /// Set by Stop calls to end the event thread; the next queued event write starts it again, and
+    /// the first one also creates _logQueue.
     /// </summary>
     private static bool _fireLogsThreadIsStopped;
 
@@ -118,9 +118,9 @@ namespace Mirovex.Core.NLog
           _activeLoggers = new Dictionary<int, List<CoreLogger>>();
         }
 
-        // The next ID is the current number of IDs, so after an ID is removed a later logger can
-        // reuse an ID that is still in the map and join that list.
+        // The next ID starts at the current number of IDs and moves past any ID still in the map.
         int id = _activeLoggers.Count;
+        while (_activeLoggers.ContainsKey(id)) id++;
 
         logger = CreateLogger(prefs, excludeErrorLog, writeToConsole, id);
       }
@@ -169,9 +169,9 @@ namespace Mirovex.Core.NLog
           logger.SubLogger.Add(errorLogger);
         }
 
-        // The error logger's ID is never set and stays 0, so it is registered under ID 0 rather
-        // than under the main logger's ID.
+        // The error logger gets the main logger's ID, so it is registered under that ID.
         logger.ID = id;
+        if (errorLogger != null) errorLogger.ID = id;
 
         RegisterLogger(logger);
         if (! excludeErrorLog)
@@ -218,9 +218,9 @@ namespace Mirovex.Core.NLog
         // subloggers can be stopped or started or flush cached items when parent logger calls these methods
         logger.SubLogger.Add(errorLogger);
 
-        // Only the main logger gets ID -1; the error logger stays at 0, and Start(-1) starts only
-        // the loggers listed under -1.
+        // Both loggers get ID -1, and Start(-1) starts the loggers listed under -1.
         logger.ID = DefaultLogger;
+        errorLogger.ID = DefaultLogger;
         RegisterLogger(logger);
         RegisterLogger(errorLogger);
 
@@ -232,11 +232,12 @@ namespace Mirovex.Core.NLog
     }
 
     /// <summary>
-    /// Not synchronized; callers hold _mutex or run single-threaded, while other members lock on
-    /// the dictionary instead, so the two guards do not exclude each other.
+    /// Locks on the dictionary, like the other members that read or change it.
     /// </summary>
     public static void RegisterLogger(CoreLogger logger)
     {
+      lock (_activeLoggers)
+      {
       int id = logger.ID;
       if (!_activeLoggers.ContainsKey(id))
       {
@@ -248,6 +249,7 @@ namespace Mirovex.Core.NLog
       if (!_activeLoggers[id].Contains(logger))
       {
         _activeLoggers[id].Add(logger);
+      }
       }
 
     }
@@ -327,15 +329,16 @@ namespace Mirovex.Core.NLog
     public static LogLevel UserSetLogLevel { get; set; }
 
     /// <summary>
-    /// Makes a new queue each call, so items still queued in the old one are lost. A thread that
-    /// already exists is not recreated, even if its loop has ended.
+    /// Creates the queue once and keeps it, so queued items are kept. The thread is recreated
+    /// when none exists or its loop has ended.
     /// </summary>
     private void StartFireLogsThread()
     {
       Console.WriteLine("Starting log thread");
-      _logQueue = new ConcurrentQueue<LogItem>();
+      if (_logQueue == null)
+        _logQueue = new ConcurrentQueue<LogItem>();
       _fireLogsThreadIsStopped = false;
-      if (_fireLogsThread == null)
+      if (_fireLogsThread == null || !_fireLogsThread.IsAlive)
       {
         _fireLogsThread = new Thread(new ThreadStart(SendLogs));
         _fireLogsThread.Start();
@@ -700,12 +703,11 @@ namespace Mirovex.Core.NLog
 
           if (FireLogsAsEvents && !eventFired)
           {
-            if (_fireLogsThreadIsStopped)
+            if (_fireLogsThreadIsStopped || _logQueue == null)
             {
               StartFireLogsThread();
             }
-            // The queue is null until the event thread is first started, so an item can be dropped
-            // here with no error.
+            // The event thread is started above before the first item is queued.
             _logQueue?.Enqueue(item);
             eventFired = true;
           }
