@@ -26,7 +26,7 @@ namespace Mirovex.Core.NLog
         public LogLevel LoggingLevel { get; set; }
 
         [DataMember()]
-        public string Filename { get { return LogDirectory + Path.DirectorySeparatorChar + LoggerName + ".csv"; } }
+        public string Filename { get { return LogDirectory + Path.DirectorySeparatorChar + LoggerName + ".csv"; } private set { } }
 
         [DataMember()]
         public LogLevelTypeEnum LogLevelType { get; set; } 
@@ -274,14 +274,17 @@ namespace Mirovex.Core.NLog
                     DateTime dt;
                     if (DateTime.TryParse(data[0], out dt)) ret.LogTime = dt; else return null; // Not a valid date time
                 }
-                if (data.Length > 1) ret.ID = int.Parse(data[1]);
-                if (data.Length > 2) ret.LoggerName = data[2];
-                if (data.Length > 3) ret.Level = (LogLevel)Enum.Parse(typeof(LogLevel), data[3]);
-                if (data.Length > 4) ret.EventID = data[4];
-                if (data.Length > 5) ret.Category = data[5];
-                if (data.Length > 6) ret.SubCategory = data[6];
-                if (data.Length > 7) ret.DeviceName = data[7];
-                if (data.Length > 8) ret.Message = data[8];
+                if (data.Length > 1 && data[1].Length > 0) ret.ServerTime = DateTime.Parse(data[1]);
+                if (data.Length > 2 && data[2].Length > 0) ret.ID = int.Parse(data[2]);
+                if (data.Length > 3) ret.LoggerName = data[3];
+                if (data.Length > 4) ret.Level = data[4].Length > 0 ? (LogLevel)Enum.Parse(typeof(LogLevel), data[4]) : LogLevel.Off;
+                if (data.Length > 5) ret.EventID = data[5];
+                if (data.Length > 6) ret.Category = data[6];
+                if (data.Length > 7) ret.SubCategory = data[7];
+                if (data.Length > 8) ret.DeviceName = data[8];
+                if (data.Length > 9) ret.RunLogSessionName = data[9];
+                if (data.Length > 10) ret.RunLogFolder = data[10];
+                if (data.Length > 11) ret.Message = string.Join(",", data, 11, data.Length - 11).Trim('"');
 
                 return ret;
             }
