@@ -547,7 +547,7 @@ namespace Mirovex.Core.Hardware
       DaqSts sts = DaqSts.SUCCESS;
 
       //Convert float microseconds into ticks
-      sts = SetFlybyCaptureWindowAdjustment(1, captureCmdIndexTrigger, DaqBase.ConvertMicroSecondsToTicks(captureWindowAdjustment));
+      sts = SetFlybyCaptureWindowAdjustment(CurrentDAQProgramHandle, captureCmdIndexTrigger, DaqBase.ConvertMicroSecondsToTicks(captureWindowAdjustment));
       if (sts != DaqSts.SUCCESS)
       {
         success = false;
@@ -653,7 +653,7 @@ namespace Mirovex.Core.Hardware
       lutList = new ushort[NUM_XDUCR_LUT_ENTRIES];
       DaqSts sts = DaqSts.SUCCESS;
 
-      // The upload methods for the chirp and gain tables, and the chirp download, do not check
+      // The upload methods for the chirp and gain tables do not check
       // Simulation, so they always call the native library.
       sts = UploadTransducerEqLUT(lutList);
       if (sts != DaqSts.SUCCESS)
@@ -669,8 +669,9 @@ namespace Mirovex.Core.Hardware
       bool success = true;
       DaqSts sts = DaqSts.SUCCESS;
 
-      // Unlike the transducer and gain downloads, this method is not skipped in simulation.
-      sts = DownloadChirpLUT(lutList);
+      // Like the transducer and gain downloads, this method is skipped in simulation.
+      if (!Simulation)
+        sts = DownloadChirpLUT(lutList);
       if (sts != DaqSts.SUCCESS)
       {
         throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.CORE_PULSER, CreateErrorString("Error DownloadChirpLUTList", sts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
