@@ -106,13 +106,14 @@ namespace Mirovex.Core.Hardware
       public SpiMessage Get()
       {
          SpiMessage msg = GetMsg();
-         // Waits with no timeout, so this blocks until Add or Shutdown sets the event. It checks
-         // once only, so a waiter woken by Shutdown or by an item another reader took returns
-         // null.
-         if ((msg == null) && (!shuttingDown) && _event.WaitOne())
+         // Waits with no timeout, so this blocks until Add or Shutdown sets the event. It loops so
+         // that a wake whose item another reader took waits again; a waiter woken by Shutdown
+         // returns null.
+         while ((msg == null) && (!shuttingDown) && _event.WaitOne())
          {
             msg = GetMsg();
          }
+         if (shuttingDown) _event.Set();
          return msg;
       }
 
@@ -135,12 +136,13 @@ namespace Mirovex.Core.Hardware
          {
             msg = GetMsg();
          }
+         if (shuttingDown) _event.Set();
          return msg;
       }
 
       public void Shutdown()
       {
-         // Set wakes one waiter only. Others blocked in Get stay blocked until later Adds.
+         // Set wakes one waiter, which sets the event again so the next blocked reader wakes too.
          shuttingDown = true;
          _event.Set();
       }
