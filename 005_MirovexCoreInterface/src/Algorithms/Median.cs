@@ -123,19 +123,16 @@ namespace Mirovex.Core.Interface.Algorithms
                 // Next's upper bound is exclusive, hence right + 1, so any index in [left, right]
                 // can be the pivot.
                 int pivotIndex = _rand.Next(left, right + 1);
-                pivotIndex = partition(pivotIndex, right);
+                swap(left, pivotIndex);
+                pivotIndex = partition(left, right);
 
                 // debug
                 foundindex = pivotIndex;
 
                 // Recursion continues only on the side that holds k.
-                if (k == pivotIndex)
+                if (k <= pivotIndex)
                 {
-                    retval = _data[pivotIndex];
-                }
-                else if (k < pivotIndex)
-                {
-                    retval = selectK(left, pivotIndex - 1, k);
+                    retval = selectK(left, pivotIndex, k);
                 }
                 else
                 {
