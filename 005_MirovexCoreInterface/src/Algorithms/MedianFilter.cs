@@ -56,11 +56,11 @@ namespace Mirovex.Core.Interface.Algorithms
             }
             else
             {
-                // While filling, the value returned is Data[count/2] taken from the unsorted
-                // buffer.
+                // While filling, the value returned is the middle of a sorted copy of the values
+                // received so far.
                 Data[_counter] = value;
                 _medIndx = _counter++ / 2;
-                Median = Data[_medIndx];
+                Median = Data.Take(_counter).OrderBy(x => x).ElementAt(_medIndx);
             }
 
             return Median;
