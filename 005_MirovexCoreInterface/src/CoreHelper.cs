@@ -548,9 +548,10 @@ namespace Mirovex.Core.Interface
 					} else if (header.Type == DataTypeEnum.CollectedSamples) {
 						CollectedSamples cs = new CollectedSamples();
 						offset += headerSize;
+						int endOffset = offset + dataLength;
 						bool done = false;
 
-						while ((offset < dataLength + headerSize) && !done && (messageBuffer.Length >= offset + headerSize)) {
+						while ((offset < endOffset) && !done && (messageBuffer.Length >= offset + headerSize)) {
 							int bytesAdded = 0;
 							header.Type = (DataTypeEnum)BitConverter.ToInt32(messageBuffer.Read(offset, 4), 0);
 
@@ -938,9 +939,9 @@ namespace Mirovex.Core.Interface
 							"Data is not correct for list");
 					}
 					char[] c = new char[offsetAmount];
-					Encoding.UTF8.GetChars(bytes, offset, offsetAmount, c, 0);
+					int charCount = Encoding.UTF8.GetChars(bytes, offset, offsetAmount, c, 0);
 					offset += offsetAmount;
-					list.Add(new String(c));
+					list.Add(new String(c, 0, charCount));
 				}
 			}
 
