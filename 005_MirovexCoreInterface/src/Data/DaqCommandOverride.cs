@@ -119,10 +119,10 @@ namespace Mirovex.Core.Interface.Data
                     }
                     else
 			        {
-                        // Convert.ChangeType uses the current culture, so "1,5" and "1.5" parse
-                        // differently on different machines; a nullable property type makes it
+                        // Convert.ChangeType uses the invariant culture, so "1.5" parses the same
+                        // on every machine; a nullable property type makes it
                         // throw.
-                        value = Convert.ChangeType(o.Value, prop.PropertyType);
+                        value = Convert.ChangeType(o.Value, prop.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
 			        }
 
                     // Set the property to the new value
