@@ -79,12 +79,11 @@ namespace Mirovex.Core.Interface.Data
                 try
                 {
                     FeatureEnum feature = 0x0;
-                    // The TryParse result is ignored: an unrecognised or differently cased feature
-                    // name leaves feature as 0, so it matches any defined feature whose value is
-                    // 0.
-                    Enum.TryParse(o.Feature, out feature);
+                    // An unrecognised or differently cased feature name matches no defined
+                    // feature.
+                    bool parsed = Enum.TryParse(o.Feature, out feature);
                     // Only the first defined feature with the matching enum value is changed.
-                    FdmlFeature f = fdml.DefinedFeatures.Find(x => x.Feature == feature);
+                    FdmlFeature f = parsed ? fdml.DefinedFeatures.Find(x => x.Feature == feature) : null;
                     if (f == null)
                     {
                         // Thrown inside the try, so the catch rewraps it as
