@@ -141,6 +141,7 @@ namespace Mirovex.Core.Interface.Data
                     _x.Add(item.X);
                     _y.Add(item.Y);
                 }
+                _sortedKeys = _lut.Keys.ToArray();
             }
         }
 
