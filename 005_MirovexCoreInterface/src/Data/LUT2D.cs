@@ -317,7 +317,7 @@ namespace Mirovex.Core.Interface.Data
                                 q22x = yLUT[q12y];
                                 break;
                             }
-                            else if ((q11y < x2l) && (x2l < q12y))
+                            else if ((q11y <= x2l) && (x2l <= q12y))
                             {
                                 q12x = yLUT[q11y];
                                 q22x = yLUT[q12y];
@@ -351,7 +351,7 @@ namespace Mirovex.Core.Interface.Data
                                 q21z = yLUT1[q22y];
                                 break;
                             }
-                            else if ((q21y < x2l) && (x2l < q22y))
+                            else if ((q21y <= x2l) && (x2l <= q22y))
                             {
                                 q11z = yLUT1[q21y];
                                 q21z = yLUT1[q22y];
