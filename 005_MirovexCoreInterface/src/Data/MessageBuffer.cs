@@ -192,8 +192,8 @@ namespace Mirovex.Core.Interface.Data
             MessageBuffer ret = new Data.MessageBuffer();
             int read = 0;
             int segmentOffset = 0;
-            // The length argument is not used; reading runs to the end of this buffer.
-            while (messageOffset < Length)
+            // Reading stops after length bytes or at the end of this buffer.
+            while (messageOffset < Length && read < length)
             {
                 segmentOffset = messageOffset % MaxSegmentSize;
                 int segmentIndex = messageOffset / MaxSegmentSize;
@@ -201,7 +201,9 @@ namespace Mirovex.Core.Interface.Data
                 {
                     throw new Exception(string.Format("CoreServer Message buffer missing segments, length: {0}, num segments: {1}", Length, Segments.Count));
                 }
-                int amountRead = Segments[segmentIndex].Read(segmentOffset, ret);
+                byte[] chunk = new byte[Math.Min(Math.Min(length - read, MaxSegmentSize - segmentOffset), Length - messageOffset)];
+                int amountRead = Read(messageOffset, chunk);
+                ret.Add(chunk, amountRead);
                 read += amountRead;
                 messageOffset += amountRead;
                 segmentOffset += amountRead;
