@@ -74,7 +74,7 @@ namespace Mirovex.Core.Interface.Data
                         if (goTo != null)
                         {
                             // Get the matching segment for this axis from the incoming WayPoint
-                            Segment from = path.FindLastSegment(iWayPoint, syncAxisName);
+                            Segment from = path.FindLastSegment(iWayPoint, axisName);
 
                             if (from == null)
                             {
