@@ -280,9 +280,9 @@ namespace Mirovex.Core.Interface.Data
                 {
                     PropertyInfo info = GetPropertyInfo(memberName, propertyInfos);
                     object value = property.GetValue(info.PropertyType);
-                    // The value's runtime type must equal the property type exactly. Null is let
-                    // through to SetValue.
-                    if (value != null && value.GetType() != info.PropertyType)
+                    // The value's runtime type must equal the property type, or its underlying type
+                    // when nullable, exactly. Null is let through to SetValue.
+                    if (value != null && value.GetType() != (Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType))
                     {
                         throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Type mismatch.  Member '{0}' is of type '{1}' but value is of type '{2}'", property.Name, info.PropertyType, value.GetType()), Mirovex.Core.Interface.Data.ErrorSeverity.Low);
                     }
@@ -371,7 +371,7 @@ namespace Mirovex.Core.Interface.Data
                         PropertyInfo info = GetPropertyInfo(memberName, propertyInfos);
                         object value = row.Get(col.Value, info.PropertyType);
                         // Same exact-type rule as in CreateObject, so a derived type is rejected.
-                        if (value != null && value.GetType() != info.PropertyType)
+                        if (value != null && value.GetType() != (Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType))
                         {
                             throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.GENERAL, String.Format("Type mismatch.  Member '{0}' is of type '{1}' but value is of type '{2}'", col.Key, info.PropertyType, value.GetType()), Mirovex.Core.Interface.Data.ErrorSeverity.Low);
                         }
