@@ -227,7 +227,7 @@ namespace Mirovex.Core.Interface.Data
 				return false;
 			}
 
-			foreach (Segment s in wp.Segments)
+			foreach (Segment s in wp.Segments.OrderByDescending((x) => x.Continuous))
 			{
 				nameIndex.TryGetValue(s.AxisName, out var lwp);
 				var refSeg = getReferenceSegment(lwp, index, s.Continuous);
@@ -415,7 +415,7 @@ namespace Mirovex.Core.Interface.Data
 			int index = FindLastSegmentIndex(startWayIndex, axisName);
 			if (index >= 0)
 			{
-				ret = Waypoints[startWayIndex].Segments[index];
+				ret = Waypoints[Waypoints.FindLastIndex(startWayIndex - 1, (wp) => wp.Segments.FindIndex((s) => s.AxisName == axisName) >= 0)].Segments[index];
 			}
 			return ret;
 		}
@@ -446,7 +446,7 @@ namespace Mirovex.Core.Interface.Data
 
 			lwpIndx = Waypoints.FindLastIndex(startWayIndex - 1, (wp) => (lastSegIndx = wp.Segments.FindIndex((s) => s.AxisName == axisName)) >= 0);
 
-			if (lwpIndx > 0)
+			if (lwpIndx >= 0)
 			{
 				ret = Waypoints[lwpIndx].Segments[lastSegIndx];
 			}
