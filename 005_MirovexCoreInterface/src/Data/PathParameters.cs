@@ -142,7 +142,7 @@ namespace Mirovex.Core.Interface.Data
         /// <returns>Returns the verification flag; a CoreException is thrown if any path is not compatible.</returns>
         public override bool VerifyData(List<object> allParameterData)
         {
-            bool valid = false;
+            bool valid = true;
             var invalidPathErrorMessages = new List<string>();
             // Empty defaults let the paths still be verified when a sibling type is absent from
             // the list.
