@@ -12,11 +12,7 @@ namespace Mirovex.Core.Interface.Data
         Idle,
         [EnumMember]
         Warning,
-        /// <summary>
-        /// Error has no EnumMember while the enum is a DataContract, so the data contract
-        /// serializer refuses to send this value. Its number is still 3, which shifts RunComplete
-        /// and the members after it.
-        /// </summary>
+        [EnumMember]
         Error,
         [EnumMember]
         RunComplete,
