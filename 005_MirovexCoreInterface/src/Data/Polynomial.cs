@@ -251,7 +251,7 @@ namespace Mirovex.Core.Interface.Data
                     {
                         return a0;
                     }
-                    return LinearFormula(y, a0, a1);
+                    return (y - a0) / a1;
                 }
                 return QuadraticFormula(y, a0, a1, a2);
             }
@@ -297,7 +297,7 @@ namespace Mirovex.Core.Interface.Data
         internal static double CubicFormula(double y, double a0, double a1, double a2, double a3)
         {
             double p = -a2 / (3 * a3);
-            double q = p * p * p + (a2 * a3 - 3 * a3 * (a0 - y)) / (6 * a3 * a3);
+            double q = p * p * p + (a2 * a1 - 3 * a3 * (a0 - y)) / (6 * a3 * a3);
             double r = a1 / (3 * a3);
 
             double x = Math.Pow(q + Math.Sqrt(q * q + Math.Pow((r - p * p), 3)), 1.0 / 3) + Math.Pow(q - Math.Sqrt(q * q + Math.Pow((r - p * p), 3)), 1.0 / 3) + p;
