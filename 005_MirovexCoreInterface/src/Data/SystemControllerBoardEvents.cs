@@ -113,7 +113,7 @@ namespace Mirovex.Core.Interface.Data
                 string[] splitEvent = fullEventString.Split(' ');
                 // Expects exactly four space-separated fields, such as "S 0 0 SC1", where the
                 // fourth field is the event code.
-                if (splitEvent.Length == 4 && splitEvent[3].Length >= 2)
+                if (splitEvent.Length == 4 && splitEvent[3].Length >= 3)
                 {
                     string eventTypeString = splitEvent[3];
                     string firstChar = eventTypeString.Substring(0, 1);
