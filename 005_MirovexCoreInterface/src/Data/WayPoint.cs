@@ -207,9 +207,9 @@ namespace Mirovex.Core.Interface.Data
                     // Segment axis is not in the assigned teachpoint, so old/invalid segment data
                     error("{0} contains a segment for axis {1} which is not found in the referenced teachpoint. ",
                           2, TeachpointName, s.AxisName);
-                    // The remaining segments are not checked. Missing axes are still appended
+                    // The remaining segments are still checked. Missing axes are still appended
                     // below unless duplicates were found.
-                    break;
+                    continue;
                 }
 
                 if (s.Verify(ap))
