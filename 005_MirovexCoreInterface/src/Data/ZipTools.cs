@@ -448,6 +448,20 @@ namespace Mirovex.Core.Interface.Data
             {
                 // Start with all existing content (not previously defined)
                 filenames = GetListOfFilesInZip(zipFileName, password, false);
+                // An empty list from an existing archive may come from a failed read; the list is
+                // read again here, and an archive that cannot be read throws before it is overwritten.
+                if (filenames.Count == 0 && File.Exists(zipFileName))
+                {
+                    using (SafeFileStream checkSfs = new SafeFileStream())
+                    using (ZipFile checkZip = new ZipFile(checkSfs.OpenRead(zipFileName)))
+                    {
+                        foreach (ZipEntry zipEntry in checkZip)
+                        {
+                            if (zipEntry.IsFile)
+                                filenames.Add(zipEntry.Name.Replace('/', Path.DirectorySeparatorChar));
+                        }
+                    }
+                }
 
                 // Remove any directories that we want to clear before writing new files
                 if (clearDirectoriesBeforeUpdate != null && clearDirectoriesBeforeUpdate.Count > 0)
