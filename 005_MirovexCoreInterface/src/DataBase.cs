@@ -980,8 +980,14 @@ namespace Mirovex.Core.Interface
                     var val1 = entityType.GetProperty(propertyInfo.Name).GetValue(data1, null);
                     var val2 = entityType.GetProperty(propertyInfo.Name).GetValue(data2, null);
 
-                    // A null property value on data1 throws on GetType(), so any object with a
-                    // null property cannot be compared.
+                    // A null property value on data1 matches only a null value on data2.
+                    if (val1 == null)
+                    {
+                        if (val2 != null)
+                            return SyncStatus.DataDifferent;
+                        continue;
+                    }
+
                     if (val1.GetType().IsPrimitive)
                     {
                         // Primitives are boxed, so != compares references and is always true for
