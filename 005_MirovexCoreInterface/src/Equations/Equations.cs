@@ -23,12 +23,11 @@ namespace Mirovex.Core.Interface.Equations
             // This is now a linear equation (since ax^2 = 0), on the form bx = -c -> x = -c/b.
             if (a == 0) 
             {
-                output = new double[1];
                 if (b == 0) 
-                    output[0] = c;
-                else
-                    output[0] = -c / b;
-                return output;
+                    return c == 0 ? new double[] { 0 } : output;
+                double root = -c / b;
+                if (root < 0) return output;
+                return new double[] { root };
             }    
 
             List<double> times = new List<double>(2);
