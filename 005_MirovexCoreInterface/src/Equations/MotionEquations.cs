@@ -171,7 +171,7 @@ namespace Mirovex.Core.Interface.Equations
                 if (vActual != vFinal)
                 {
                     // our new vFinal is lower than that of the ramp down vel
-                    decel = RampLength(vActual, 0, dis);
+                    decel = RampLength(vActual, 0, RampDown);
                 }
                 // add time for second half of profile
                 time += Time(decel, vActual);
