@@ -228,7 +228,9 @@ namespace Mirovex.Core.Interface.HardwareData {
             /// mismatch raises an error instead of returning false.
             /// </summary>
             public bool ValidateCrc(byte[] eepromData, bool throwException) {
-                bool valid = (CRC == CalcCrc(eepromData, throwException));
+                bool valid = (CRC == CalcCrc(eepromData, throwException))
+                             && Length >= HeaderLength
+                             && Length + StartOffset <= eepromData.Length;
                 if (!valid & throwException) {
                     throw new CoreException(
                             ErrorCode.EEPROM_DATA_LEN_INVALID,
@@ -309,7 +311,7 @@ namespace Mirovex.Core.Interface.HardwareData {
             }
 
             public float GetFloat(byte[] eepromData, ref int index, bool throwException) {
-                return GetFloat(eepromData, ref index, Length, throwException);
+                return GetFloat(eepromData, ref index, StartOffset + Length, throwException);
             }
 
             public int HeaderLength;
@@ -429,7 +431,7 @@ namespace Mirovex.Core.Interface.HardwareData {
                     LUTUse use;
                     // IsValid and Use come from the LUT parse. If the CRC check fails, LutValues
                     // stays null.
-                    this.LutValues = GetLutItems(index, eepromData, Header.Length, throwException, out isValid, out use);
+                    this.LutValues = GetLutItems(index, eepromData, startOffset + Header.Length, throwException, out isValid, out use);
                     this.IsValid = isValid;
                     if (isValid) {
                         this.Use = use;
@@ -586,7 +588,7 @@ namespace Mirovex.Core.Interface.HardwareData {
                 IsValid = false;
                 if (Header.ValidateCrc(eepromData, throwException)) {
                     bool isValid;
-                    this.LutValues = GetLUTItems(index, eepromData, Header.Length, throwException, out isValid);
+                    this.LutValues = GetLUTItems(index, eepromData, startOffset + Header.Length, throwException, out isValid);
                     this.IsValid = isValid;
                 }
             }
