@@ -235,9 +235,11 @@ namespace Mirovex.Core.Interface.HardwareData
 
 		private static double AMT212AToAxisReference(int encPos, int absHome, Boolean posRef)
 		{
-			// Positive reference can give a negative rel and is not wrapped up; only values at or
-			// above 3071 (about 270 degrees) wrap down.
+			// A rel outside one turn is wrapped into it; values at or above 3071 (about 270
+			// degrees) then wrap down.
 			int rel = (posRef) ? (encPos - absHome) : (4095 - encPos + absHome);
+			if (rel < 0) rel += 4095;
+			if (rel >= 4095) rel -= 4095;
 			if (rel >= 3071) rel -= 4095;
 			return AMT212AConvertPosition(rel);
 		}
