@@ -236,9 +236,8 @@ namespace Mirovex.Core.Interface.HardwareData
             _analogOutputs = new PeripheralCache<AnalogOutput>();
             if (ioNodeParameters.IONodes != null)
             {
-                // This filter dereferences each node, so a null entry in IONodes throws, unlike
-                // the null-checked loops for other kinds.
-                foreach (IONode ioNode in ioNodeParameters.IONodes.Where(node => node.AnalogOutputs != null))
+                // Null entries in IONodes are skipped, as in the loops for other kinds.
+                foreach (IONode ioNode in ioNodeParameters.IONodes.Where(node => node != null && node.AnalogOutputs != null))
                 {
                     AddAnalogOutputsToPeripheralCache(ioNode.AnalogOutputs, ioNode.Address, ioNode.Stubbed);
                 }
@@ -259,7 +258,7 @@ namespace Mirovex.Core.Interface.HardwareData
             _analogSensors = new PeripheralCache<AnalogSensor>();
             if (ioNodeParameters.IONodes != null)
             {
-                foreach (IONode ioNode in ioNodeParameters.IONodes.Where(node => node.AnalogSensors != null))
+                foreach (IONode ioNode in ioNodeParameters.IONodes.Where(node => node != null && node.AnalogSensors != null))
                 {
                     AddAnalogSensorsToPeripheralCache(ioNode.AnalogSensors, ioNode.Address, ioNode.Stubbed);
                 }
@@ -275,8 +274,8 @@ namespace Mirovex.Core.Interface.HardwareData
         private void AddAnalogSensorsToPeripheralCache(List<AnalogSensor> analogSensors, 
             NodeAddress address, bool stubbed)
         {
-            // No null check here: a null sensor entry throws when its Name is read.
-            foreach (AnalogSensor analogSensor in analogSensors)
+            // Null sensor entries are skipped rather than failing the whole build.
+            foreach (AnalogSensor analogSensor in analogSensors.Where(sensor => sensor != null))
             {
                 AddAnalogSensorToPeripheralCache(analogSensor, address, stubbed);
             }
