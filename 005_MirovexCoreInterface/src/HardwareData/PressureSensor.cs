@@ -18,9 +18,7 @@ namespace Mirovex.Core.Interface.HardwareData
         [DataContract]
         public enum State
         {
-            /// <summary>
-            /// Low has no EnumMember attribute, unlike High.
-            /// </summary>
+            [EnumMember]
             Low,
             [EnumMember]
             High
