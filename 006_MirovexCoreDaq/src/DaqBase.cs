@@ -143,6 +143,12 @@ namespace Mirovex.Core.Daq
 				{
 					System.Xml.XPath.XPathNavigator navigator = parentNode.CreateNavigator();
 					XmlWriter writer = navigator.AppendChild();
+					DaqBase shallowCommand = o as DaqBase;
+					List<DaqBase> savedCommands = shallowCommand != null ? shallowCommand.Commands : null;
+					if (shallowCommand != null)
+					{
+						shallowCommand.Commands = null;
+					}
 					try
 					{
 						writer.WriteWhitespace("");
@@ -151,6 +157,13 @@ namespace Mirovex.Core.Daq
 					catch (Exception ex)
 					{
 						string msg = ex.Message;
+					}
+					finally
+					{
+						if (shallowCommand != null)
+						{
+							shallowCommand.Commands = savedCommands;
+						}
 					}
 					writer.Flush();
 					writer.Close();
