@@ -63,9 +63,9 @@ namespace Mirovex.Core.Daq.Feature
 		VPP = rawValues[index];
 		OriginalIndex = originalBaseIndex + index;
 		ToFInSamples = rawPeaks[index];
-		// The bounds check uses OriginalIndex (base + index), but the array is read at index. With
-		// a nonzero base, a valid index can be skipped, and the check does not cover index.
-		IsSaturated = peakIsSaturated != null && OriginalIndex < peakIsSaturated.Length && peakIsSaturated[index];
+		// The bounds check and the read both use index, the same position used for rawPeaks and
+		// rawValues.
+		IsSaturated = peakIsSaturated != null && index < peakIsSaturated.Length && peakIsSaturated[index];
 	  }
 
 	  [DataMember]
