@@ -823,7 +823,7 @@ namespace Mirovex.Core.Daq
             get
             {   //  dynamically generate xml from _waveformBinary
                 //  don't modify _waveformXml. WaveformXml can be set from DB
-                if (_waveformXml == null && _waveformBinary != null)
+                if (string.IsNullOrEmpty(_waveformXml) && _waveformBinary != null)
                     _waveformXml = DaqProgram.SerializeMe(_waveformBinary);
                 return _waveformXml;
             }
