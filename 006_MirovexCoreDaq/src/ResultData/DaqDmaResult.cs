@@ -119,7 +119,7 @@ namespace Mirovex.Core.Daq.ResultData
 						// Compute the normalized values.
 
 						for (int i = 0; i < data.Length; ++i)
-							n_values[i] = (float)(data[i] - minValue) / diff;
+							n_values[i] = diff > 0 ? (float)(data[i] - minValue) / diff : 0f;
 					}
 				}
 			}
