@@ -143,14 +143,13 @@ namespace Mirovex.Core.Daq.ResultData
 			List<Feature.Feature> returnList = new List<Feature.Feature>();
 			if (FrameResults != null)
 			{
-				// FrameResults is indexed by i, so this assumes frame numbers are the keys 0 to
-				// Count - 1; any other key throws KeyNotFoundException.
-				for (int i = 0; i < FrameResults.Count; i++)
+				// Frames are visited in ascending frame number order.
+				foreach (var frame in FrameResults.OrderBy(x => x.Key).Select(x => x.Value))
 				{
 					Feature.Feature f = null;
-					if(FrameResults[i].FrameFeatures != null)
+					if(frame.FrameFeatures != null)
 					{
-						f = FrameResults[i].FrameFeatures.Find(x => x.FeatureType == feature);
+						f = frame.FrameFeatures.Find(x => x.FeatureType == feature);
 					}
 					if (f != null)
 					{
@@ -172,9 +171,9 @@ namespace Mirovex.Core.Daq.ResultData
 			Dictionary<int, List<Feature.Feature>> returnDict = new Dictionary<int, List<Feature.Feature>>();
 			if (FrameResults != null)
 			{
-				for (int i = 0; i < FrameResults.Count; i++)
+				foreach (var kv in FrameResults.OrderBy(x => x.Key))
 				{
-					returnDict.Add(i, FrameResults[i].FrameFeatures);
+					returnDict.Add(kv.Key, kv.Value.FrameFeatures);
 				}
 			}
 			return returnDict;
