@@ -1481,8 +1481,9 @@ namespace Mirovex.Core.Daq.ResultData
         static public List<List<DaqRTOSResultData>> ReadWaveformData(String pathname)
         {
             var results = new List<List<DaqRTOSResultData>>();
-            // The reader is not disposed, so the file stays open until it is collected.
-            StreamReader file = new StreamReader(pathname);
+            // The reader is disposed when reading ends, so the file is closed even if parsing throws.
+            using (StreamReader file = new StreamReader(pathname))
+            {
             string line;
             List<int> columnIndices = null;
             List<ushort> frameNumbers = null;
@@ -1636,6 +1637,7 @@ namespace Mirovex.Core.Daq.ResultData
                         }
                         break;
                 }
+            }
             }
             return results;
         }
