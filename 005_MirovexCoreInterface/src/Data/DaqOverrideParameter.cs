@@ -227,9 +227,9 @@ namespace Mirovex.Core.Interface.Data
                     }
                     else
                     {
-                        // Conversion uses the current culture, so decimal separators in Value must
-                        // match the host's settings.
-                        value = Convert.ChangeType(o.Value, prop.PropertyType);
+                        // Conversion uses the invariant culture, so "1.5" parses the same on every
+                        // machine.
+                        value = Convert.ChangeType(o.Value, prop.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     // Set the property to the new value

@@ -109,8 +109,8 @@ namespace Mirovex.Core.Interface.Data
                     }
                     else
                     {
-                        // Conversion uses the current culture for numbers and dates.
-                        value = Convert.ChangeType(o.Value, prop.PropertyType);
+                        // Conversion uses the invariant culture for numbers and dates.
+                        value = Convert.ChangeType(o.Value, prop.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     // Set the property to the new value
