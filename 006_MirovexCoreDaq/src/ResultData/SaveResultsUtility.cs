@@ -4,6 +4,7 @@ using System.Xml;
 using System.IO;
 using System.Xml.Serialization;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Reflection;
 
@@ -180,7 +181,7 @@ namespace Mirovex.Core.Daq.ResultData
                     // Every frame is checked first, so a column is added for a kind of data if any
                     // one frame has it. Frames without it get blank cells, which keeps the columns
                     // lined up.
-                    for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                    foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                     {
                         if (saveHilberEnvelope)
                         {
@@ -219,7 +220,7 @@ namespace Mirovex.Core.Daq.ResultData
 
                     if(containsHilbertFrame || containsSmoothHilbertFrame || containsRawFrame)
                     {
-                        for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                        foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                         {
                             if (saveHilberEnvelope)
                             {
@@ -250,7 +251,7 @@ namespace Mirovex.Core.Daq.ResultData
                         for (int jj = 0; jj <= xAxis.GetUpperBound(0); jj++)
                         {
                             file.Write(string.Format("{0:0.000}", xAxis[jj]));
-                            for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                            foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                             {
                                 if (saveHilberEnvelope)
                                 {
@@ -299,7 +300,7 @@ namespace Mirovex.Core.Daq.ResultData
                         var numSamples = "numSamples";
                         var RMSVoltage = "RMSVoltage (Counts)";
                         var setIndex = 1;
-                        for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                        foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                         {
                             if (resultData.FrameResults[ii].HasPowerMeasurement())
                             {
@@ -369,7 +370,7 @@ namespace Mirovex.Core.Daq.ResultData
 
                 foreach (ResultData resultData in resultDataList)
                 {
-                    for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                    foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                     {
                         if (saveHilberEnvelope)
                         {
@@ -423,7 +424,7 @@ namespace Mirovex.Core.Daq.ResultData
                             lastStart = resultData.SegmentXAxis[0];//save the last x start offset
                         }
 
-                        for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                        foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                         {
                             if (saveHilberEnvelope)
                             {
@@ -476,7 +477,7 @@ namespace Mirovex.Core.Daq.ResultData
                                 lastStart = resultData.SegmentXAxis[0];//save the last x start offset
                             }
 
-                            for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                            foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                             {
                                 if (saveHilberEnvelope)
                                 {
@@ -530,7 +531,7 @@ namespace Mirovex.Core.Daq.ResultData
                     setIndex = 1;
                     foreach (ResultData resultData in resultDataList)
                     {
-                        for (int jj = 0; jj < resultData.FrameResults.Count; jj++)
+                        foreach (int jj in resultData.FrameResults.Keys.OrderBy(k => k))
                         {
                             if (resultData.FrameResults[jj].HasPowerMeasurement())
                             {
@@ -617,7 +618,7 @@ namespace Mirovex.Core.Daq.ResultData
                 int setIndex = 1;
                 foreach (ResultData resultData in resultDataList)
                 {
-                    for (int ii = 0; ii < resultData.FrameResults.Count; ii++)
+                    foreach (int ii in resultData.FrameResults.Keys.OrderBy(k => k))
                     {
                         if (resultData.FrameResults[ii].RawData != null && resultData.FrameResults[ii].RawData.Length > 0)
                         {
@@ -747,7 +748,7 @@ namespace Mirovex.Core.Daq.ResultData
                     {
                         if (resultData.FrameResults != null && resultData.FrameResults.Count > 0)
                         {
-                            for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                            foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                             {
                                 if (resultData.FrameResults[frame].AdjustedPeaksMicroSeconds != null)
                                 {
@@ -767,7 +768,7 @@ namespace Mirovex.Core.Daq.ResultData
                         }
                         if (resultData.FrameResults != null && resultData.FrameResults.Count > 0)
                         {
-                            for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                            foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                             {
                                 if (resultData.FrameResults[frame].Peaks != null && resultData.FrameResults[frame].Peaks.Length > 0)
                                 {
@@ -799,7 +800,7 @@ namespace Mirovex.Core.Daq.ResultData
             // A null result or null frame list writes no file and throws nothing.
             if (resultData != null && resultData.FrameResults != null)
             {
-                for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                 {
                     framesFeatures.Add(frame, resultData.FrameResults[frame].FrameFeatures);
                 }
@@ -826,7 +827,7 @@ namespace Mirovex.Core.Daq.ResultData
                 foreach (var resultData in resultDataList)
                 {
                     resultDataIndex++;
-                    for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                    foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                     {
                         string frameIdentifier;
                         if (multiple)
@@ -853,7 +854,7 @@ namespace Mirovex.Core.Daq.ResultData
                                     // The padding counts frames only within the current result, so
                                     // with several results a row first created by a later result
                                     // gets fewer pads than there are columns before it.
-                                    for (var j = 0; j < frame; ++j)
+                                    for (var j = resultData.FrameResults.Keys.Count(k => k < frame); j > 0; --j)
                                         output[peakIndex] += ",-,-";
                                 }
                                 output[peakIndex] += string.Format(",{0:0.0000},{1}", value, resultData.FrameResults[frame].PeakValues[peakIndex]);
@@ -881,7 +882,7 @@ namespace Mirovex.Core.Daq.ResultData
             var resultDataIndex = 1;
             foreach (var resultData in resultDataList)
             {
-                for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                 {
                     // The frame columns are found in a first pass so the header row can be written
                     // before the value rows, and only when at least one frame has this MIP type.
@@ -914,7 +915,7 @@ namespace Mirovex.Core.Daq.ResultData
                 headerRow = "TimeStamp Us";
                 foreach (var resultData in resultDataList)
                 {
-                    for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                    foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                     {
                         if (resultData.FrameResults[frame].MIPData != null && resultData.FrameResults[frame].MIPData.type == type)
                         {
@@ -935,7 +936,7 @@ namespace Mirovex.Core.Daq.ResultData
                         headerRow = string.Format("{0}", prop.Name);
                         foreach (var resultData in resultDataList)
                         {
-                            for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                            foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                             {
                                 if (resultData.FrameResults[frame].MIPData != null)
                                 {
@@ -1124,7 +1125,7 @@ namespace Mirovex.Core.Daq.ResultData
             var resultDataIndex = 1;
             foreach (var resultData in resultDataList)
             {
-                for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                 {
                     if (resultData.FrameResults[frame].FrequencyData != null)
                     {
@@ -1186,7 +1187,7 @@ namespace Mirovex.Core.Daq.ResultData
                     frequencyRow = string.Format("{0:0.000}", currentFrequency);
                     foreach (var resultData in resultDataList)
                     {
-                        for (int frame = 0; frame < resultData.FrameResults.Count; frame++)
+                        foreach (int frame in resultData.FrameResults.Keys.OrderBy(k => k))
                         {
                             if (resultData.FrameResults[frame].FrequencyData != null)
                             {
