@@ -230,5 +230,26 @@ namespace Mirovex.Tests
             SaveResultsUtility.SaveFeatureData(path, rd);
             Assert.Equal(new[] { "Frame,SRToF,SRVPP,TBToF,TBVPP", "0,.5000,100,1.2500,50", "1,,,2.0000,60" }, File.ReadAllLines(path));
         }
+
+        [Fact]
+        public void ResultData_FrameNumbersNotFromZero()
+        {
+            var rd = new ResultData();
+            var seg = new DaqCaptureSeg { startSegment = 1f, segmentLength = 0.015625f };
+            foreach (ushort f in new ushort[] { 2, 1 })
+                rd.AddData(seg, CaptureResultType.CaptureResultTypeRaw, 6, new byte[6], new DaqResultHeader.ResultsHeader { frameNumber = f });
+            rd.FrameResults[2].FrameFeatures = new List<Feature> { new Feature(FeatureEnum.SR, 0.5, 100) };
+            Assert.Equal(new[] { 0.0, 0.5 }, rd.GetFeatures(FeatureEnum.SR).Select(x => x.ToF));
+            Assert.Equal(new[] { 1, 2 }, rd.GetAllFeatures().Keys);
+            SaveResultsUtility.SaveFeatureData(path, rd);
+            Assert.Equal(new[] { "Frame,SRToF,SRVPP", "1,.5000,100" }, File.ReadAllLines(path));   // rows count the frames
+        }
+
+        [Fact]
+        public void Waveforms_FromProgramGenerateXml()
+        {
+            var w = new Waveforms(new DaqProgram { Name = "W" });
+            Assert.Equal("W", DaqProgram.DeserializeMe(w.WaveformXml).Name);
+        }
     }
 }

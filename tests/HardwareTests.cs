@@ -189,5 +189,26 @@ namespace Mirovex.Tests
             afe.StartDaqProgramWaitForCompletion(single);
             Assert.Equal(new[] { 0, 1 }, afe.GetResultBuffer(0).DvaResults.Select(r => r.dropIndex));
         }
+
+        [Fact]
+        public void SpiMessageQueue_GetWaitsAfterAStaleSignal_ShutdownWakesEveryReader()
+        {
+            var q = new SpiMessageQueue();
+            q.Add(new SpiMessage(SpiDeviceId.IO, true, 0, "a"));
+            q.Add(new SpiMessage(SpiDeviceId.IO, true, 0, "b"));
+            Assert.Equal("a", q.Get().message);
+            Assert.Equal("b", q.Get().message);
+            var waiting = System.Threading.Tasks.Task.Run(() => q.Get());
+            Assert.False(waiting.Wait(300));
+            q.Add(new SpiMessage(SpiDeviceId.IO, true, 0, "c"));
+            Assert.True(waiting.Wait(2000));
+            Assert.Equal("c", waiting.Result.message);
+
+            var readers = new[] { System.Threading.Tasks.Task.Run(() => q.Get()), System.Threading.Tasks.Task.Run(() => q.Get()) };
+            System.Threading.Thread.Sleep(200);
+            q.Shutdown();
+            Assert.True(System.Threading.Tasks.Task.WaitAll(readers, 2000));
+            Assert.All(readers, r => Assert.Null(r.Result));
+        }
     }
 }

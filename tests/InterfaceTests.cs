@@ -99,6 +99,11 @@ namespace Mirovex.Tests
             Assert.Equal(0, lut.FindY(5), 6);
             lut.Use = LUTUse.Interpolate;
             Assert.Throws<CoreException>(() => lut.FindY(-1));
+            lut.Use = LUTUse.ClipInterpolate;
+            lut.Lut.Add(new LUTItem1D(10, 100));   // a repeated x still reaches the segments after it
+            lut.Lut.Add(new LUTItem1D(20, 300));
+            lut.Init();
+            Assert.Equal(200, lut.FindY(15), 6);
         }
 
         [Fact]
@@ -112,6 +117,7 @@ namespace Mirovex.Tests
             Assert.Equal(15, lut.FindY(5, 5), 6);
             Assert.Equal(30, lut.FindY(20, 20), 6);   // clipped to the corner
             Assert.Equal(20, lut.FindY(10, 5), 6);
+            Assert.Equal(25, lut.FindY(5, 10), 6);   // on a y grid line, still interpolated along x
             lut.ComputeModel(1, 6);
             lut.Use = LUTUse.Model;
             Assert.True(lut.SurfaceModel.HasLowerOrderCoefficients());
@@ -126,6 +132,17 @@ namespace Mirovex.Tests
             Assert.Equal(2 * Math.Sqrt(2), MotionEquations.MoveTime(10, 5, 5, 10), 9); // speed never reached
             Assert.Equal(-1, MotionEquations.VFinal(0, -1, 1));
             Assert.Equal(2, MotionEquations.Accel(0, 2, 4));
+            // 10 units at accel 1 reach sqrt(20); the stop then takes the other 50 units.
+            Assert.Equal(6 * Math.Sqrt(20), MotionEquations.EndMoveTime(10, 0, 1, 60), 9);
+        }
+
+        [Fact]
+        public void Polynomial_SolvesLinearAndCubic_EquationsKeepNonNegativeRoots()
+        {
+            Assert.Equal(3, Polynomial.Solve(7, 1, 2), 9);          // 1 + 2x = 7
+            Assert.Equal(1, Polynomial.Solve(8, 1, 3, 3, 1), 9);    // (x + 1)^3 = 8
+            Assert.Empty(Equations.Quadratic(new double[] { 0, 2, 4 }));
+            Assert.Empty(Equations.Quadratic(new double[] { 0, 0, 5 }));
         }
 
         [Fact]
@@ -152,6 +169,33 @@ namespace Mirovex.Tests
             Assert.Equal(7, filter.GetMedian(100));   // 100 1 9 3 7
             Assert.Equal(7, filter.GetMedian(0));     // 100 0 9 3 7
             Assert.Equal(3, filter.GetMedian(-5));    // 100 0 -5 3 7
+        }
+
+        [Fact]
+        public void Median_OfUnsortedValuesAndWhileTheFilterFills()
+        {
+            for (int run = 0; run < 50; run++)   // the pivot is random
+            {
+                Assert.Equal(5, new Median(new List<double> { 5, 1, 9, 3, 7 }).FindMedian());
+                Assert.Equal(3, new Median(new List<double> { 4, 3, 2, 1 }).FindMedian());
+            }
+            var filter = new MedianFilter(5);
+            Assert.Equal(5, filter.GetMedian(5));
+            Assert.Equal(1, filter.GetMedian(1));   // 1 5
+            Assert.Equal(5, filter.GetMedian(9));   // 1 5 9
+        }
+
+        [Fact]
+        public void EncoderUtil_AMT212AWrapsAcrossZero()
+        {
+            Assert.Equal(17.1429, EncoderUtil.ToAxisReference(EncoderType.AMT212A, 100, 4000, true), 4);
+            Assert.Equal(-8.3516, EncoderUtil.ToAxisReference(EncoderType.AMT212A, 0, 4000, false), 4);
+        }
+
+        [Fact]
+        public void SystemBoardEvent_TwoCharacterCodeIsUnknown()
+        {
+            Assert.StartsWith("Uknown system board event", SystemControllerBoardEvents.ParseEvent("S 0 0 SC", out NodeEventType type, out int id, out List<IOStatusEventArgs> args));
         }
     }
 }

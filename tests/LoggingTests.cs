@@ -36,6 +36,34 @@ namespace Mirovex.Tests
         }
 
         [Fact]
+        public void CoreLogger_ErrorLoggerGetsItsOwnLoggersErrors_NewIdsSkipIdsInUse()
+        {
+            var log = CoreLogger.CreateLogger(new LoggerPrefs { LogDirectory = dir, LoggerName = "both", LoggingLevel = LogLevel.Info }, false, false, 9105);
+            log.Start();
+            log.WriteMessage("ev", "info-msg");
+            log.WriteError(EventIDs.RunLogger, "error-msg");
+            var text = File.ReadAllText(Path.Combine(dir, "both_Errors.csv"));
+            log.Stop(9105);
+            Assert.Contains("error-msg", text);
+            Assert.DoesNotContain("info-msg", text);
+
+            var a = CoreLogger.CreateLogger(new LoggerPrefs { LogDirectory = dir, LoggerName = "a" }, true, false);
+            var b = CoreLogger.CreateLogger(new LoggerPrefs { LogDirectory = dir, LoggerName = "b" }, true, false);
+            a.Stop(a.ID);
+            var c = CoreLogger.CreateLogger(new LoggerPrefs { LogDirectory = dir, LoggerName = "c" }, true, false);
+            b.Stop(b.ID);
+            c.Stop(c.ID);
+            Assert.NotEqual(b.ID, c.ID);
+        }
+
+        [Fact]
+        public void LogItem_ParserReadsTheLineThatToStringWrites()
+        {
+            var back = LogItem.Parser(new LogItem("main", LogLevel.Warn, 7, "ev", "cat", "sub", "dev", "sess", "fold", "a, b").ToString());
+            Assert.Equal(new object[] { 7, "main", LogLevel.Warn, "dev", "a, b" }, new object[] { back.ID, back.LoggerName, back.Level, back.DeviceName, back.Message });
+        }
+
+        [Fact]
         public void CoreLogger_AvailableLevels_WritesOnlyListedLevels()
         {
             var p = new LoggerPrefs { LoggerName = "lvls", LogLevelType = LogLevelTypeEnum.AvailableLevels };
@@ -95,6 +123,16 @@ namespace Mirovex.Tests
             finally { cl.Dispose(); }
             Assert.Same(before, Console.Out);
             Assert.Contains("console-line", File.ReadAllText(Path.Combine(dir, "con0.txt")));
+        }
+
+        [Fact]
+        public void ConsoleLogger_FileCannotBeOpened_ConsoleStillWorks()
+        {
+            var before = Console.Out;
+            var cl = new ConsoleLogger(Path.Combine(dir, "missing", "con"), 100000, 3);
+            try { Console.WriteLine("still-works"); cl.Flush(); }
+            finally { cl.Dispose(); }
+            Assert.Same(before, Console.Out);
         }
 
         [Fact]

@@ -1,9 +1,16 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Mirovex.Core.Daq.Spi;
+using Mirovex.Core.Daq.Spi.Device;
+using Mirovex.Core.Instrument;
 using Mirovex.Core.Interface;
 using Mirovex.Core.Interface.Data;
+using Mirovex.Core.Interface.HardwareData;
+using Mirovex.Core.NLog;
 using Xunit;
 
 namespace Mirovex.Tests
@@ -197,6 +204,74 @@ namespace Mirovex.Tests
             Assert.Equal(1, (int)Call("GetTotalMotionTriggers", "Y"));
             Assert.True((bool)Call("ClearMotionTriggers", "Y"));
             Assert.Equal(0, (int)Call("GetTotalMotionTriggers", "Y"));
+        }
+
+        [Fact]
+        public void AxisError_PowerOffIsReported_PowerOnKeepsTheCause()
+        {
+            Axis x = _server.Server.Config.GetAxis("X");
+            x.PowerSwitchId = 3;
+            try
+            {
+                Assert.True((bool)Call("EnablePowerSwitch", 3));
+                Assert.Equal((int)ErrorCode.OUT_OF_RANGE, Code(() => Call("MoveTo", "X", 400.0, "", true)));
+                Assert.True((bool)Call("DisablePowerSwitch", 3));
+                var error = Assert.Throws<CoreException>(() => Call("MoveTo", "X", 400.0, "", true));
+                Assert.Equal((int)ErrorCode.Motion_CommandFailed, error.Code);
+                Assert.Contains("power status = Off", error.Message);
+                Assert.Contains("exceeds maximum travel", error.Message);
+            }
+            finally
+            {
+                x.PowerSwitchId = -1;
+            }
+        }
+
+        [Fact]
+        public void PositionError_RotaryAxisComparedAcross180()
+        {
+            MethodInfo isPositionError = typeof(InstrumentController).GetMethod("isPositionError", BindingFlags.NonPublic | BindingFlags.Instance);
+            var axis = new Axis { Encoder = EncoderType.KU256, MaxPositionError = 1 };
+            Func<double, double, bool> error = (expected, actual) => (bool)isPositionError.Invoke(_server.Server.Instrument, new object[] { axis, expected, actual });
+            Assert.False(error(180.0, 180.5));
+            Assert.False(error(359.9, 0.1));
+            Assert.True(error(90.0, 95.0));
+        }
+
+        [Fact]
+        public void MotionEvents_DescendingWritesStartToStop()
+        {
+            var transport = new SpiTransport();
+            var config = new ConfigController(new CoreLogger(), Path.Combine(_server.Folder, "Config"), false);
+            config.InitializeConfigurations(false);
+            var instrument = new InstrumentController(new CoreLogger(), config, new SPI(new CoreLogger(), transport));
+            Axis x = config.GetAxis("X");
+            x.Stubbed = false;
+            double step = 100 / x.MicrostepsPerMM;   // 100 microsteps
+            Assert.True(instrument.SetMotionEvents("X", 10 * step, 0, step));
+            Assert.Equal(Enumerable.Range(0, 11).Select(i => $"0: can {x.CanBusIndex} {x.ID} EA{1000 - 100 * i:X}"),
+                transport.Sent.Where(s => s.Contains(" EA")));
+            transport.Sent.Clear();
+            Assert.True(instrument.SetMotionEvents("X", 5 * step, 5 * step, step));
+            Assert.Equal(new[] { $"0: can {x.CanBusIndex} {x.ID} EA1F4" }, transport.Sent.Where(s => s.Contains(" EA")));
+        }
+
+        [Fact]
+        public void AxisTest_FailedSegmentIsNotComplete()
+        {
+            Call("SetTeachpointFromXml", "<Teachpoint TName=\"Far\"><Name>Far</Name><AxisLocations AxisName=\"X\" Location=\"400\" PositiveTolerance=\"0.5\" NegativeTolerance=\"0\" /></Teachpoint>");
+            try
+            {
+                string toFar = "<PathDefinition Qualifier=\"ToFar\">" + Way("Home", false, "") + Way("Far", false, "") + "</PathDefinition>";
+                var status = RunPath(() => Assert.True((bool)Call("ExecuteAxisMotionFromPath", toFar, "X", false, true)));
+                Assert.Equal("Axis Test", status.PathName);
+                Assert.False(status.PathComplete);
+                Assert.Contains("exceeds maximum travel", status.ErrorMessage);
+            }
+            finally
+            {
+                Call("RemoveTeachpoint", "Far");
+            }
         }
     }
 }

@@ -136,6 +136,14 @@ namespace Mirovex.Tests
             // The pulser record follows the board record: format 1, then 2 + 2 * 8 bytes of LUT.
             byte[] record = (byte[])_server.Call("ReadEEProm", logProcessor, 1, 64, 6);
             Assert.Equal(new byte[] { 1, 4 + 2 + 7 * 8, (byte)LUTUse.Interpolate, 2 }, record.Skip(2).ToArray());
+            // The application records after the board record read back whole.
+            var pulser = new EEPromData.PulserData(EEPromData.appEEStart, (byte[])_server.Call("ReadEEProm", logProcessor, 1, 0, 128), false);
+            Assert.True(pulser.IsValid);
+            Assert.Equal(2, pulser.LutValues.Count);
+            byte[] transducer = (byte[])_server.Call("ReadEEProm", logProcessor, 0, 0, EEPromData.frequencyEqualizationRegionStart + EEPromData.frequencyEqualizationRegionSize);
+            var app = new EEPromData.TransducerAppData(EEPromData.appEEStart, transducer, false);
+            Assert.Equal(new[] { 5f, 10f, 1f }, new[] { app.NominalApertureMm, app.ToFFocus, app.RelativeEfficiency });
+            Assert.True(new EEPromData.TransducerEquLut(EEPromData.frequencyEqualizationRegionStart, transducer, false).IsValid);
         }
 
         [Fact]
