@@ -12,11 +12,11 @@ using Xunit;
 
 namespace Mirovex.Tests
 {
-    public class PowerJobTests : IClassFixture<ServerFixture>
+    public class PowerCommandTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public PowerJobTests(ServerFixture server)
+        public PowerCommandTests(ServerFixture server)
         {
             _server = server;
         }

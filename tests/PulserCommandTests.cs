@@ -11,17 +11,17 @@ namespace Mirovex.Tests
     /// The DAQ driver stand-in keeps one global state (modes, LUTs), so these run apart from the
     /// other classes.
     /// </summary>
-    [CollectionDefinition("PulserJobs", DisableParallelization = true)]
-    public class PulserJobsCollection { }
+    [CollectionDefinition("PulserCommands", DisableParallelization = true)]
+    public class PulserCommandsCollection { }
 
-    [Collection("PulserJobs")]
-    public class PulserJobTests : IClassFixture<ServerFixture>
+    [Collection("PulserCommands")]
+    public class PulserCommandTests : IClassFixture<ServerFixture>
     {
         private const string TransducerXml = "<Transducer><Name>T1</Name><SerialNumber>{0}</SerialNumber><NominalApertureMm>5</NominalApertureMm><ToFFocus>10</ToFFocus><RelativeEfficiency>1</RelativeEfficiency>"
             + "<FrequencyEqualizationLUT Use=\"Interpolate\"><Lut><LUTItem1D X=\"0\" Y=\"1\" /><LUTItem1D X=\"25\" Y=\"1.5\" /></Lut></FrequencyEqualizationLUT></Transducer>";
         private readonly ServerFixture _server;
 
-        public PulserJobTests(ServerFixture server)
+        public PulserCommandTests(ServerFixture server)
         {
             _server = server;
         }

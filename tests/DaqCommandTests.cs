@@ -12,15 +12,15 @@ using Xunit;
 namespace Mirovex.Tests
 {
     /// <summary>
-    /// DAQ jobs through the command dispatch, captures fed by SetSimulatedCaptureData to the driver
+    /// DAQ commands through the command dispatch, captures fed by SetSimulatedCaptureData to the driver
     /// stand-in: two frames, peaks at 100/300/700/900/1100 (tenths of a sample) of 500/2047/300/800/400,
     /// peak 1 saturated in frame 0; capture window 10..30 us, so adjusted peaks are 20000 on.
     /// </summary>
     [Collection("libMirovexDAQ")]
-    public class DaqJobTests : IClassFixture<ServerFixture>
+    public class DaqCommandTests : IClassFixture<ServerFixture>
     {
         readonly ServerFixture _server;
-        public DaqJobTests(ServerFixture server) => _server = server;
+        public DaqCommandTests(ServerFixture server) => _server = server;
 
         static string Xml(string name, params AnalyzerType[] types)
         {

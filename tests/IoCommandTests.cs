@@ -11,16 +11,16 @@ using Xunit;
 namespace Mirovex.Tests
 {
     /// <summary>
-    /// IO, LCD and status-light jobs through the start's command dispatch, on the shipped
+    /// IO, LCD and status-light commands through the start's command dispatch, on the shipped
     /// configuration (ports ESTOP, DoorLock, CouplingTemp; IO node IONode1 at Can1/2 with
     /// ValveDrive and VacuumSensor; the Tahoe IO node; FrontLCD and StatusLight).
     /// </summary>
-    public class IoJobTests : IClassFixture<ServerFixture>
+    public class IoCommandTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
         private static readonly NodeAddress IONode1 = new NodeAddress(CanBusID.Can1, NodeType.IO, 2);
 
-        public IoJobTests(ServerFixture server)
+        public IoCommandTests(ServerFixture server)
         {
             _server = server;
         }

@@ -11,15 +11,15 @@ using Xunit;
 namespace Mirovex.Tests
 {
     /// <summary>
-    /// The fluidics jobs on the shipped configuration (Simulation on): controller readings, pumps,
+    /// The fluidics commands on the shipped configuration (Simulation on): controller readings, pumps,
     /// solenoids, leak and float sensors, and the node events the simulated values raise.
     /// </summary>
-    public class FluidicsJobTests : IClassFixture<ServerFixture>
+    public class FluidicsCommandTests : IClassFixture<ServerFixture>
     {
         private const string PumpName = "CouplingPump", LeakName = "TroughLeak", FloatName = "ReservoirFloat";
         private readonly ServerFixture _server;
 
-        public FluidicsJobTests(ServerFixture server)
+        public FluidicsCommandTests(ServerFixture server)
         {
             _server = server;
         }

@@ -15,13 +15,13 @@ using Xunit;
 
 namespace Mirovex.Tests
 {
-    public class MotionJobTests : IClassFixture<ServerFixture>
+    public class MotionCommandTests : IClassFixture<ServerFixture>
     {
         private const string Seg = "<Segments AxisName=\"X\" Velocity=\"100\" Acceleration=\"500\" Continuous=\"{0}\" NotifyString=\"{1}\" />";
         private static readonly string Sweep = "<PathDefinition Qualifier=\"Sweep\">" + Way("Home", false, "") + Way("Mid", true, "atMid") + Way("Plate", false, "atPlate") + "</PathDefinition>";
         private readonly ServerFixture _server;
 
-        public MotionJobTests(ServerFixture server)
+        public MotionCommandTests(ServerFixture server)
         {
             _server = server;
             _server.Call("SetTeachpointFromXml", "<Teachpoint TName=\"Mid\"><Name>Mid</Name><AxisLocations AxisName=\"X\" Location=\"75\" PositiveTolerance=\"0.5\" NegativeTolerance=\"0\" /></Teachpoint>");

@@ -11,11 +11,11 @@ using Xunit;
 
 namespace Mirovex.Tests
 {
-    public class DiagnosticsJobTests : IClassFixture<ServerFixture>
+    public class DiagnosticsCommandTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public DiagnosticsJobTests(ServerFixture server)
+        public DiagnosticsCommandTests(ServerFixture server)
         {
             _server = server;
         }
