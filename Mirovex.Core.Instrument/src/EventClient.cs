@@ -256,7 +256,7 @@ namespace Mirovex.Core.Instrument
 			if (_tcpClient != null)
 			{
 				System.Net.Sockets.NetworkStream clientStream = _tcpClient.GetStream();
-				int minLength = 12;
+				int headerSize = MessageHeader.HdrSize;
 				MessageHeader mh;
 
 				MessageBuffer internalBuffer = null;
@@ -296,9 +296,9 @@ namespace Mirovex.Core.Instrument
 					// byte order) followed by a body of mh.Length bytes. The loop only runs while
 					// more than the header is buffered, so it stops whenever a full frame has not
 					// yet arrived.
-					while (internalBuffer.Length > minLength)
+					while (internalBuffer.Length > headerSize)
 					{
-						byte[] segInfo = internalBuffer.Read(0, minLength);
+						byte[] segInfo = internalBuffer.Read(0, headerSize);
 						mh.Length = System.BitConverter.ToInt32(segInfo, 0);
 						mh.SegCount = System.BitConverter.ToInt32(segInfo, 4);
 						mh.Flags = System.BitConverter.ToInt32(segInfo, 8);
@@ -306,7 +306,7 @@ namespace Mirovex.Core.Instrument
 						// Surplus after one whole frame. For example, 40 buffered bytes with
 						// mh.Length 20 leave 40 - (12 + 20) = 8 bytes, which start the next frame.
 						// A negative value means the body is still arriving.
-						int lengthLeft = internalBuffer.Length - (minLength + mh.Length);
+						int lengthLeft = internalBuffer.Length - (headerSize + mh.Length);
 
 						if (lengthLeft >= 0)
 						{
@@ -315,7 +315,7 @@ namespace Mirovex.Core.Instrument
 							{
 								// Carry the 8-byte example tail into a fresh buffer and drop the
 								// consumed frame, so the next header is read at offset 0.
-								MessageBuffer newMessageBuffer = internalBuffer.ReadIntoMsgBuffer(minLength + mh.Length, lengthLeft);
+								MessageBuffer newMessageBuffer = internalBuffer.ReadIntoMsgBuffer(headerSize + mh.Length, lengthLeft);
 								internalBuffer.Dispose();
 								internalBuffer = newMessageBuffer;
 								newMessageBuffer = null;
@@ -330,7 +330,7 @@ namespace Mirovex.Core.Instrument
 							else
 							{
 								// Drop a frame that cannot be unpacked so the next header is read.
-								MessageBuffer newMessageBuffer = internalBuffer.ReadIntoMsgBuffer(minLength + mh.Length, lengthLeft);
+								MessageBuffer newMessageBuffer = internalBuffer.ReadIntoMsgBuffer(headerSize + mh.Length, lengthLeft);
 								internalBuffer.Dispose();
 								internalBuffer = newMessageBuffer;
 							}
@@ -484,9 +484,9 @@ namespace Mirovex.Core.Instrument
 		// create a client which then send an OnLogUpadte to the server....
 		public void OnLogUpdate(List<LogItem> logItems)
 		{
-			string XMLconfig = CoreHelper.ToXMLString(logItems);
+			string logItemsXml = CoreHelper.ToXMLString(logItems);
 
-			EventObject cobj = CreateOnLogUpdate(XMLconfig);
+			EventObject cobj = CreateOnLogUpdate(logItemsXml);
 
 			Execute(cobj);
 		}
@@ -494,8 +494,7 @@ namespace Mirovex.Core.Instrument
 
 		private EventObject CreateOnLogUpdate(string logItemsXml)
 		{
-			EventObject cobj = new EventObject("OnLogUpdateXML", logItemsXml);
-			return cobj;
+			return new EventObject("OnLogUpdateXML", logItemsXml);
 		}
 
 
@@ -513,8 +512,7 @@ namespace Mirovex.Core.Instrument
 
 		private EventObject CreateOnStatusUpdate(string messageEventArgsXml)
 		{
-			EventObject cobj = new EventObject("OnStatusUpdateXML", messageEventArgsXml);
-			return cobj;
+			return new EventObject("OnStatusUpdateXML", messageEventArgsXml);
 		}
 
 
@@ -545,8 +543,7 @@ namespace Mirovex.Core.Instrument
 
 		private EventObject CreateOnDataReady(string dataReadyArgsXml)
 		{
-			EventObject cobj = new EventObject("OnDataReadyXML", dataReadyArgsXml);
-			return cobj;
+			return new EventObject("OnDataReadyXML", dataReadyArgsXml);
 		}
 
 
@@ -561,17 +558,16 @@ namespace Mirovex.Core.Instrument
 				SystemEventData = systemEventData
 			};
 
-			string dataReadyArgsXml = CoreHelper.ToXMLString(systemEventArgs);
+			string systemEventArgsXml = CoreHelper.ToXMLString(systemEventArgs);
 
-			EventObject cobj = CreateOnSystemEventReady(dataReadyArgsXml);
+			EventObject cobj = CreateOnSystemEventReady(systemEventArgsXml);
 
 			Execute(cobj);
 		}
 
-		private EventObject CreateOnSystemEventReady(string dataReadyArgsXml)
+		private EventObject CreateOnSystemEventReady(string systemEventArgsXml)
 		{
-			EventObject cobj = new EventObject("OnSystemEventXML", dataReadyArgsXml);
-			return cobj;
+			return new EventObject("OnSystemEventXML", systemEventArgsXml);
 		}
 
 
@@ -590,14 +586,12 @@ namespace Mirovex.Core.Instrument
 
 		private EventObject CreateOnPathNotify(string pathNotifyArgsXml)
 		{
-			EventObject cobj = new EventObject("OnPathNotifyXML", pathNotifyArgsXml);
-			return cobj;
+			return new EventObject("OnPathNotifyXML", pathNotifyArgsXml);
 		}
 
 		private EventObject CreateOnPathStatus(string pathStatusArgsXml)
 		{
-			EventObject cobj = new EventObject("OnPathStatusXML", pathStatusArgsXml);
-			return cobj;
+			return new EventObject("OnPathStatusXML", pathStatusArgsXml);
 		}
 
 		/// <summary>
@@ -624,9 +618,7 @@ namespace Mirovex.Core.Instrument
 		private EventObject CreateOnIOStatusEvent(IOStatusEventArgs e)
 		{
 			string IOStatusEventArgsXml = CoreHelper.ToXMLString(e);
-			EventObject cobj = new EventObject("OnIOStatusEventXml", IOStatusEventArgsXml);
-
-			return cobj;
+			return new EventObject("OnIOStatusEventXml", IOStatusEventArgsXml);
 		}
 
 		#endregion

@@ -29,11 +29,11 @@ namespace Mirovex.Core.Instrument
 
     #endregion Axis control
 
-    #region Adsa
+    #region Amplifier
 
     bool SetAmplifierGainFromXml(string gain);
 
-    #endregion Adsa
+    #endregion Amplifier
 
     #region Boards
 

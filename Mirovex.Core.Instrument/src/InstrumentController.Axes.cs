@@ -27,7 +27,7 @@ namespace Mirovex.Core.Instrument
       AmplifierGain pulserGain = AmplifierGain.NA;
       string response = string.Empty;
 
-      if (RFControllStubbed())
+      if (RFControlIsStubbed())
       {
         SimIOData simData = GetSimAmpGain();
         pulserGain = (AmplifierGain)simData.Value;
@@ -36,7 +36,7 @@ namespace Mirovex.Core.Instrument
       {
         try
         {
-          string cmd = string.Format("Gain?");
+          string cmd = "Gain?";
 
           _spi.SendReceiveLogSPICommand(cmd, out response);
 
@@ -468,7 +468,7 @@ namespace Mirovex.Core.Instrument
 
     public bool AllAxesAreProgrammed()
     {
-      bool yes = true;
+      bool allProgrammed = true;
 
       if (!ConfigController.Simulation)
       {
@@ -480,7 +480,7 @@ namespace Mirovex.Core.Instrument
             isProgrammed = IsProgrammed(axis.Name);
             if (!isProgrammed)
             {
-              yes = false; 
+              allProgrammed = false; 
               break;
             }
           }
@@ -490,7 +490,7 @@ namespace Mirovex.Core.Instrument
           ThrowMotionException("AllAxesAreProgrammed", ex);
         }
       }
-      return yes;
+      return allProgrammed;
     }
 
     public bool AxisIsStubbedEx(string axisName, out Axis axis)
@@ -500,7 +500,7 @@ namespace Mirovex.Core.Instrument
       return AxisIsStubbed(axis);
     }
 
-    private bool AxisIsStubbedExAlt(int can, int id, out Axis axis)
+    private bool AxisIsStubbedByCanAddress(int can, int id, out Axis axis)
     {
       NodeAddress address = new NodeAddress((CanBusID)can, NodeType.Motion, id);
       axis = ConfigController.GetAxisByAddress(address);
@@ -526,7 +526,7 @@ namespace Mirovex.Core.Instrument
 
     public bool AllAxesAreHomed()
     {
-      bool yes = true;
+      bool allHomed = true;
 
       if (!ConfigController.Simulation)
       {
@@ -540,26 +540,26 @@ namespace Mirovex.Core.Instrument
             isHomed = IsHomed(axisName);
             if (!isHomed)
             {
-              yes = false;
+              allHomed = false;
               break;
             }
           }
         }
         catch (Exception ex)
         {
-          yes = false;
+          allHomed = false;
           ThrowMotionException("AllAxesAreHomed", ex, axisName);
         }
         finally
         {
           // The status event is raised only when the all-homed state changes. A failed query
           // counts as not homed, and the event fires before the exception leaves.
-          if (yes != lastAllAxesAreHomed)
-            OnIOStatusEvent(this, new IOStatusEventArgs("", (yes ? NodeEventType.Idle : NodeEventType.Demand), "", 0));
-          lastAllAxesAreHomed = yes;
+          if (allHomed != lastAllAxesAreHomed)
+            OnIOStatusEvent(this, new IOStatusEventArgs("", (allHomed ? NodeEventType.Idle : NodeEventType.Demand), "", 0));
+          lastAllAxesAreHomed = allHomed;
         }
       }
-      return yes;
+      return allHomed;
     }
 
     #endregion
@@ -756,8 +756,7 @@ namespace Mirovex.Core.Instrument
 
       try
       {
-        string response = "";
-        response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?L");
+        string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?L");
 
         int state;
         parseIntegerCommandResponse(response, out state, 1);
@@ -780,8 +779,7 @@ namespace Mirovex.Core.Instrument
 
       try
       {
-        string response = string.Empty;
-        response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?H");
+        string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?H");
 
         int state;
         parseIntegerCommandResponse(response, out state, 1);
@@ -804,8 +802,7 @@ namespace Mirovex.Core.Instrument
 
       try
       {
-        string response = string.Empty;
-        response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?p");
+        string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?p");
 
         int state;
         parseIntegerCommandResponse(response, out state, 1);
@@ -829,8 +826,7 @@ namespace Mirovex.Core.Instrument
       {
         try
         {
-          string response = string.Empty;
-          response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?V");
+          string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?V");
           parseDoubleCommandResponse(response, out velocity);
           // The velocity is reported in microsteps and converted to axis units; 3200 at 1600
           // microsteps per mm gives 2.
@@ -854,8 +850,7 @@ namespace Mirovex.Core.Instrument
       {
         try
         {
-          string response = string.Empty;
-          response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?A");
+          string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?A");
           // Acceleration comes back in hex, so "640" is 1600, which at 800 microsteps per mm gives
           // 2. A stubbed axis reports 0.
           parseHexCommandResponse(response, out data);
@@ -879,8 +874,7 @@ namespace Mirovex.Core.Instrument
       {
         try
         {
-          string response = string.Empty;
-          response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?a");
+          string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?a");
           // Decoded the same way as acceleration; a stubbed axis reports 0.
           parseHexCommandResponse(response, out data);
           deceleration = data / axis.MicrostepsPerMM;

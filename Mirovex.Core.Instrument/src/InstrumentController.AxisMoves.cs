@@ -21,20 +21,19 @@ namespace Mirovex.Core.Instrument
 	{
         public double GetAxisTemperatureInCelcius(string axisName)
 		{
-			double temp = 0.0f;
+			double temp = 0.0;
 
 			Axis axis;
 			if (AxisIsStubbedEx(axisName, out axis))
 			{
-				temp = 0.0f;
+				temp = 0.0;
 			}
 			else
 			{
 				try
 				{
-					string sRet = string.Empty;
 
-					sRet = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?T");
+					string sRet = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?T");
 
 					parseDoubleCommandResponse(sRet, out temp, 1);
 				}
@@ -148,11 +147,11 @@ namespace Mirovex.Core.Instrument
 
 				// Lower-case 'a' sets deceleration and upper-case 'A' acceleration; the value is
 				// sent in hexadecimal, unlike the decimal speed command.
-				var dform = isDecel ? "can {0} {1} a{2:X}"	// decel
+				var commandFormat = isDecel ? "can {0} {1} a{2:X}"	// decel
 									: "can {0} {1} A{2:X}"; // accel
 				if (!AxisIsStubbed(axis))
 				{
-					SendReceiveMotorCommand(axis.Address, dform, uaccel);
+					SendReceiveMotorCommand(axis.Address, commandFormat, uaccel);
 				}
 
 				// The cache is updated even for stubbed axes, so a later identical request to a
@@ -237,8 +236,8 @@ namespace Mirovex.Core.Instrument
 				Teachpoint tPoint = ConfigurationController.GetTeachpoint(relativeNamedPos);
 				if (tPoint != null)
 				{
-					AxisLocation aL = tPoint.GetAxisLocation(axis.Name);
-					if (aL != null)
+					AxisLocation axisLocation = tPoint.GetAxisLocation(axis.Name);
+					if (axisLocation != null)
 					{
 
 						// The offset is added to or subtracted from the teachpoint location
@@ -248,13 +247,13 @@ namespace Mirovex.Core.Instrument
 						if (axis.PositiveOffsetDirection)
 						{
 
-							LastTriggerPosition = aL.Location + pos;
-							commandedPos = (int)(axis.MicrostepsPerMM * ((aL.Location + pos)));
+							LastTriggerPosition = axisLocation.Location + pos;
+							commandedPos = (int)(axis.MicrostepsPerMM * ((axisLocation.Location + pos)));
 						}
 						else
 						{
-							LastTriggerPosition = aL.Location - pos;
-							commandedPos = (int)(axis.MicrostepsPerMM * ((aL.Location - pos)));
+							LastTriggerPosition = axisLocation.Location - pos;
+							commandedPos = (int)(axis.MicrostepsPerMM * ((axisLocation.Location - pos)));
 						}
 					}
 					else
@@ -564,12 +563,12 @@ namespace Mirovex.Core.Instrument
 					// zero or near-zero entries leave the current setting untouched.
 					if (ASIs != null && ASIs.Count > 0)
                     {
-						var a = ASIs.Find(f => f.axisName == location.AxisName);
-						if (a != null)
+						var speedInfo = ASIs.Find(f => f.axisName == location.AxisName);
+						if (speedInfo != null)
                         {
-							if (Math.Abs(a.speed) > motionEpsilon) setAxisSpeed(axis, a.speed);
-							if (Math.Abs(a.accel) > motionEpsilon) setAxisAcceleration(axis, a.accel, false);
-							if (Math.Abs(a.decel) > motionEpsilon) setAxisAcceleration(axis, a.decel, true);
+							if (Math.Abs(speedInfo.speed) > motionEpsilon) setAxisSpeed(axis, speedInfo.speed);
+							if (Math.Abs(speedInfo.accel) > motionEpsilon) setAxisAcceleration(axis, speedInfo.accel, false);
+							if (Math.Abs(speedInfo.decel) > motionEpsilon) setAxisAcceleration(axis, speedInfo.decel, true);
 						}
 					}
 
@@ -658,7 +657,7 @@ namespace Mirovex.Core.Instrument
 
 		public double GetPositionInMillimeters(string axisName)
 		{
-			double finalPos = 0.0f;
+			double finalPos = 0.0;
 
 			if (!AxisIsStubbedEx(axisName, out Axis axis))
 			{
@@ -697,8 +696,8 @@ namespace Mirovex.Core.Instrument
 			}
 			else
 			{
-				string st = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?w");
-				parseDoubleCommandResponse(st, out axisPos, 1);
+				string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?w");
+				parseDoubleCommandResponse(response, out axisPos, 1);
 
 				// The step register is converted to millimetres by dividing by microsteps per
 				// millimetre; e.g. 5000 steps at 1000 microsteps per mm is 5 mm.
@@ -717,7 +716,7 @@ namespace Mirovex.Core.Instrument
 		public double GetLastHomeError(string axisName)
 		{
             double result = double.NaN;
-			double microns = 0.0f;
+			double microns = 0.0;
 			try
 			{
 
@@ -727,8 +726,8 @@ namespace Mirovex.Core.Instrument
 				if (AxisIsStubbedEx(axisName, out axis)) return 0;
 				
 				// Get hold of the "Un-assigned Stepper Loss Register".
-				string st = SendReceiveMotorCommand(axis.Address, $"can {{0}} {{1}} ?e");
-				parseHexCommandResponse(st, out var stepsToHome);
+				string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?e");
+				parseHexCommandResponse(response, out var stepsToHome);
 
 				result = stepsToHome / axis.MicrostepsPerMM;
 
@@ -982,7 +981,7 @@ namespace Mirovex.Core.Instrument
 				// Go through the axis completion list again to see if position control is enabled.
 				foreach (var x in completionEvents)
 				{
-					if (!AxisIsStubbedExAlt(x[0], x[1], out Axis axis))
+					if (!AxisIsStubbedByCanAddress(x[0], x[1], out Axis axis))
 					{
 						// If problem detected this will throw.
 						if (HasEncoder(axis))

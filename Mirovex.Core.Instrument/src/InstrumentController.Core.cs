@@ -691,7 +691,7 @@ namespace Mirovex.Core.Instrument
         /// <summary>
         /// Global simulation, else the RF module's RFControlIsStubbed flag.
         /// </summary>
-        private bool RFControllStubbed()
+        private bool RFControlIsStubbed()
         {
             return ConfigController.Simulation || (ConfigController.GetRFModuleParameters()?.RFModule?.RFControlIsStubbed ?? false);
         }
@@ -979,7 +979,7 @@ namespace Mirovex.Core.Instrument
         public List<SimIOData> GetRFSimIOData()
         {
             List<SimIOData> lSimIOData = new List<SimIOData>();
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
             {
                 lSimIOData.Add(GetSimAmpGain());
                 lSimIOData.Add(GetSimPulserTempC());

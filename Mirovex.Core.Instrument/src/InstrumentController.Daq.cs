@@ -562,7 +562,7 @@ namespace Mirovex.Core.Instrument
 
         public bool EnableAmplifier(bool enable)
         {
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
                 GetSimRFProperty("AmplifierState", AmplifierState.SleepMode).Value = enable ? AmplifierState.Active : AmplifierState.SleepMode;
             else
                 SendReceiveRFCommand("EnableAmplifier", string.Format(SpiCommand.EnableAmplifier, enable ? 1 : 0));
@@ -571,7 +571,7 @@ namespace Mirovex.Core.Instrument
 
         public AmplifierState GetAmplifierState()
         {
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
                 return (AmplifierState)GetSimRFProperty("AmplifierState", AmplifierState.SleepMode).Value;
 
             int state;
@@ -583,7 +583,7 @@ namespace Mirovex.Core.Instrument
 
         public bool ClearAmpFault()
         {
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
             {
                 // A faulted amplifier is left asleep; an active or sleeping one stays as it is.
                 SimIOData amplifier = GetSimRFProperty("AmplifierState", AmplifierState.SleepMode);
@@ -597,7 +597,7 @@ namespace Mirovex.Core.Instrument
 
         public bool EnablePulser(bool enable)
         {
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
                 GetSimRFProperty("PulserEnabled", false).Value = enable;
             else
                 SendReceiveRFCommand("EnablePulser", string.Format(SpiCommand.EnablePulser, enable ? 1 : 0));
@@ -607,7 +607,7 @@ namespace Mirovex.Core.Instrument
         public bool SetAmplifierGainFromXml(string gain)
         {
             AmplifierGain amplifierGain = CoreHelper.FromXMLString<AmplifierGain>(gain);
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
                 GetSimAmpGain().Value = amplifierGain;
             else
                 SendReceiveRFCommand("SetAmplifierGain", string.Format(SpiCommand.SetAmpGain, (int)amplifierGain));
@@ -626,7 +626,7 @@ namespace Mirovex.Core.Instrument
 
         private double ReadRFTemperature(string methodName, string command, string simPropertyName)
         {
-            if (RFControllStubbed())
+            if (RFControlIsStubbed())
                 return Convert.ToDouble(GetSimRFProperty(simPropertyName, 40.0).Value);
 
             double tempC;

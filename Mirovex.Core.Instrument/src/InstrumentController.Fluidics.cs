@@ -28,8 +28,7 @@ namespace Mirovex.Core.Instrument
         /// <exception cref="CoreException">Thrown when error encountered when reading fw version from fluidics</exception>
         public string GetFluidicsControllerFirmwareVersion()
         {
-            string fwstring = GetNodeVersion(ConfigController.FluidicsPneumaticsIO.FluidicsController.Address);
-            return fwstring;
+            return GetNodeVersion(ConfigController.FluidicsPneumaticsIO.FluidicsController.Address);
         }
         
         /// <summary>
@@ -670,7 +669,7 @@ namespace Mirovex.Core.Instrument
            
                 if (stubbed)
                 {
-                    level = (double)GetSimGetFluidicsFloatSensorLevel(floatSensor).Value;
+                    level = (double)GetSimFluidicsFloatSensorLevel(floatSensor).Value;
                 }
                 else
                 {
@@ -719,7 +718,7 @@ namespace Mirovex.Core.Instrument
             Solenoid sol = GetFluidcsSolenoidByName(fluidicsController, solenoidName);
             if (stubbed)
             {
-                state = (Solenoid.State)GetSimGetFluidicsSolenoidState(solenoidName).Value;
+                state = (Solenoid.State)GetSimFluidicsSolenoidState(solenoidName).Value;
             }
             else
             {
@@ -767,7 +766,7 @@ namespace Mirovex.Core.Instrument
             Solenoid sol = GetFluidcsSolenoidByName(fluidicsController, solenoidName);
             if (stubbed)
             {
-                GetSimGetFluidicsSolenoidState(solenoidName).Value = state;
+                GetSimFluidicsSolenoidState(solenoidName).Value = state;
             }
             else
             {

@@ -29,7 +29,7 @@ namespace Mirovex.Core.Instrument
         /// two parts (a property of the fluidics object itself) or four parts (sub-object kind,
         /// sub-object name, property). Any other combination raises no event.
         /// </summary>
-        private void FluidicsCltrSimIOUpdated(SimIOData data)
+        private void FluidicsControllerSimIOUpdated(SimIOData data)
         {
             FluidicsController fluidicsController;
             Boolean stubbed = this.FluidicsControllerIsStubbed(out fluidicsController);
@@ -279,7 +279,7 @@ namespace Mirovex.Core.Instrument
 
         #region Fluidics Simulators
 
-        private SimIOData GetSimCoupingFluidTemperature()
+        private SimIOData GetSimCouplingFluidTemperature()
         {
             SimIOData simIOData = null;
 
@@ -308,7 +308,7 @@ namespace Mirovex.Core.Instrument
             return GetSimIOData(SimIOData.SimIOObjectType.Fluidics, "", "", SimIOFluidicsProperty.BoardTemp.ToString(), 40.0);
         }
 
-        private SimIOData GetSimVaccumPressure()
+        private SimIOData GetSimVacuumPressure()
         {
             // The simulated vacuum starts exactly at the minimum. The event logic above treats
             // that value as OK.
@@ -339,13 +339,13 @@ namespace Mirovex.Core.Instrument
             return GetSimIOData(SimIOData.SimIOObjectType.Fluidics, SimIOFluidisSubObject.LeakSensor.ToString(), leakSensorName, SimIOFluidicsProperty.State.ToString(), LeakSensor.State.NotDetected);
         }
 
-        private SimIOData GetSimGetFluidicsFloatSensorLevel(Float floatSensor)
+        private SimIOData GetSimFluidicsFloatSensorLevel(Float floatSensor)
         {
             // The simulated level defaults to the configured full mark.
             return GetSimIOData(SimIOData.SimIOObjectType.Fluidics, SimIOFluidisSubObject.FloatSensor.ToString(), floatSensor.Name, SimIOFluidicsProperty.Value.ToString(), (double)floatSensor.FluidLevelFullMm);
         }
 
-        private SimIOData GetSimGetFluidicsSolenoidState(String solenoidName)
+        private SimIOData GetSimFluidicsSolenoidState(String solenoidName)
         {
             return GetSimIOData(SimIOData.SimIOObjectType.Fluidics, SimIOFluidisSubObject.Solenoid.ToString(), solenoidName, SimIOFluidicsProperty.State.ToString(), Solenoid.State.Off);
         }
@@ -500,12 +500,12 @@ namespace Mirovex.Core.Instrument
         private bool UpgradeMasterNodes()
         {
             SystemBoard systemBoard;
-            Boolean rioIsStubbed = this.SystemBoardIsStubbed(out systemBoard);
+            Boolean systemBoardIsStubbed = this.SystemBoardIsStubbed(out systemBoard);
 
             NodeLoader loader = new NodeLoader(_spi);
             // Passes whether the system board is real, so the loader knows whether it is working
             // with real hardware.
-            return loader.UpgradeMasterNodes(!rioIsStubbed);
+            return loader.UpgradeMasterNodes(!systemBoardIsStubbed);
         }
 
         /// <summary>
@@ -527,7 +527,7 @@ namespace Mirovex.Core.Instrument
                 // read from a real thermistor on the alternate IO port.
                 if ((ioPort == null) || ioPort.Stubbed)
                 {
-                    temperature = (double)GetSimCoupingFluidTemperature().Value;
+                    temperature = (double)GetSimCouplingFluidTemperature().Value;
                 }
                 else
                 {
@@ -591,7 +591,7 @@ namespace Mirovex.Core.Instrument
             Boolean stubbed = this.FluidicsControllerIsStubbed(out fluidicsController);
             if (stubbed)
             {
-                pressure = (double)GetSimVaccumPressure().Value;
+                pressure = (double)GetSimVacuumPressure().Value;
             }
             else
             {

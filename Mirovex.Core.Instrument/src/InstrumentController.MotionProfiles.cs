@@ -317,7 +317,7 @@ namespace Mirovex.Core.Instrument
                         }
                         else
                         {
-                            throw new CoreException(ErrorCode.CommandParseError, SubsystemCode.InstrumentController, String.Format("Command Error - empty response"), EventIDs.InstrumentCommand);
+                            throw new CoreException(ErrorCode.CommandParseError, SubsystemCode.InstrumentController, "Command Error - empty response", EventIDs.InstrumentCommand);
                         }
                     }
                 }

@@ -171,7 +171,7 @@ namespace Mirovex.Core.Instrument
                 // started is not validated.
                 foreach (int[] idAndBit in completedEvents)
                 {
-                    if (AxisIsStubbedExAlt(idAndBit[0], idAndBit[1], out Axis axis))
+                    if (AxisIsStubbedByCanAddress(idAndBit[0], idAndBit[1], out Axis axis))
                     {
                         continue;
                     }
@@ -237,7 +237,7 @@ namespace Mirovex.Core.Instrument
                 string cmdEvent = String.Format("~F{0} {1}", axis.CanBusIndex, axis.ID);
                 int mask = 0;
                 SpiMessageQueue msgList = null;
-                Stopwatch stp = new Stopwatch();
+                Stopwatch stopwatch = new Stopwatch();
 
                 if (ConfigController.Simulation)
                 {
@@ -304,11 +304,11 @@ namespace Mirovex.Core.Instrument
             if (AxisIsStubbedEx(axisName, out Axis axis) == false)
             {
 
-                string getMotionStatus = String.Format("~C{0} {1}", axis.CanBusIndex, axis.ID);
+                string motionStatusCommand = String.Format("~C{0} {1}", axis.CanBusIndex, axis.ID);
                 string motionComplete = string.Empty;
                 int motionCompleteMask = 0;
                 SpiMessageQueue msgList = null;
-                Stopwatch stp = new Stopwatch();
+                Stopwatch stopwatch = new Stopwatch();
 
                 if (ConfigController.Simulation)
                 {
@@ -322,7 +322,7 @@ namespace Mirovex.Core.Instrument
                     string eventFilter = String.Format("M {0} {1} cc", axis.CanBusIndex, axis.ID);
                     msgList = _spi.RegisterForEvent(eventFilter);
                     RegisterForEmoEvent(msgList);
-                    if (SendReceiveNonTclCommand(getMotionStatus, out motionComplete) == CommandResponse.Success)
+                    if (SendReceiveNonTclCommand(motionStatusCommand, out motionComplete) == CommandResponse.Success)
                     {
                         parseIntegerCommandResponse(motionComplete, out motionCompleteMask, 1);
                         if (motionCompleteMask > 0)
@@ -360,9 +360,9 @@ namespace Mirovex.Core.Instrument
                 return segCompleted;
             }
 
-            string getSegCompleted = String.Format("~S{0} {1}", axis.CanBusIndex, axis.ID);
+            string segCompletedCommand = String.Format("~S{0} {1}", axis.CanBusIndex, axis.ID);
 
-            if (SendReceiveNonTclCommand(getSegCompleted, out response) == CommandResponse.Success)
+            if (SendReceiveNonTclCommand(segCompletedCommand, out response) == CommandResponse.Success)
             {
                 parseIntegerCommandResponse(response, out segCompleted, 1);
             }
@@ -452,11 +452,11 @@ namespace Mirovex.Core.Instrument
                     // Set the direction parameter according to the axis configuration
                     if (axis.PositiveClockwiseDirection)
                     {
-                        parameter = string.Format("can {0} {1} Pd{2}", axis.CanBusIndex, axis.ID, (int)1);
+                        parameter = string.Format("can {0} {1} Pd{2}", axis.CanBusIndex, axis.ID, 1);
                     }
                     else
                     {
-                        parameter = string.Format("can {0} {1} Pd{2}", axis.CanBusIndex, axis.ID, (int)0);
+                        parameter = string.Format("can {0} {1} Pd{2}", axis.CanBusIndex, axis.ID, 0);
                     }
                     SendMotionCommandWaitForResponse(axis, parameter);
 
@@ -698,14 +698,12 @@ namespace Mirovex.Core.Instrument
             {
                 try
                 {
-                    string info = string.Empty;
-                    string tempResponse = string.Format("can {0} {1} DS{2:X}",
+                    string command = string.Format("can {0} {1} DS{2:X}",
                         axis.CanBusIndex,
                         axis.ID,
                         value);
-                    string tempResponse2 = "";
-                    tempResponse2 = SendReceiveMotorCommand(axis.Address, "can {0} {1} DS{2:X}", value);
-                    Logger.WriteTraceNonBlocking(EventIDs.MOTION_EVENT_LOG, tempResponse);
+                    string response = SendReceiveMotorCommand(axis.Address, "can {0} {1} DS{2:X}", value);
+                    Logger.WriteTraceNonBlocking(EventIDs.MOTION_EVENT_LOG, command);
                 }
                 catch (Exception ex)
                 {
@@ -738,8 +736,7 @@ namespace Mirovex.Core.Instrument
             {
                 try
                 {
-                    string tempResponse = "";
-                    tempResponse = SendReceiveMotorCommand(axis.Address, "can {0} {1} D??");
+                    string tempResponse = SendReceiveMotorCommand(axis.Address, "can {0} {1} D??");
                     string info;
                     if (parseCommandResponse(tempResponse, out info, 1) != CommandResponse.Success)
                         throw new CoreException(ErrorCode.CDC_CMDEXEC_ERROR, SubsystemCode.CDC, tempResponse, EventIDs.MOTION_EVENT_LOG);

@@ -27,7 +27,7 @@ namespace Mirovex.Core.Instrument
 	/// </summary>
 	public partial class InstrumentController : IInstrumentController, ICmdCoreServer
 	{
-		#region Fields and Properties
+		#region Tahoe IO
 
 		/// <summary>
 		/// Read the firmware build date of the TahoeIO module
@@ -288,8 +288,8 @@ namespace Mirovex.Core.Instrument
 				q = _spi.RegisterForEvent(eventString);
 
 				// check to see if our switch group is in the correct state before listening for events
-				SwitchGroup.State sgs = GetSwitchGroupStateByName(group);
-				if (sgs != testState)
+				SwitchGroup.State currentState = GetSwitchGroupStateByName(group);
+				if (currentState != testState)
 				{
 					bool continueTesting = true;
 					while (continueTesting)
@@ -872,7 +872,7 @@ namespace Mirovex.Core.Instrument
 
 		public static double LastTriggerPosition { get; set; }
 
-		#endregion Fields and Properties
+		#endregion Tahoe IO
 
 		#region Initialization
 

@@ -450,10 +450,10 @@ namespace Mirovex.Core.Instrument
                 // the other moves, this one does not go through ThrowMotionException.
                 throw cx;
             }
-            catch (Exception ux)
+            catch (Exception ex)
             {
                 throw new CoreException(ErrorCode.Motion_error, SubsystemCode.Motion,
-                                ux.Message, ErrorSeverity.Error);
+                                ex.Message, ErrorSeverity.Error);
             }
             return success;
         }

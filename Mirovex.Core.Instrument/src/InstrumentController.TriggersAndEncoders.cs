@@ -60,8 +60,7 @@ namespace Mirovex.Core.Instrument
             {
                 try
                 {
-                    string strReceived = string.Empty;
-                    strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?I");
+                    string strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?I");
 
                     // The integer is taken from the reply; anything but an acknowledged data reply
                     // is raised as a send error.
@@ -90,8 +89,7 @@ namespace Mirovex.Core.Instrument
             {
                 try
                 {
-                    string strReceived = string.Empty;
-                    strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?N");
+                    string strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?N");
 
                     var respType = parseIntegerCommandResponse(strReceived, out retValue, 1);
                     if (respType != CommandResponse.ackData)
@@ -452,8 +450,7 @@ namespace Mirovex.Core.Instrument
                 return (int)axis.Encoder;
             try
             {
-                string strReceived = "";
-                strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?U");
+                string strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?U");
 
                 var respType = parseIntegerCommandResponse(strReceived, out type, 1);
                 if (respType != CommandResponse.ackData)
@@ -614,11 +611,11 @@ namespace Mirovex.Core.Instrument
         /// </summary>
         private int getExactRelativeSteps(Axis axis, int absoluteSteps)
         {
-            double foo = 0;
+            double commandPositionMM = 0;
             double currentPositionInMillimeters = readEncoderPosition(axis, true);
             // Positive when the target lies beyond the encoder-read position, e.g. target 5000
             // steps with the encoder reading 4900 gives 100.
-            int actRelSteps = absoluteSteps - this.ConvertPositionToSteps(axis, currentPositionInMillimeters, "", ref foo, false);
+            int actRelSteps = absoluteSteps - this.ConvertPositionToSteps(axis, currentPositionInMillimeters, "", ref commandPositionMM, false);
             Logger.WriteDebugNonBlocking("", $"{axis.Name} Read: {currentPositionInMillimeters:0.000}");
             return actRelSteps;
         }
@@ -629,9 +626,9 @@ namespace Mirovex.Core.Instrument
         /// <returns>Position in mm</returns>
         private double correctAxisPosition(Axis axis)
         {
-            double foo = 0;
+            double commandPositionMM = 0;
             double currentPositionInMillimeters = readEncoderPosition(axis, true);
-            int steps = ConvertPositionToSteps(axis, currentPositionInMillimeters, "", ref foo, false);
+            int steps = ConvertPositionToSteps(axis, currentPositionInMillimeters, "", ref commandPositionMM, false);
             // J sets the controller's position to the encoder-derived value rather than moving,
             // per this method's summary "Move axis"; the value is returned in millimetres for the
             // caller.
@@ -642,8 +639,8 @@ namespace Mirovex.Core.Instrument
 
         private void setAxisPosition(Axis axis, double newPosMM)
         {
-            double foo = 0;
-            int steps = ConvertPositionToSteps(axis, newPosMM, "", ref foo, false);
+            double commandPositionMM = 0;
+            int steps = ConvertPositionToSteps(axis, newPosMM, "", ref commandPositionMM, false);
             string formatString = $"can {axis.CanBusIndex} {axis.ID} J{steps}";
             SendMotionCommandWaitForResponse(axis, formatString);
         }
@@ -698,8 +695,7 @@ namespace Mirovex.Core.Instrument
             }
             try
             {
-                string strReceived = "";
-                strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?Y");
+                string strReceived = SendReceiveMotorCommand(axis.Address, "can {0} {1} ?Y");
 
                 var retVal = parseHexCommandResponse(strReceived, out encoderStatus);
                 if (retVal != CommandResponse.ackData)

@@ -133,7 +133,7 @@ namespace Mirovex.Core.Instrument
                         throw new NotImplementedException(string.Format("Unsupported LCD Communication type: {0}", peripheralLCD.CommType));
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 // CoreException is rethrown by the catch above without wrapping. Everything else,
@@ -190,7 +190,7 @@ namespace Mirovex.Core.Instrument
                         throw new NotImplementedException(string.Format("LCD Communication type: {0}", statuslight.CommType));
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(ClearLCD), exc, displayPeripheralName);
@@ -254,7 +254,7 @@ namespace Mirovex.Core.Instrument
                         throw new NotImplementedException(string.Format("Unsupported LCD Communication type: {0}", peripheralLCD.CommType));
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(LCDDrawBlock), exc, displayPeripheralName);
@@ -326,13 +326,13 @@ namespace Mirovex.Core.Instrument
                         throw new NotImplementedException($"LCD Communication type: {statuslight.CommType}");
                 }
             }
-            catch (CoreException da)
+            catch (CoreException coreEx)
             {
-                throw da;
+                throw coreEx;
             }
-            catch (Exception parmex)
+            catch (Exception exc)
             {
-                ThrowIoException(nameof(ShowCommonMessage), parmex, displayPeripheralName);
+                ThrowIoException(nameof(ShowCommonMessage), exc, displayPeripheralName);
             }
             return bSent;
         }
@@ -397,7 +397,7 @@ namespace Mirovex.Core.Instrument
                         throw new NotImplementedException(string.Format("LCD Communication type: {0}", statuslight.CommType));
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(SetCommonMessage), exc, displayPeripheralName);
@@ -485,7 +485,7 @@ namespace Mirovex.Core.Instrument
                     }
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(SetStatusLightPattern), exc, statusLightName);
@@ -517,7 +517,7 @@ namespace Mirovex.Core.Instrument
                     }
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(WriteStatusLightPatternColors), exc, statuslight.Name);
@@ -548,7 +548,7 @@ namespace Mirovex.Core.Instrument
                     SendStatusLightCommand(statuslight, oCommand, patternID, rgbColor.Color.R, rgbColor.Color.G, rgbColor.Color.B);
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(WriteStatusLightPatternOneColor), exc, statuslight.Name);
@@ -571,7 +571,7 @@ namespace Mirovex.Core.Instrument
                     SendStatusLightCommand(statuslight, "PLC{2}", patternID);
                 }
             }
-            catch (CoreException da) { throw da; }
+            catch (CoreException coreEx) { throw coreEx; }
             catch (Exception exc)
             {
                 ThrowIoException(nameof(ClearCurrentlyRunningStatusLightPattern), exc, statuslight.Name);
@@ -734,7 +734,7 @@ namespace Mirovex.Core.Instrument
                         break;
                     case SimIOData.SimIOObjectType.CoolingFluid:
                         {
-                            FluidicsCltrSimIOUpdated(data);
+                            FluidicsControllerSimIOUpdated(data);
                         }
                         break;
                     case SimIOData.SimIOObjectType.RFGenerator:
@@ -803,20 +803,20 @@ namespace Mirovex.Core.Instrument
             }
         }
 
-        private string QueryFluidicsCommandWaitForResponse(NodeAddress addresss, string commandFormat, params object[] parms)
+        private string QueryFluidicsCommandWaitForResponse(NodeAddress address, string commandFormat, params object[] parms)
         {
             bool bRet = true;
             string sTemp = string.Empty;
             string sRet = string.Empty;
             // Formatting needs no shared state, so it is done before taking the lock.
-            string command = FormatCommand(addresss, commandFormat, parms);
+            string command = FormatCommand(address, commandFormat, parms);
 
             lock (_fluidicsControllerCommLock)
             {
                 // The lock spans both the send and the read of the reply, so a fluidics command
                 // cannot slip in between them. 2000 is passed through as the SPI call's wait
                 // limit.
-                bRet = _spi.SendReceiveSPICommand(addresss.SpiDeviceId, command, out sTemp, 2000);
+                bRet = _spi.SendReceiveSPICommand(address.SpiDeviceId, command, out sTemp, 2000);
                 CommandResponse sCommandResponse = GetCommandStatusResponse(sTemp);
                 // Any response other than Ack is logged and thrown as a Critical CoreException.
                 // The message always holds the raw reply. The text from fluidicsErrors is appended
@@ -850,7 +850,7 @@ namespace Mirovex.Core.Instrument
                 // still collected.
                 if (controller != null)
                 {
-                    SimIOData cfTemp = this.GetSimCoupingFluidTemperature();
+                    SimIOData cfTemp = this.GetSimCouplingFluidTemperature();
                     // Only the coupling-fluid temperature may be absent. The other readings are
                     // added unconditionally.
                     if (cfTemp != null)
@@ -858,7 +858,7 @@ namespace Mirovex.Core.Instrument
                         lSimIOData.Add(cfTemp);
                     }
                     lSimIOData.Add(this.GetSimFluidicsBoardTemperature());
-                    lSimIOData.Add(this.GetSimVaccumPressure());
+                    lSimIOData.Add(this.GetSimVacuumPressure());
                     foreach (PressureSensor cpressure in controller.PressureSensors)
                     {
                         lSimIOData.Add(this.GetSimCompressedAirPressure(cpressure));
@@ -870,11 +870,11 @@ namespace Mirovex.Core.Instrument
                     }
                     foreach (Float cfloat in controller.Floats)
                     {
-                        lSimIOData.Add(this.GetSimGetFluidicsFloatSensorLevel(cfloat));
+                        lSimIOData.Add(this.GetSimFluidicsFloatSensorLevel(cfloat));
                     }
                     foreach (Solenoid csolenoid in controller.Solenoids)
                     {
-                        lSimIOData.Add(this.GetSimGetFluidicsSolenoidState(csolenoid.Name));
+                        lSimIOData.Add(this.GetSimFluidicsSolenoidState(csolenoid.Name));
                     }
                 }
             }
