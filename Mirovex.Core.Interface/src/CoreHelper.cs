@@ -361,7 +361,7 @@ namespace Mirovex.Core.Interface
 		/// <param name="bytesUsed"></param>
 		/// <returns></returns>
 		public static Object FromSegment(MessageBuffer messageBuffer, int offset, out int bytesUsed) {
-			int headerSize = 8;
+			int headerSize = SegHeader.HdrSize;
 			int dataLength;
 			bytesUsed = 0;
 			// this may be signifying the end of the data in the buffer - no segment header available
@@ -950,8 +950,7 @@ namespace Mirovex.Core.Interface
 
 		public static DateTime ToDateTime(byte[] bytes, int offset, int count) {
 			var dt = System.BitConverter.ToInt64(bytes, offset);
-			var asdf = new DateTime(dt);
-			return asdf;
+			return new DateTime(dt);
 		}
 
 		public static Enum ToGivenEnum(Type enumType, byte[] bytes, int offset, int count) {

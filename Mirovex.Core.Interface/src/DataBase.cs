@@ -492,8 +492,7 @@ namespace Mirovex.Core.Interface
                     XmlSerializer serializer = new XmlSerializer(objectType);
                     using (TextReader textReader = new StreamReader(xmlName))
                     {
-                        var tempObj = serializer.Deserialize(textReader);
-                        obj = tempObj;
+                        obj = serializer.Deserialize(textReader);
                         textReader.Close();
                     }
                 }

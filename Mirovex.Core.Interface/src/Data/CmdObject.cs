@@ -223,10 +223,10 @@ namespace Mirovex.Core.Interface.Data
         {
             // Allocate space for our header. This allows us to commit the entire operation
             // at once, upon completion
-            messageBuffer.ReserveSpace(12);
+            messageBuffer.ReserveSpace(MessageHeader.HdrSize);
 
-            // The header length *includes* the 12 bytes consumed by this header, so go ahead and include
-            // that extra space in the overall length calculation
+            // The header's Length counts only the segments that follow; it excludes the 12 bytes of
+            // this header, so a reader takes MessageHeader.HdrSize + Length as the whole message
 
             // Create a package header
             int nSegCount = (CommandParams != null ? CommandParams.Count + 1 : 1); // include extra segment for Command ID string
@@ -261,7 +261,7 @@ namespace Mirovex.Core.Interface.Data
         {
             bool bRes = false;
 
-            int nOffs = 12;
+            int nOffs = MessageHeader.HdrSize;
             // A buffer of 12 bytes or less (only the header) is rejected.
             if (messageBuffer != null && messageBuffer.Length > nOffs)
             {

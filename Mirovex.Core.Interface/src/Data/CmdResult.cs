@@ -171,10 +171,10 @@ namespace Mirovex.Core.Interface.Data
         {
             // Reserve space for our header. This allows us to commit the entire operation
             // at once, upon completion
-            messageBuffer.ReserveSpace(12);
+            messageBuffer.ReserveSpace(MessageHeader.HdrSize);
 
-            // The header length *includes* the 12 bytes consumed by this header, so go ahead and include
-            // that extra space in the overall length calculation
+            // The header's Length counts only the segments that follow; it excludes the 12 bytes of
+            // this header, so a reader takes MessageHeader.HdrSize + Length as the whole message
 
             // Create a package header
             int nSegCount = (this.CommandResponse != null ? 2 : 1);
@@ -202,7 +202,7 @@ namespace Mirovex.Core.Interface.Data
         public bool UnpackageData(MessageBuffer messageBuffer)
         {
             bool bRes = false;
-            int nOffs = 12;
+            int nOffs = MessageHeader.HdrSize;
             if (messageBuffer != null && messageBuffer.Length > nOffs)
             {
                 MessageHeader hdr;

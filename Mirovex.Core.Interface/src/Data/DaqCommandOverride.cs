@@ -163,7 +163,7 @@ namespace Mirovex.Core.Interface.Data
                 }
             } else
             {
-                reason = String.Format("DaqCommandOverride lists are not of equal length");
+                reason = "DaqCommandOverride lists are not of equal length";
             }
             return equivelent;
         }

@@ -270,7 +270,7 @@ namespace Mirovex.Core.Interface.Data
             }
             else
             {
-                reason = String.Format("DaqOverrideParameter lists are not of equal length");
+                reason = "DaqOverrideParameter lists are not of equal length";
             }
             return equivelent;
         }

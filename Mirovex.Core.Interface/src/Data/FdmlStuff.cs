@@ -281,7 +281,7 @@ namespace Mirovex.Core.Interface.Data
             if (MinSpacingSamplesFromLastFeature < 0)
             {
                 int NumDigitizers = 10;
-                int SampleRate = 200;
+                int SampleRate = Daq.DaqBase.SAMPLE_RATE_MHZ;
 
                 if (MinimumSpacingNs > 0)
                     MinSpacingSamplesFromLastFeature = (int)((MinimumSpacingNs * NumDigitizers * SampleRate) / 1000f);
@@ -298,7 +298,7 @@ namespace Mirovex.Core.Interface.Data
             if (MaxSpacingSamplesFromLastFeature < 0)
             {
                 int NumDigitizers = 10;
-                int SampleRate = 200;
+                int SampleRate = Daq.DaqBase.SAMPLE_RATE_MHZ;
 
                 // Zero or a negative spacing is stored as 0 samples. This also keeps the cache
                 // from being computed again on the next call.

@@ -287,7 +287,7 @@ namespace Mirovex.Core.Interface.Data
         public MessageBuffer PackageData(MessageBuffer messageBuffer)
         {
             // Make room for header data
-            messageBuffer.ReserveSpace(12);
+            messageBuffer.ReserveSpace(MessageHeader.HdrSize);
 
             MessageHeader header;
             // SegCount includes the event-string segment. For example, 2 parameters give a
@@ -334,7 +334,7 @@ namespace Mirovex.Core.Interface.Data
         public bool UnpackageData(MessageBuffer messageBuffer)
         {
             bool result = false;
-            const int headerBytes = 12;
+            const int headerBytes = MessageHeader.HdrSize;
 
             // A buffer holding only a header, or nothing at all, is rejected with false.
             if (messageBuffer != null && messageBuffer.Length > headerBytes)
@@ -596,7 +596,7 @@ namespace Mirovex.Core.Interface.Data
         public MessageBuffer PackageData(MessageBuffer messageBuffer)
         {
             // Make room for header data
-            messageBuffer.ReserveSpace(12);
+            messageBuffer.ReserveSpace(MessageHeader.HdrSize);
 
             MessageHeader header;
             // Carries at most two segments: the event string and one response object. Error fields
@@ -635,7 +635,7 @@ namespace Mirovex.Core.Interface.Data
         public bool UnpackageData(MessageBuffer messageBuffer)
         {
             bool result = false;
-            const int headerBytes = 12;
+            const int headerBytes = MessageHeader.HdrSize;
 
             if (messageBuffer != null && messageBuffer.Length > headerBytes)
             {

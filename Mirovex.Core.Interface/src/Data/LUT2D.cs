@@ -136,9 +136,8 @@ namespace Mirovex.Core.Interface.Data
                     // 1234567, and values closer than one unit share a key.
                     long x1 = (long)(l.X * SIX_SIGNIFICANT_DIGITS);
                     long x2 = (long)(l.Y * SIX_SIGNIFICANT_DIGITS);
-                    // Z is scaled by a literal 1e6 while readers divide by SIX_SIGNIFICANT_DIGITS,
-                    // so the two must keep the same value.
-                    long yz = (long)(l.Z * 1e6);
+                    // Z is scaled like X and Y, since readers divide it by SIX_SIGNIFICANT_DIGITS.
+                    long yz = (long)(l.Z * SIX_SIGNIFICANT_DIGITS);
                     SortedDictionary<long, long> d = null;
                     if (_lut.ContainsKey(x1))
                     {
@@ -184,7 +183,7 @@ namespace Mirovex.Core.Interface.Data
 
             long x1l = (long)(x1 * SIX_SIGNIFICANT_DIGITS);
             long x2l = (long)(x2 * SIX_SIGNIFICANT_DIGITS);
-            long yl = (long)(y * 1e6);
+            long yl = (long)(y * SIX_SIGNIFICANT_DIGITS);
             SortedDictionary<long, long> d = null;
             if (_lut.ContainsKey(x1l))
             {

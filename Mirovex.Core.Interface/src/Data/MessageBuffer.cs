@@ -145,7 +145,7 @@ namespace Mirovex.Core.Interface.Data
         public int ReserveDataHeader()
         {
             // 8 bytes: 4 for the type and 4 for the length.
-            return ReserveSpace(8);
+            return ReserveSpace(SegHeader.HdrSize);
         }
 
         public void UpdateHeader(int offset, DataTypeEnum type, int length)

@@ -99,8 +99,8 @@ namespace Mirovex.Core.Interface.Data
                 // The list is replaced by two points, 0 V to 1 and 5 V to 1, which is a flat unit
                 // gain across the 0 to 5 V range. The table's other properties are kept.
                 rfModule.OutputVoltageGainLUT.Lut = new System.Collections.Generic.List<LUTItem1D>();
-                rfModule.OutputVoltageGainLUT.Lut.Add(new LUTItem1D((double)0.0, (double)1.0));
-                rfModule.OutputVoltageGainLUT.Lut.Add(new LUTItem1D((double)5.0, (double)1.0));
+                rfModule.OutputVoltageGainLUT.Lut.Add(new LUTItem1D(0.0, 1.0));
+                rfModule.OutputVoltageGainLUT.Lut.Add(new LUTItem1D(5.0, 1.0));
             }
         }
 

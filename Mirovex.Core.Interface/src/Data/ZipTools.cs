@@ -610,9 +610,7 @@ namespace Mirovex.Core.Interface.Data
                     {
                         continue;           // Ignore directories
                     }
-                    String entryFileName = String.Empty;
-
-                    entryFileName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
+                    String entryFileName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
                     // Check zip file contents
                     if (entryFileName != specificFile)
                     {
@@ -667,9 +665,7 @@ namespace Mirovex.Core.Interface.Data
                             {
                                 continue;           // Ignore directories
                             }
-                            String entryFileName = String.Empty;
-
-                            entryFileName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
+                            String entryFileName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
 
                             // Check zip file contents
                             if (entryFileName != specificFile)
@@ -683,8 +679,7 @@ namespace Mirovex.Core.Interface.Data
                                 XmlSerializer xmlSerializer = new XmlSerializer(objectType);
                                 using (TextReader tr = new StreamReader(zipStream))
                                 {
-                                    var ret = xmlSerializer.Deserialize(tr);
-                                    thisObject = ret;
+                                    thisObject = xmlSerializer.Deserialize(tr);
                                     tr.Close();
                                 }
                             }                            
@@ -791,9 +786,7 @@ namespace Mirovex.Core.Interface.Data
                     {
                         continue;           // Ignore directories
                     }
-                    String entryFileName = String.Empty;
-
-                    entryFileName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
+                    String entryFileName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
 
                     // Check zip file contents
                     if (entryFileName != specificFile)

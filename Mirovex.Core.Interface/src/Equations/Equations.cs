@@ -31,15 +31,15 @@ namespace Mirovex.Core.Interface.Equations
             }    
 
             List<double> times = new List<double>(2);
-            double sqrt = Math.Pow(b, 2) - 4 * a * c;
+            double discriminant = Math.Pow(b, 2) - 4 * a * c;
 
-            // This root is imaginary
-            if (sqrt < 0) return output;  
+            // A negative discriminant means both roots are imaginary
+            if (discriminant < 0) return output;  
                 
             // For a > 0, root1 ≤ root2; for a < 0 the order flips, which the reordering below
             // corrects.
-            double root1 = (-b - Math.Sqrt(sqrt)) / (2 * a);
-            double root2 = (-b + Math.Sqrt(sqrt)) / (2 * a);
+            double root1 = (-b - Math.Sqrt(discriminant)) / (2 * a);
+            double root2 = (-b + Math.Sqrt(discriminant)) / (2 * a);
 
             // Time must be positive
             if (root1 >= 0) times.Add(root1); 

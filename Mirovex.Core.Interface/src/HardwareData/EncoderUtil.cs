@@ -104,12 +104,12 @@ namespace Mirovex.Core.Interface.HardwareData
 			public ToAxisReferenceDelegate ToAxisReference { get; set;}
 			public InterpretStatusDelegate InterpretStatus { get; set;}
 
-			public EncoderHandler(ToAxisUnitsDelegate cpd, ToEncoderUnitsDelegate teu, ToAxisReferenceDelegate afd, InterpretStatusDelegate isd)
+			public EncoderHandler(ToAxisUnitsDelegate toAxisUnits, ToEncoderUnitsDelegate toEncoderUnits, ToAxisReferenceDelegate toAxisReference, InterpretStatusDelegate interpretStatus)
 			{
-				ToAxisUnits = cpd;
-				ToEncoderUnits = teu;
-				ToAxisReference = afd;
-				InterpretStatus = isd;
+				ToAxisUnits = toAxisUnits;
+				ToEncoderUnits = toEncoderUnits;
+				ToAxisReference = toAxisReference;
+				InterpretStatus = interpretStatus;
 			}
 		}
 
