@@ -34,7 +34,7 @@ namespace Mirovex.Core.Daq
 		public const int HARDWARE_TICKS_PER_SAMPLE = 5; // The hardware/firmware does not operate at the true sample rate
 		public const int MAX_AMPLIFIER_COUNTS = 0xFFFF; // amplifier is a 16 unsigned dac
 		public const int MAX_ADC_COUNTS = 0x7FF;  // DN has a 12bit signed ADC
-		public const int MIN_ADC_COUNTS = (int)-2048;
+		public const int MIN_ADC_COUNTS = -2048;
 		public const int PEAK_PRECISION_MULTIPLIER = 10;
 		public const uint RING_OFFSET_NULL = UInt32.MaxValue;
 		public const uint MAX_DAQ_PROGRAM_LOOP_INST_COUNT = 0xFFF;
@@ -576,34 +576,31 @@ namespace Mirovex.Core.Daq
 		/// </summary>
 		public static UInt32 ConvertVoltageToScaledAmplifier(float voltage)
 		{
-			UInt32 result = 200;
+			UInt32 result;
 			if (voltage > 5.0 || voltage < 0.0)
 			{
 				throw new Exception(string.Format("Invalid Voltage {0}: Must be between 0 and 5 volts", voltage));
 			}
 			else
 			{
-				result = (UInt32)((float)voltage * MAX_AMPLIFIER_COUNTS / 5.0);
+				result = (UInt32)(voltage * MAX_AMPLIFIER_COUNTS / 5.0);
 			}
 			return result;
 		}
 
 		public static float ConvertScaledAmplifierOutToVoltage(UInt32 scaledVolts)
 		{
-			float result = (float)(5.0f * scaledVolts / MAX_AMPLIFIER_COUNTS);
-			return result;
+			return (float)(5.0f * scaledVolts / MAX_AMPLIFIER_COUNTS);
 		}
 
 		public static float ConvertScaledAmplitudeInToVoltage(int scaledInputVolts)
 		{
-			float result = (float)(5.0f * scaledInputVolts / MAX_ADC_COUNTS);
-			return result;
+			return (float)(5.0f * scaledInputVolts / MAX_ADC_COUNTS);
 		}
 
 		public static double ConvertScaledAmplitudeInToVoltage(double scaledInputVolts)
 		{
-			double result = (double)(5.0 * scaledInputVolts / MAX_ADC_COUNTS);
-			return result;
+			return 5.0 * scaledInputVolts / MAX_ADC_COUNTS;
 		}
 
 		public static int ConvertVoltageToScaledAmplitudeIn(float voltage)

@@ -43,10 +43,9 @@ namespace Mirovex.Core.Daq
             public DaqSts sts;
             public UInt32 timeStamp;
             /// <summary>
-            /// Fixed at 250 characters to match the native entry layout; MAX_ERROR_STRING_SIZE
-            /// holds the same number.
+            /// Fixed at MAX_ERROR_STRING_SIZE (250) characters to match the native entry layout.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 250)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_ERROR_STRING_SIZE)]
             public string description;
         }
     }

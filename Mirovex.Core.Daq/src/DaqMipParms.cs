@@ -114,7 +114,7 @@ namespace Mirovex.Core.Daq
         public DaqMipOscillation()
         {
             minWidthUs = 0;
-            thresholdUs = (float)0.05;
+            thresholdUs = 0.05f;
             maxOscillations = 10;
             maxRepRateAdjustments = 0;
             repRateAdjustmentHz = 0;
@@ -186,10 +186,10 @@ namespace Mirovex.Core.Daq
         /// </summary>
         public DaqMipOverPowerDetection()
         {
-            windowOffsetUs = (float)0.65;
-            noPrePingWindowOffsetUs = (float)0.75;
-            srWidthThreshold = (float)0.4;
-            length = (float)1.28;
+            windowOffsetUs = 0.65f;
+            noPrePingWindowOffsetUs = 0.75f;
+            srWidthThreshold = 0.4f;
+            length = 1.28f;
             deltaFreqPowerLimit = 0;
             // Serializers that skip constructors (DataContract) leave this null unless the stream
             // supplies it, and ToStructure then fails.
@@ -425,17 +425,17 @@ namespace Mirovex.Core.Daq
 
         public DaqMipParms()
         {
-            windowSizeUs = (float)1.28;
-            windowOffsetUs = (float)0.15;
-            peakThresholdPercent = (float)37.0;
+            windowSizeUs = 1.28f;
+            windowOffsetUs = 0.15f;
+            peakThresholdPercent = 37.0f;
             // -1 selects the right-hand threshold; see ToStructure.
             leftHandPeakThresholdPercent = (float)(-1.0);
             enabled = false;
             useSmoothing = true;
             useRightHandSmoothing = false;
-            smoothingOffset = (float)0.05;
+            smoothingOffset = 0.05f;
             enableDynamicWindow = true;
-            dynamicWindowThresholdUs = (float)0.3;
+            dynamicWindowThresholdUs = 0.3f;
             useMoundHeight = false;
             // Child parameter groups are created eagerly because ToStructure reads them without
             // null checks. Note that DataContractSerializer does not run this constructor, so
@@ -452,7 +452,7 @@ namespace Mirovex.Core.Daq
 
             // Converts amplitude decibels to a linear factor with 10^(dB/20). For example, 20 dB
             // gives 10, 6 dB gives about 1.995, and -20 dB gives 0.1.
-            return (float)Math.Pow((double)10, (float)(db / (float)20.0));
+            return (float)Math.Pow(10, (float)(db / 20f));
         }
 
         /// <summary>
@@ -483,7 +483,7 @@ namespace Mirovex.Core.Daq
             p.windowSize = (uint)DaqBase.ConvertMicroSecondsToTicks(windowSizeUs);
             p.windowOffset = (uint)DaqBase.ConvertMicroSecondsToTicks(windowOffsetUs);
             // The percent is scaled to a fraction, so the default 37 becomes 0.37.
-            p.peakThreshold = peakThresholdPercent / (float)100.0;
+            p.peakThreshold = peakThresholdPercent / 100.0f;
             // Any negative value, not just the documented -1, means "same as the right hand side",
             // so the already-scaled peakThreshold is copied (37 becomes 0.37). The struct field
             // keeps the name leftHandPeakThresholdPercent but holds a 0..1 fraction, not a
@@ -494,7 +494,7 @@ namespace Mirovex.Core.Daq
             }
             else
             {
-                p.leftHandPeakThresholdPercent = leftHandPeakThresholdPercent / (float)100.0;
+                p.leftHandPeakThresholdPercent = leftHandPeakThresholdPercent / 100.0f;
             }
             p.useSmoothing = useSmoothing;
             p.useRightHandSmoothing = useRightHandSmoothing;
@@ -574,7 +574,7 @@ namespace Mirovex.Core.Daq
             }
             else
             {
-                p.ejectionThresholdSignalThreshold = ((float)100.0 - EjectionThreshold.signalStrengthThresholdPercent) / (float)100.0;
+                p.ejectionThresholdSignalThreshold = (100.0f - EjectionThreshold.signalStrengthThresholdPercent) / 100.0f;
 
             }
 

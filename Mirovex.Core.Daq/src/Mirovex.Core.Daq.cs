@@ -586,11 +586,10 @@ namespace Mirovex.Core.Daq
             if (xmlDoc.DocumentElement != null)
             {
                 XmlNode xn = xmlDoc.DocumentElement;
-                var node = xmlDoc.DocumentElement;
                 // For a legacy root named Program, every "<Program" and "</Program" substring in
                 // the text is replaced and then reparsed. Element names that merely begin with
                 // "Program" are renamed as well.
-                if (node != null && node.Name == "Program")
+                if (xn.Name == "Program")
                 {   //  convert legacy single waveform program to new master node type
                     // The rewrite is a plain text substitution rather than a DOM edit, which is
                     // why the document has to be loaded a second time.

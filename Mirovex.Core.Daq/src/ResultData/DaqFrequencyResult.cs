@@ -272,14 +272,14 @@ namespace Mirovex.Core.Daq.ResultData
 				}
 			}
 
-			float[] returnVar = new float[candidateSeeds];
+			float[] qualifiedNulls = new float[candidateSeeds];
 
 			for (i = 0; i < candidateSeeds; ++i)
 			{
-				returnVar[i] = seeds[i];
+				qualifiedNulls[i] = seeds[i];
 			}
 
-			return returnVar;
+			return qualifiedNulls;
 		}
 		#endregion
 	}

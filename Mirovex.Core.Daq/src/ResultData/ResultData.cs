@@ -69,12 +69,12 @@ namespace Mirovex.Core.Daq.ResultData
 			double offset = 0;
 			// One sample per 0.005 units of segment length, truncated: a length of 1.0 gives 200
 			// points running from startSegment to startSegment + 0.995.
-			int length = (int)((double)segment.segmentLength / 0.005);
+			int length = (int)(segment.segmentLength / DaqBase.MICROSECONDS_PER_SAMPLE);
 			double[] xAxis = new double[length];
-			offset += (double)segment.startSegment;
+			offset += segment.startSegment;
 			for (int i = 0; i < length; i++)
 			{
-				xAxis[i] = (double)i * 0.005 + offset;
+				xAxis[i] = i * DaqBase.MICROSECONDS_PER_SAMPLE + offset;
 			}
 			_segmentXAxis = xAxis;
 		}

@@ -992,7 +992,7 @@ namespace Mirovex.Core.Daq.ResultData
 
         public static void SaveMipStatus(StreamWriter file, List<DaqMipStatus> mipStatusList)
         {
-            DaqMipStatus exemplar = null;
+            DaqMipStatus firstStatus = null;
 
             if (mipStatusList != null && mipStatusList.Count >= 1)
             {
@@ -1000,14 +1000,14 @@ namespace Mirovex.Core.Daq.ResultData
                 {
                     if (s != null)
                     {
-                        exemplar = s;
+                        firstStatus = s;
                         break;
                     }
                 }
             }
 
 
-            if (exemplar != null)
+            if (firstStatus != null)
             {
                 file.WriteLine("");
                 var header = "MIP Status";
@@ -1025,7 +1025,7 @@ namespace Mirovex.Core.Daq.ResultData
 
                 // Row names come from the first non-null status, so every status in the list is
                 // expected to have the same property names.
-                foreach (var prop in exemplar.GetType().GetProperties())
+                foreach (var prop in firstStatus.GetType().GetProperties())
                 {
                     header = prop.Name;
                     foreach (var s in mipStatusList)
@@ -1120,8 +1120,8 @@ namespace Mirovex.Core.Daq.ResultData
             var endRow = "EndTime";
             var frequencyRow = "FrequencyMhz";
             var startingFrequency = 0.0f;
-            var timeLapse = "TimeStamp(Us)";
-            var wedge = 0.0f;
+            var timeStampRow = "TimeStamp(Us)";
+            var frequencyStepMhz = 0.0f;
             var resultDataIndex = 1;
             foreach (var resultData in resultDataList)
             {
@@ -1135,7 +1135,7 @@ namespace Mirovex.Core.Daq.ResultData
                             headerRow += string.Format(",{0}", frequencyData.startTimeUs);
                             endRow += string.Format(",{0}", frequencyData.startTimeUs + frequencyData.lengthUs);
                             frequencyRow += ",Frame";
-                            timeLapse += string.Format(",{0}", SaveResultsUtility.GetTimeStampAsString(resultData, frame, CaptureResultType.CaptureResultTypeFrequency));
+                            timeStampRow += string.Format(",{0}", SaveResultsUtility.GetTimeStampAsString(resultData, frame, CaptureResultType.CaptureResultTypeFrequency));
                             if (multiple)
                             {
                                 frequencyRow += string.Format("{0}.", resultDataIndex);
@@ -1150,7 +1150,7 @@ namespace Mirovex.Core.Daq.ResultData
                                 // of the first matching frame, so the step is the span divided by
                                 // 63. For 1 to 64 MHz that gives a step of 1 MHz. Later frames are
                                 // assumed to use the same range.
-                                wedge = (frequencyData.endingFrequencyMhz - frequencyData.startingFrequencyMhz) / 63.0f;
+                                frequencyStepMhz = (frequencyData.endingFrequencyMhz - frequencyData.startingFrequencyMhz) / 63.0f;
                             }
                         }
                     }
@@ -1182,7 +1182,7 @@ namespace Mirovex.Core.Daq.ResultData
 
                 // data must hold at least 64 points for each matching frame, and the frequency
                 // column is labelled only from the first frame's range.
-                for (int dataPoints = 0; dataPoints < 64; dataPoints++)
+                for (int dataPoints = 0; dataPoints < DaqFrequencyResult.NUM_SPECTURM_DATA_POINTS; dataPoints++)
                 {
                     frequencyRow = string.Format("{0:0.000}", currentFrequency);
                     foreach (var resultData in resultDataList)
@@ -1235,10 +1235,10 @@ namespace Mirovex.Core.Daq.ResultData
                             }
                         }
                     }
-                    currentFrequency += wedge;
+                    currentFrequency += frequencyStepMhz;
                     file.WriteLine(frequencyRow);
                 }
-                file.WriteLine(timeLapse);
+                file.WriteLine(timeStampRow);
 
                 if (type == DaqFrequencyResult.FrequencyType.NullSpacing)
                 {
@@ -1308,9 +1308,9 @@ namespace Mirovex.Core.Daq.ResultData
                             hasData = true;
                             // Each sample holds 64 frequency bins, so each result that has this
                             // ping adds 64 columns.
-                            for (int frame = 0; frame < 64; frame++)
+                            for (int frame = 0; frame < DaqFrequencyResult.NUM_SPECTURM_DATA_POINTS; frame++)
                             {
-                                headerRow += string.Format(",FreqIndex ");
+                                headerRow += ",FreqIndex ";
                                 if (multiple)
                                 {
                                     headerRow += string.Format("{0}.", resultDataIndex);
@@ -1343,7 +1343,7 @@ namespace Mirovex.Core.Daq.ResultData
                                 if (samples > 0)
                                 {
                                     var sampleData = (sample < samples) ? resultData.DmaResult.image[pingIndex][sample] : null;
-                                    for (int frame = 0; frame < 64; frame++)
+                                    for (int frame = 0; frame < DaqFrequencyResult.NUM_SPECTURM_DATA_POINTS; frame++)
                                     {
                                         if (sampleData != null)
                                         {
@@ -1351,7 +1351,7 @@ namespace Mirovex.Core.Daq.ResultData
                                         }
                                         else
                                         {
-                                            line += string.Format(",");
+                                            line += ",";
                                         }
                                     }
                                 }
