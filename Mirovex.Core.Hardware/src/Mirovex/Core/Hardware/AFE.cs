@@ -864,7 +864,7 @@ namespace Mirovex.Core.Hardware
             {
                 lock (this.BufferedResults)
                 {
-                    List<int> toBeRevmoved = new List<int>();
+                    List<int> toBeRemoved = new List<int>();
                     //log release of a buffer inn case it shows up somewhere we woudn't expect 
                     foreach (int Key in this.BufferedResults.Keys)
                     {
@@ -875,12 +875,12 @@ namespace Mirovex.Core.Hardware
                         {
                             if (this.BufferedResults[Key] != null)
                             {
-                                toBeRevmoved.Add(Key);
+                                toBeRemoved.Add(Key);
 
                             }
                         }
                     }
-                    foreach (int Key in toBeRevmoved)
+                    foreach (int Key in toBeRemoved)
                     {
                         Console.WriteLine(string.Format("Release buffer {0}", Key));
                         this.BufferedResults.Remove(Key);

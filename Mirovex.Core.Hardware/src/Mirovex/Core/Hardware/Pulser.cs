@@ -649,13 +649,11 @@ namespace Mirovex.Core.Hardware
 
     public ushort[] UploadTransducerEqLUTList()
     {
-      ushort[] lutList = null;
-      lutList = new ushort[NUM_XDUCR_LUT_ENTRIES];
-      DaqSts sts = DaqSts.SUCCESS;
+      ushort[] lutList = new ushort[NUM_XDUCR_LUT_ENTRIES];
 
       // The upload methods for the chirp and gain tables do not check
       // Simulation, so they always call the native library.
-      sts = UploadTransducerEqLUT(lutList);
+      DaqSts sts = UploadTransducerEqLUT(lutList);
       if (sts != DaqSts.SUCCESS)
       {
         throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.CORE_PULSER, CreateErrorString("Error UploadTransducerEqLUTList", sts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
@@ -682,11 +680,8 @@ namespace Mirovex.Core.Hardware
 
     public ushort[] UploadChirpLUTList()
     {
-      ushort[] lutList = null;
-      lutList = new ushort[NUM_CHIRP_LUT_ENTRIES];
-      DaqSts sts = DaqSts.SUCCESS;
-
-      sts = UploadChirpLUT(lutList);
+      ushort[] lutList = new ushort[NUM_CHIRP_LUT_ENTRIES];
+      DaqSts sts = UploadChirpLUT(lutList);
       if (sts != DaqSts.SUCCESS)
       {
         throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.CORE_PULSER, CreateErrorString("Error UploadChirpLUTList", sts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
@@ -701,9 +696,7 @@ namespace Mirovex.Core.Hardware
 
       if (!Simulation)
       {
-        DaqSts sts = DaqSts.SUCCESS;
-
-        sts = DownloadOutputVoltageGainLUT(lutList);
+        DaqSts sts = DownloadOutputVoltageGainLUT(lutList);
         if (sts != DaqSts.SUCCESS)
         {
           throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.CORE_PULSER, CreateErrorString("Error DownloadOutputVoltageGainLUTList", sts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
@@ -715,11 +708,8 @@ namespace Mirovex.Core.Hardware
 
     public float[] UploadOutputVoltageGainLUTList()
     {
-      float[] lutList = null;
-      lutList = new float[NUM_OUTPUT_VOLTAGE_GAIN_LUT_ENTRIES];
-      DaqSts sts = DaqSts.SUCCESS;
-
-      sts = UploadOutputVoltageGainLUT(lutList);
+      float[] lutList = new float[NUM_OUTPUT_VOLTAGE_GAIN_LUT_ENTRIES];
+      DaqSts sts = UploadOutputVoltageGainLUT(lutList);
       if (sts != DaqSts.SUCCESS)
       {
         throw new CoreException(ErrorCode.INVALID_PARAMETER, SubsystemCode.CORE_PULSER, CreateErrorString("Error UploadOutputVoltageGainLUTist", sts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
@@ -829,7 +819,7 @@ namespace Mirovex.Core.Hardware
     {
       // In simulation, Reset does nothing and returns true. On hardware it resets without clearing
       // memory.
-      bool sts = true;
+      bool success = true;
       DaqSts daqSts = DaqSts.SUCCESS;
       if (Simulation)
       {
@@ -843,7 +833,7 @@ namespace Mirovex.Core.Hardware
         }        
       }
 
-      return sts;
+      return success;
     }
 
     /// <summary>
@@ -851,7 +841,7 @@ namespace Mirovex.Core.Hardware
     /// </summary>
     public bool SetPulserMode(bool analog)
     {
-      bool sts = true;
+      bool success = true;
       DaqSts daqSts = DaqSts.SUCCESS;
 
       if (Simulation)
@@ -865,7 +855,7 @@ namespace Mirovex.Core.Hardware
           throw new CoreException(ErrorCode.INTERNAL_ERROR, SubsystemCode.CORE_PULSER, CreateErrorString(string.Format("Error calling SetPulserMode{0}", analog), daqSts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
         }
       }
-      return sts;
+      return success;
     }
 
     /// <summary>
@@ -875,21 +865,21 @@ namespace Mirovex.Core.Hardware
     {
       // In simulation this always reports false, meaning not analog. On hardware the value comes
       // from GetWfgMode.
-      bool sts = false;
+      bool isAnalog = false;
 
       if (Simulation)
       {
       }
       else
       {
-        var daqSts = GetWfgMode(out sts);
+        var daqSts = GetWfgMode(out isAnalog);
         if (daqSts != DaqSts.SUCCESS)
         {
           throw new CoreException(ErrorCode.INTERNAL_ERROR, SubsystemCode.CORE_PULSER, CreateErrorString("Error calling GetWfgMode", daqSts, true), EventIDs.PULSER, ErrorSeverity.ERROR);
         }
       }
 
-      return sts;
+      return isAnalog;
     }
   }
 }
