@@ -161,8 +161,9 @@ namespace Mirovex.Core.NLog
           eprefs.LoggerName += ERROR_SUFFIX;
 
           errorLogger = new CoreLogger(eprefs);
-          // The error logger keeps the file name from prefs, so both loggers usually share one
-          // file; WriteToLog then writes to that file once per item.
+          // The error logger's name carries ERROR_SUFFIX, so it writes its own file
+          // (name_Errors.csv); WriteToLog hands each item to both loggers, and each takes it only
+          // if its own level settings accept it (the error logger's minimum level is Warn).
           logger.ErrorFilename = errorLogger.Filename;
 
           // subloggers can be stopped or started or flush cached items when parent logger calls these methods
@@ -855,7 +856,8 @@ namespace Mirovex.Core.NLog
             bool consoleWritten = false;
 
             // Loggers that share a file name are reduced to the first one, so an item is written
-            // once to a shared file even when its error logger would also take it.
+            // at most once to each file. An error logger has its own file (its name carries
+            // ERROR_SUFFIX), so it is not merged with its main logger.
             IEnumerable<CoreLogger> distinctLoggers =
               _activeLoggers[id]
                 .GroupBy(x => x.Filename)

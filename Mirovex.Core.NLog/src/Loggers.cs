@@ -223,22 +223,22 @@ namespace Mirovex.Core.NLog
                 if (this.ID > 0) { sb.Append(this.ID.ToString()); }
                 sb.Append(",");
 
-                if (!String.IsNullOrEmpty(this.LoggerName)) sb.Append(this.LoggerName.ToString());
+                if (!String.IsNullOrEmpty(this.LoggerName)) sb.Append(this.LoggerName);
                 sb.Append(",");
 
                 if (this.Level != LogLevel.Off) sb.Append(this.Level.ToString());
                 sb.Append(",");
                 
-                if (!String.IsNullOrEmpty(this.EventID)) sb.Append(this.EventID.ToString());
+                if (!String.IsNullOrEmpty(this.EventID)) sb.Append(this.EventID);
                 sb.Append(",");
 
-                if (!String.IsNullOrEmpty(this.Category)) sb.Append(this.Category.ToString());
+                if (!String.IsNullOrEmpty(this.Category)) sb.Append(this.Category);
                 sb.Append(",");
 
-                if (!String.IsNullOrEmpty(this.SubCategory)) sb.Append(this.SubCategory.ToString());
+                if (!String.IsNullOrEmpty(this.SubCategory)) sb.Append(this.SubCategory);
                 sb.Append(",");
 
-                if (!String.IsNullOrEmpty(this.DeviceName)) sb.Append(this.DeviceName.ToString());
+                if (!String.IsNullOrEmpty(this.DeviceName)) sb.Append(this.DeviceName);
                 sb.Append(",");
 
                 if (!String.IsNullOrEmpty(RunLogSessionName)) sb.Append(RunLogSessionName);
