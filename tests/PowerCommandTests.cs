@@ -73,6 +73,7 @@ namespace Mirovex.Tests
         public void LedScenes_FromXmlAndByConfiguredName()
         {
             Assert.True((bool)Call("SetPowerLedSceneFromXml", Scene("Battery").ToXMLString()));
+            Assert.Throws<CoreException>(() => Call("SetPowerLedSceneFromXml", "<nope/>"));
             var error = Assert.Throws<CoreException>(() => Call("SetPowerLedScene", "Battery"));
             Assert.Equal((int)ErrorCode.InvalidParameter, error.Code);
 

@@ -76,14 +76,9 @@ namespace Mirovex.Core.Interface
 				}
 			}
 			catch (Exception e) {
-				try {
-					System.Console.WriteLine( "Deserialization failure: {0}\r\nString: {1}", e.Message, xmlString);
-					throw new CoreException(ErrorCode.DATA_BASE_DESERIALIZE, SubsystemCode.RPC_SYSTEM, e.Message);
-				}
-				catch {
-				}
+				System.Console.WriteLine( "Deserialization failure: {0}\r\nString: {1}", e.Message, xmlString);
+				throw new CoreException(ErrorCode.DATA_BASE_DESERIALIZE, SubsystemCode.RPC_SYSTEM, e.Message);
 			}
-			return result;
 		}
 
 		/// <summary>
