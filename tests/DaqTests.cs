@@ -110,7 +110,7 @@ namespace Mirovex.Tests
             var daq = new DaqProgram();
             var b = new Ping { Name = "B", dma = true };
             var inner = new Loop { count = 2, Commands = new List<DaqBase> { b } };
-            var drop = new Loop { count = 5, Name = "DropLoop", Commands = new List<DaqBase> { new Ping(), inner } };
+            var drop = new Loop { count = 5, Name = "DropLoop", Commands = new List<DaqBase> { new Ping(), inner, new Loop { count = 2 } } };
             daq.Commands = new List<DaqBase> { new Ping(), drop };
             DaqBase.CreatePingMap(daq, DaqBase.IsDmaPing, out int before, out int perCycle, out var idx, out var names);
             Assert.Equal(1, before);

@@ -299,10 +299,11 @@ namespace Mirovex.Core.Daq
 		/// <returns></returns>
 		public static int CountPings(List<DaqBase> commands, DaqBase terminator)
 		{
-			// Throws if commands is null. A Loop contributes count times its own ping total, for
-			// example a Loop with count 3 holding two Pings adds 6; nested loops multiply.
+			// A null list, as a Loop with no children keeps, counts nothing. A Loop contributes
+			// count times its own ping total, for example a Loop with count 3 holding two Pings adds
+			// 6; nested loops multiply.
 			int numPings = 0;
-			foreach (DaqBase command in commands)
+			foreach (DaqBase command in commands ?? new List<DaqBase>())
 			{
 				// This is a reference comparison, so the terminator must be the same instance held
 				// in the list; when it sits inside a Loop, that loop is still counted in full.
@@ -343,7 +344,7 @@ namespace Mirovex.Core.Daq
 			// A and B where only B qualifies, the result is indices 1 and 3, the names "B[0]" and
 			// "B[1]", and a return of 4.
 			int currentIndex = startIndex;
-			foreach (DaqBase command in commands)
+			foreach (DaqBase command in commands ?? new List<DaqBase>())
 			{
 				if (command is Ping)
 				{
@@ -384,7 +385,7 @@ namespace Mirovex.Core.Daq
 			// than endRange adds no receive wait.
 			double endRange = capture.captureStart + capture.captureLength;
 
-			foreach (DaqBase command in commands)
+			foreach (DaqBase command in commands ?? new List<DaqBase>())
 			{
 				if (command == terminator)
 				{
