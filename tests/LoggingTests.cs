@@ -54,6 +54,14 @@ namespace Mirovex.Tests
             b.Stop(b.ID);
             c.Stop(c.ID);
             Assert.NotEqual(b.ID, c.ID);
+
+            // The error logger keeps the size limit of its main logger.
+            var sized = CoreLogger.CreateLogger(new LoggerPrefs { LogDirectory = dir, LoggerName = "sized", MaxLogSize = 120 }, false, false, 9106);
+            sized.Start();
+            sized.WriteError(EventIDs.RunLogger, "error-msg");
+            bool archived = Directory.Exists(Path.Combine(dir, "Archive")) && Directory.GetFiles(Path.Combine(dir, "Archive"), "sized_Errors_*").Length == 1;
+            sized.Stop(9106);
+            Assert.True(archived);
         }
 
         [Fact]

@@ -74,8 +74,8 @@ namespace Mirovex.Core.NLog
             lp.LogDirectory = LogDirectory;
             lp.LoggerName = LoggerName;
             lp.LoggingLevel = LoggingLevel;
-            lp.MaxLogSize = 0; // No file size limit
-            lp.MaxArchivedLogFiles = 0; // No Archived Files
+            lp.MaxLogSize = MaxLogSize;
+            lp.MaxArchivedLogFiles = MaxArchivedLogFiles;
 
             return lp;
         }
