@@ -594,11 +594,11 @@ namespace Mirovex.Core.Instrument
             return bSent;
         }
 
-        private bool writeColorToAllStatusLightLEDs(IOPeripheral statusLight, XMLColor color)
+        private bool writeColorToAllStatusLightLEDs(IOPeripheral statusLight, int patternID, XMLColor color)
         {
             bool bSent = true;
             string oCommand = "O{2}{3:X2}{4:X2}{5:X2}";
-            SendStatusLightCommand(statusLight, oCommand, color.Color.R, color.Color.G, color.Color.B);
+            SendStatusLightCommand(statusLight, oCommand, patternID, color.Color.R, color.Color.G, color.Color.B);
             return bSent;
         }
 
