@@ -98,7 +98,6 @@ namespace Mirovex.Core.Interface.HardwareData
         /// <summary>
         /// The CAN address of the node
         /// </summary>
-        [DataMember]
         [Category("Node Address")]
         public override NodeAddress Address { get => new NodeAddress(CanBus, NodeType, ID); }
 

@@ -29,7 +29,6 @@ namespace Mirovex.Core.Interface.HardwareData
         [XmlElement("NodeType"), Description("The node type to which this device belongs")]
         public virtual NodeType NodeType { get; set; }
 
-        [DataMember]
         [Category("Node Address")]
         [XmlElement("NodeAddress")]
         public override NodeAddress Address
