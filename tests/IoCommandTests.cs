@@ -186,7 +186,7 @@ namespace Mirovex.Tests
             IOPeripheral lcd = _server.Server.Config.GetIOPeripheralOfTypeByName(IOPeripheralType.IO_LCD, "FrontLCD");
             _server.Server.Config.Simulation = false;
             light.Stubbed = lcd.Stubbed = false;
-            foreach (string command in new[] { "nio 0 1 PLC2", "nio 0 1 LC205", "nio 0 1 LX" })
+            foreach (string command in new[] { "nio 0 1 PLC2", "nio 0 1 LC205", "nio 0 1 LX", "nio 0 1 LW{a}", "LCD 2 Ready" })
             {
                 _server.Server.Transport.Replies[command] = null;
             }
@@ -195,11 +195,15 @@ namespace Mirovex.Tests
                 Assert.Contains("'nio 0 1 PLC2'", Assert.Throws<CoreException>(() => _server.Call("ClearCurrentlyRunningStatusLightPattern", "StatusLight", 2)).Message);
                 Assert.Contains("'nio 0 1 LC205'", Assert.Throws<CoreException>(() => _server.Call("WriteToLCD", "FrontLCD", 2, "Ready", 5)).Message);
                 Assert.Contains("'nio 0 1 LX'", Assert.Throws<CoreException>(() => _server.Call("ClearLCD", "FrontLCD", -1)).Message);
+                Assert.Contains("'nio 0 1 LW{a}'", Assert.Throws<CoreException>(() => _server.Call("WriteToLCD", "FrontLCD", 0, "{a}", -1)).Message);
+                lcd.NodeType = NodeType.COMMON;
+                Assert.Throws<CoreException>(() => _server.Call("WriteToLCD", "FrontLCD", 2, "Ready", 5));
             }
             finally
             {
                 _server.Server.Config.Simulation = true;
                 light.Stubbed = lcd.Stubbed = true;
+                lcd.NodeType = NodeType.PERIPHERAL;
             }
         }
     }

@@ -93,7 +93,8 @@ namespace Mirovex.Core.Instrument
                             {
                                 case NodeType.COMMON:
                                     // The COMMON path ignores column.
-                                    this.IOLCDDisplay(lineNumber, text);
+                                    if (!this.IOLCDDisplay(lineNumber, text))
+                                        throw new InvalidOperationException("No response to the LCD command");
                                     break;
                                 case NodeType.PERIPHERAL:
                                     {
@@ -454,7 +455,8 @@ namespace Mirovex.Core.Instrument
 
         private void SendIOPeripheralLCDSpiCommand(IOPeripheral peripheralLCD, string command)
         {
-            string commandString = this.FormatIONodeSPICommand(peripheralLCD.Address, command);
+            // The command goes in as an argument, so braces in LCD text are sent as they are.
+            string commandString = this.FormatIONodeSPICommand(peripheralLCD.Address, "{2}", command);
             this.SendReceiveSPICommand(peripheralLCD.Address.SpiDeviceId, commandString, _ioNodeErrors);
         }
         #endregion
