@@ -69,6 +69,7 @@ namespace Mirovex.Tests
         {
             var back = LogItem.Parser(new LogItem("main", LogLevel.Warn, 7, "ev", "cat", "sub", "dev", "sess", "fold", "a, b").ToString());
             Assert.Equal(new object[] { 7, "main", LogLevel.Warn, "dev", "a, b" }, new object[] { back.ID, back.LoggerName, back.Level, back.DeviceName, back.Message });
+            Assert.EndsWith(",\"\"", new LogItem("main", LogLevel.Warn, 7, "ev", "cat", "sub", "dev", "sess", "fold", "").ToString());
         }
 
         [Fact]

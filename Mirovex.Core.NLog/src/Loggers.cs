@@ -247,7 +247,7 @@ namespace Mirovex.Core.NLog
                 if (!String.IsNullOrEmpty(RunLogFolder)) sb.Append(RunLogFolder);
                 sb.Append(",");
 
-                if (!String.IsNullOrEmpty(this.Message)) sb.Append("\"");
+                sb.Append("\"");
                 sb.Append(this.Message);
                 sb.Append("\"");
 
